@@ -1,0 +1,6 @@
+using UnityEngine;
+
+
+namespace Pelvivio.PlayHeaven.PlayHeavenAndroid
+{
+}

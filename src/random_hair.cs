@@ -1,0 +1,63 @@
+using UnityEngine;
+
+public class random_hair : MonoBehaviour {
+  public GameObject m_AttachPoint;
+
+  public GameObject[] m_MeshObjectList;
+
+  private Transform SearchHierarchyForBone(Transform current, string name) {
+    if ( current.name == name ) {
+      return current;
+    }
+
+    for ( int i = 0; i < current.childCount; ++i ) {
+      Transform found = SearchHierarchyForBone(current.GetChild(i), name);
+
+      if ( found != null ) {
+        return found;
+      }
+    }
+
+    return null;
+  }
+
+  void Awake() {
+    // Pick one item randomly from the mesh object list and instantiate
+    // this as a child under the attach point.
+    int random_index = UnityEngine.Random.Range(0, m_MeshObjectList.Length);
+    // Empty entries in the list are allowed; picking one only logs a warning.
+    if ( m_MeshObjectList[random_index] ) {
+      GameObject new_item = (GameObject)Instantiate((GameObject)m_MeshObjectList[random_index]);
+      // Get hold of the skinned mesh renderer
+      SkinnedMeshRenderer smr = new_item.GetComponentInChildren<SkinnedMeshRenderer>();
+      if ( smr != null ) {
+        // THIS FIX ONLY APPLIES WHEN USING AN INTERCEPTION ATTACH POINT ON CHARACTERS
+        // THAT HAVE BEEN MIXED AND MATCHED.
+        GameObject new_smr_item = (GameObject)Instantiate((GameObject)smr.gameObject);
+        new_smr_item.transform.parent = m_AttachPoint.transform;
+
+        SkinnedMeshRenderer new_smr = new_smr_item.GetComponent<SkinnedMeshRenderer>();
+        // A bone name missing under the attach point comes back null.
+        new_smr.rootBone = SearchHierarchyForBone(m_AttachPoint.transform, new_smr.rootBone.name);
+        Transform[] bones = new Transform[new_smr.bones.Length];
+        for ( int i = 0; i < new_smr.bones.Length; ++i ) {
+          bones[i] = SearchHierarchyForBone(m_AttachPoint.transform, new_smr.bones[i].name);
+        }
+        new_smr.bones = bones;
+
+        // The first instance served only as a source and is removed.
+        DestroyImmediate(new_item);
+      }
+      else {
+        // just drop the new_item under the attach point
+        new_item.transform.position = transform.position;
+				new_item.transform.rotation = transform.rotation;
+        new_item.transform.parent = m_AttachPoint.transform;
+        new_item.name = m_MeshObjectList[random_index].gameObject.name;
+      }
+    }
+    else {
+      Debug.LogWarning("Random Hair, no mesh in list with index: " + random_index);
+    }
+  }
+}
