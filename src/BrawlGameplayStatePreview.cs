@@ -225,7 +225,7 @@ public class BrawlGameplayStatePreview : BrawlGameplayState, IBrawlGameplayState
 		Vector3 world_pos;
 		TileNode node = null;
 		// While a deploy menu is being used, busy units must not block taps.
-		bool touchDetected = Context.brawlGameplay.CheckTouchInput(out world_pos, out node, ignore_busy : true);
+		bool touchDetected = Context.brawlGameplay.CheckTouchInput(out world_pos, out node, onlyFilterTiles : true);
 
 		bool hit_nothing = false;
 		if(touchDetected)

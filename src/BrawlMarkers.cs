@@ -29,8 +29,8 @@ public class BrawlMarkers : MonoBehaviour {
 	{
 		Context = c;
 
-		m_attackRangeMarker[MapNav.TilesLayout.Square4] = m_attackRangeMarker_4;
-		m_attackRangeMarker[MapNav.TilesLayout.Square8] = m_attackRangeMarker_8;
+		m_attackRangeMarker[MapNav.TilesLayout.Square_4] = m_attackRangeMarker_4;
+		m_attackRangeMarker[MapNav.TilesLayout.Square_8] = m_attackRangeMarker_8;
 		m_attackRangeMarker[MapNav.TilesLayout.Hex] = m_attackRangeMarker_hex;
 
 		m_deploymentMarkers = new List<GameObject>();
@@ -43,7 +43,7 @@ public class BrawlMarkers : MonoBehaviour {
 	// general move indicator
 	public void ShowMoveRangeMarkers(Unit u)
 	{
-		// The unit's AttackLayout must be Square4, Square8 or Hex; any other value has no entry
+		// The unit's AttackLayout must be Square_4, Square_8 or Hex; any other value has no entry
 		// and the lookup throws.
 		m_attackRangeMarker[u._unitType.AttackLayout].Show(u.transform.position, u._unitType.AttackRange, Context.brawlGameplay.CurrentPlayerId, Context.brawl.map.tilesLayer);
 	}

@@ -1,4 +1,5 @@
 using Pelvivio;
+using Pelvivio.Extensions;
 using SpriteMemoryPool;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Pelvivio;
-using PelvivioFacebook;
+using static PelvivioFacebook;
 using UnityEngine;
 using UnityEngine.UI;
 using UserModelActions;
@@ -56,7 +56,7 @@ public class BribePoliceWithFriendsScreen : MonoBehaviour {
 		    for (int friendCount = 0; friendCount < ProvideGateKey.KEYS_REQUIRED_PER_GATE && friendCount < playersFriendsWhoPaid.Count;
 			    ++friendCount)
 		    {
-			    FBUserData userData = PelvivioFacebook.PelvivioFacebook.FindFriend(playersFriendsWhoPaid[friendCount]);
+			    FBUserData userData = PelvivioFacebook.FindFriend(playersFriendsWhoPaid[friendCount]);
 			    if (userData != null)
 			    {
 				    m_FriendImages[friendCount].gameObject.SetActive(true);

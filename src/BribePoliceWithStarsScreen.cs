@@ -1,5 +1,5 @@
 using Pelvivio;
-using PelvivioFacebook;
+using static PelvivioFacebook;
 using UnityEngine;
 using UserModelActions;
 

@@ -126,7 +126,7 @@ public class InboxScreen : MonoBehaviour {
 	/// </summary>
 	private string MessageContentToMessageObjectName(Inbox.Message message)
 	{
-		if(message.MessageSource == Inbox.Message.Source.Facebook_Message)
+		if(message.MessageSource == Inbox.Message.Source.Facebook_Request)
 		{
 			if(message.ContentAction is UserModelActions.ConsumePizza)
 			{

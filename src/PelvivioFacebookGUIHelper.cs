@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using PelvivioFacebook;
+using static PelvivioFacebook;
 using Pelvivio;
 
 /// <summary>
@@ -21,11 +21,11 @@ public class PelvivioFacebookGUIHelper : MonoBehaviour
     {
         if (ActivateWhenFacebookOnline) 
         {
-            gameObject.SetActive(PelvivioFacebook.PelvivioFacebook.FacebookAttached);
+            gameObject.SetActive(PelvivioFacebook.FacebookAttached);
         }
         else
         {
-            gameObject.SetActive(!PelvivioFacebook.PelvivioFacebook.FacebookAttached);
+            gameObject.SetActive(!PelvivioFacebook.FacebookAttached);
         }
 
         Pelvivio.Messaging.RegisterMessage("FacebookLoginSuccessful", OnFacebookLoginSuccessful);
@@ -37,17 +37,17 @@ public class PelvivioFacebookGUIHelper : MonoBehaviour
     }
 
     public void OnButtonLoginToFacebook() {
-        PelvivioFacebook.PelvivioFacebook.LoginToFacebook();
+        PelvivioFacebook.LoginToFacebook();
     }
 
     public void OnButtonInviteFriends() {
 
         // Not signed in: asks the user to sign in rather than sending invites.
-        if (PelvivioFacebook.PelvivioFacebook.FacebookAttached) {
-            PelvivioFacebook.PelvivioFacebook.InviteFriends();
+        if (PelvivioFacebook.FacebookAttached) {
+            PelvivioFacebook.InviteFriends();
         }
         else {
-            PelvivioFacebook.PelvivioFacebook.LoginToFacebook();
+            PelvivioFacebook.LoginToFacebook();
         }
     }
 }

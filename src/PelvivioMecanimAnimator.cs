@@ -1,5 +1,6 @@
 using UnityEngine;
 using Pelvivio;
+using Pelvivio.Extensions;
 
 public class PelvivioMecanimAnimator : MonoBehaviour {
 	public Animator _animator;

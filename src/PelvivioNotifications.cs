@@ -32,7 +32,7 @@ public class PelvivioNotifications : MonoBehaviour
 					string genid = kv.Key;
 					
 					int generatorId = Int32.Parse(genid);
-					long lastGrinded = PelvivioMetrics.GetUtcTimeTruncated ();
+					DateTime lastGrinded = PelvivioMetrics.GetUtcTimeTruncated ();
 					int grindAvailable = UserModelActions.CollectGrind.CalculateGrindAvailable (lastGrinded, generatorId);
 					
 					CurrencyGeneratorTemplate template;

@@ -134,7 +134,7 @@ public class Player
 						string 			sender = (string)message["sender"];
 						string 			actions = (string)message["actions"];
 					
-						messages.Add(new Inbox.Message(sender, actions, id, Inbox.Message.Source.Avalanche_Message));
+						messages.Add(new Inbox.Message(sender, actions, id, Inbox.Message.Source.Welmenia_Message));
 					}
 				}
 			}
@@ -272,7 +272,7 @@ public class Player
 		int	current_premium_balance	= (ms_UserData["premium"] is long) ? (int)(long)ms_UserData["premium"] : (int)(double)ms_UserData["premium"];
 		int	current_grind_balance	= (ms_UserData["grind"] is long) ? (int)(long)ms_UserData["grind"] : (int)(double)ms_UserData["grind"];
 
-		return (product.Currency == Configure.CurrencyType.Grind) 
+		return (product.Currency == Configure.CurrencyType.GRIND) 
 					? (current_grind_balance >= product.Price)
 					: (current_premium_balance >= product.Price);
 	}
@@ -488,7 +488,7 @@ public class Player
 		// Posts only when the stars improve, e.g. 2 to 3 posts, 3 to 3 does not.
 		if( existing_star_count < star_count && !is_challenge_level && PelvivioFacebook.FacebookAttached == true) 
 		{
-			PelvivioFacebook.PostToWall("finish", "brawl");
+			PelvivioFacebook.PostToWall("finish", "brawl", null);
 		}
 
 		m_GUILevelStarsAward.Value = (is_challenge_level) ? 3 : star_count;

@@ -12,7 +12,7 @@ public class ProductSpecification
 		// Price may be a long or a double; a double is truncated toward zero, e.g. 4.99 becomes 4.
 		Price = (product["price"] is long) ? (int)(long)product["price"] : (int)(double)product["price"];
 		// Any currency text other than grind is treated as premium.
-		Currency = (((string)product["currency"]).Equals("grind")) ? Configure.CurrencyType.Grind : Configure.CurrencyType.Premium;
+		Currency = (((string)product["currency"]).Equals("grind")) ? Configure.CurrencyType.GRIND : Configure.CurrencyType.PREMIUM;
 		Category = (string)product["category"];
 
 		Items = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<string, int>>();

@@ -78,7 +78,7 @@ public class RuleSystem {
 		    defender.node.IsDirectNeighbour(aggressor.node)) {
 			// facing each others
 			if (aggressor.transform.position.x > defender.transform.position.x
-				&& aggressor.playerSide == (int)GameLogic.FACTION.PLAYER) {
+				&& aggressor.playerSide == (int)Brawl.PlayerId.PLAYER1) {
 				// no apparent need to add any more effects
 			}
 			

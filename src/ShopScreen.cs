@@ -137,7 +137,7 @@ public class ShopScreen : MonoBehaviour
             {
                 CashProductSpecification prod = entry.Value;
                 
-                if (prod.Category == CashProductSpecification.CategoryType.Gold || prod.Category == CashProductSpecification.CategoryType.Entitlement)
+                if (prod.Category == CashProductSpecification.CategoryType.ConsumableItem || prod.Category == CashProductSpecification.CategoryType.Entitlement)
                 {
                     VisualProduct vis_product = new VisualProduct(prod);   
 

@@ -1,7 +1,6 @@
 using Pelvivio.XmlUtils;
 using UnityEngine;
 using Pelvivio;
-using Pelvivio.Brawl;
 
 
 /// <summary>

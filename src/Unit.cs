@@ -202,13 +202,13 @@ public class Unit : NaviUnit
 			}
 			// Only player and enemy side units get a health bar; others such as exploders get
 			// none, so all health bar code checks for null.
-			m_HealthGUI = ( playerSide == (int) Brawl.Side.Player || playerSide == (int) Brawl.Side.Enemy ) ? GameObject.Instantiate(m_HealthGUIPrefab) : null;
+			m_HealthGUI = ( playerSide == (int) Brawl.PlayerId.PLAYER1 || playerSide == (int) Brawl.PlayerId.ENEMY ) ? GameObject.Instantiate(m_HealthGUIPrefab) : null;
 			if ( m_HealthGUI != null ) {
 				m_HealthGUI.name = "healthbar_holder";
 				m_HealthGUI.transform.SetParent(transform);
 				m_HealthBar = m_HealthGUI.transform.FindChild("healthbar").gameObject;
-				string	barName = ( playerSide == (int) Brawl.Side.Player )? "bar_blue" : "bar_red";
-				string  offBar = (playerSide == (int)Brawl.Side.Player) ? "bar_red" : "bar_blue";
+				string	barName = ( playerSide == (int) Brawl.PlayerId.PLAYER1 )? "bar_blue" : "bar_red";
+				string  offBar = (playerSide == (int)Brawl.PlayerId.PLAYER1) ? "bar_red" : "bar_blue";
 				m_HealthSlider = m_HealthBar.transform.FindChild(barName).GetComponent<Image>();
 				m_HealthSlider.gameObject.SetActive(true);
 				m_HealthBar.transform.FindChild(offBar).gameObject.SetActive(false);
@@ -659,7 +659,7 @@ public class Unit : NaviUnit
 				{
 					unit.onUnitEvent(unit, Brawl.EventCode.ATTACKED);
 
-					if(unit.playerSide == (int)Brawl.Side.Exploder)
+					if(unit.playerSide == (int)Brawl.PlayerId.EXPLOSIONS)
 					{
 						// An exploder is primed once hit; when its priming count reaches zero its
 						// health is forced to 1 rather than reduced.
@@ -702,7 +702,7 @@ public class Unit : NaviUnit
 						// An exploder blows up only when destroyed by damage, not by falling, and
 						// _isExploding stops a chain of explosions from triggering the same unit
 						// twice.
-						if (unit.playerSide == (int)Brawl.Side.Exploder && falling == false && unit._isExploding == false)
+						if (unit.playerSide == (int)Brawl.PlayerId.EXPLOSIONS && falling == false && unit._isExploding == false)
 						{
 							unit._isExploding = true;
 
@@ -770,7 +770,7 @@ public class Unit : NaviUnit
 			// damage directly.
 			if (!unit._explosionPrimed)
 			{
-				if (unit.playerSide == (int)Brawl.Side.Player)
+				if (unit.playerSide == (int)Brawl.PlayerId.PLAYER1)
 				{
 					Player.ApplyUserUpdateAction(new UserModelActions.TakeDamage(unit._unitType.Id, damage));
 				}

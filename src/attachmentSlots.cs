@@ -5,7 +5,7 @@ public class attachmentSlots : MonoBehaviour {
 
   public GameObject[] m_MeshObjectList;
   
-  private Transform SearchHierarchyForBone(Transform current, string name) {
+  internal static Transform SearchHierarchyForBone(Transform current, string name) {
     if(current.name == name) {
       return current;
     }

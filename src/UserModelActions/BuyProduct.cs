@@ -26,7 +26,7 @@ namespace UserModelActions
 			int			cost = Configure.Products[m_ProductId].Price;
 
 			// Charge for the goods from whichever balance they use:
-			if(Configure.Products[m_ProductId].Currency == Configure.CurrencyType.Grind)
+			if(Configure.Products[m_ProductId].Currency == Configure.CurrencyType.GRIND)
 			{
 				int			grind_balance = (user_data["grind"] is long) ? (int)(long)user_data["grind"] : (int)(double)user_data["grind"];
 				// The balance never drops below zero, e.g. 30 grind against a price of 50 leaves

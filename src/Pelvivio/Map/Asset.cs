@@ -1,5 +1,7 @@
 using UnityEngine;
 using System.IO;
+using System.Collections;
+using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using System;
 using System.Xml.Serialization;     // tmx uses x-zip serialization
 

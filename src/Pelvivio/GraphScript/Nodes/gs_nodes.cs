@@ -77,7 +77,7 @@ namespace Pelvivio.GraphScript.Nodes
 			Debug.Assert( m_Variables_out_node.Length == 1, "AIFindBestPlayerChainTileNode node must have one AI Unit connected to out_node in {0}",
 						 graph_context );
 
-			var units = Brawl.GetUnits( (int)BrawlPlayer.PlayerSide.PLAYER );
+			var units = Brawl.GetUnits( (int)Brawl.PlayerId.PLAYER1 );
 			var unit  = UnitHelpers.FindUnitWithMostNeighbouringUnits( units );
 
 			m_Variables_out_node[ 0 ].SetValue( graph_context, unit );
@@ -97,7 +97,7 @@ namespace Pelvivio.GraphScript.Nodes
 						 graph_context );
 
 			var   component = AIHelpers.GetOwnerUnit( graph_context );
-			var   units   = Brawl.GetUnits( (int)BrawlPlayer.PlayerSide.PLAYER );
+			var   units   = Brawl.GetUnits( (int)Brawl.PlayerId.PLAYER1 );
 			Unit unit    = SpatialHelpers.FindClosest( units, component.transform );
 
 			m_Variables_out_node[ 0 ].SetValue( graph_context, unit );
@@ -116,7 +116,7 @@ namespace Pelvivio.GraphScript.Nodes
 			Debug.Assert( m_Variables_out_node.Length == 1, "AIFindPlayerWinTileNode node must have one AI Unit connected to out_node in {0}",
 						 graph_context );
 
-			var units = Brawl.GetUnits( (int)BrawlPlayer.PlayerSide.PLAYER ); 
+			var units = Brawl.GetUnits( (int)Brawl.PlayerId.PLAYER1 ); 
 			var   unit  = UnitHelpers.FindUnitOnTileType( units, TileNode.TileType.Win );
 
 			m_Variables_out_node[ 0 ].SetValue( graph_context, unit );
@@ -135,7 +135,7 @@ namespace Pelvivio.GraphScript.Nodes
 			Debug.Assert( m_Variables_out_node.Length == 1, "AIFindRandomPlayerTileNode node must have one AI Unit connected to out_node in {0}",
 						 graph_context );
 
-			var   units  = Brawl.GetUnits( (int)BrawlPlayer.PlayerSide.PLAYER );
+			var   units  = Brawl.GetUnits( (int)Brawl.PlayerId.PLAYER1 );
 			Unit unit = UnitHelpers.GetRandomUnit( units );
 
 			m_Variables_out_node[ 0 ].SetValue( graph_context, unit );
@@ -154,7 +154,7 @@ namespace Pelvivio.GraphScript.Nodes
 			Debug.Assert( m_Variables_out_node.Length == 1, "AIFindWeakestPlayerTileNode node must have one AI Unit connected to out_node in {0}",
 						 graph_context );
 
-			var units = Brawl.GetUnits( (int)BrawlPlayer.PlayerSide.PLAYER );
+			var units = Brawl.GetUnits( (int)Brawl.PlayerId.PLAYER1 );
 			Unit unit = UnitHelpers.FindWeakestUnit( units );
 
 			m_Variables_out_node[ 0 ].SetValue( graph_context, unit );
@@ -224,7 +224,7 @@ namespace Pelvivio.GraphScript.Nodes
 			var   component  = AIHelpers.GetOwnerUnit( graph_context );
 			// Any side other than PLAYER is treated as the AI side, so its opponents are always
 			// the player's units.
-			int   otherSide = (component.playerSide == (int)BrawlPlayer.PlayerSide.PLAYER) ? (int)BrawlPlayer.PlayerSide.AI : (int)BrawlPlayer.PlayerSide.PLAYER;
+			int   otherSide = (component.playerSide == (int)Brawl.PlayerId.PLAYER1) ? (int)Brawl.PlayerId.ENEMY : (int)Brawl.PlayerId.PLAYER1;
 			Unit[] units    = Brawl.GetUnits( otherSide ).ToArray();
 
 			m_Variables_out_units[ 0 ].SetValue( graph_context, units );

@@ -1,0 +1,52 @@
+// Argument objects for Pelvivio.Messaging.SendMessage(string, object): each public property reaches
+// the receivers as args["<property name>"], so the property names are the keys the receivers read.
+
+// RefreshDeckSprites from Brawl.Start (no receiver in the scripts reads it).
+public class ao<T>
+{
+	private readonly T m_brawl;
+	public ao(T brawl) { m_brawl = brawl; }
+	public T brawl { get { return m_brawl; } }
+}
+
+// on_ui_event: args["UIEvent"].String (AudioController).
+public class ap<T>
+{
+	private readonly T m_UIEvent;
+	public ap(T UIEvent) { m_UIEvent = UIEvent; }
+	public T UIEvent { get { return m_UIEvent; } }
+}
+
+// OnTurnChange: args["player"].Int (TurnIndicator, AudioController).
+public class aq<T>
+{
+	private readonly T m_player;
+	public aq(T player) { m_player = player; }
+	public T player { get { return m_player; } }
+}
+
+// UnitDamageIndicatorTarget: args["damage"].Int and args["transform"].Object (HitIndicator).
+public class ar<T1, T2>
+{
+	private readonly T1 m_damage;
+	private readonly T2 m_transform;
+	public ar(T1 damage, T2 transform) { m_damage = damage; m_transform = transform; }
+	public T1 damage { get { return m_damage; } }
+	public T2 transform { get { return m_transform; } }
+}
+
+// CharacterAnimation: args["animation"].String (AudioController).
+public class at<T>
+{
+	private readonly T m_animation;
+	public at(T animation) { m_animation = animation; }
+	public T animation { get { return m_animation; } }
+}
+
+// OnTurnChange from the brawl tutorial screen: the same "player" argument as aq.
+public class MessageDataValue<T>
+{
+	private readonly T m_player;
+	public MessageDataValue(T player) { m_player = player; }
+	public T player { get { return m_player; } }
+}

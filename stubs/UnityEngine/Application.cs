@@ -1,0 +1,87 @@
+// Stand-in for the Unity engine (UnityEngine.Application, SystemLanguage): platform facts and settings.
+// persistentDataPath comes from UNITY_PERSISTENT_DATA_PATH (default <temp>/game-data, created when read);
+// isPlaying is true unless a test sets it; scenes are not part of this build, so a level load only logs its name.
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public enum SystemLanguage
+    {
+        English = 10,
+        French = 14,
+        German = 15,
+        Italian = 21,
+        Spanish = 34,
+        Swedish = 35,
+        Unknown = 42
+    }
+
+    public static class Application
+    {
+        public delegate void LogCallback(string condition, string stackTrace, LogType type);
+
+        // Every Debug message, as Unity raises it (tests and tools may listen; nothing has to).
+        public static event LogCallback logMessageReceived;
+
+        static bool s_IsPlaying = true;
+        static int s_TargetFrameRate = -1;
+        static SystemLanguage s_SystemLanguage = SystemLanguage.English;
+
+        // Settable so that code with an editor (not playing) branch can be tried.
+        public static bool isPlaying
+        {
+            get { return s_IsPlaying; }
+            set { s_IsPlaying = value; }
+        }
+
+        public static bool isEditor { get { return false; } }
+
+        public static string persistentDataPath
+        {
+            get
+            {
+                string path = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+                if (string.IsNullOrEmpty(path))
+                {
+                    path = Path.Combine(Path.GetTempPath(), "game-data");
+                }
+                Directory.CreateDirectory(path);
+                return path;
+            }
+        }
+
+        // English unless a test sets another language.
+        public static SystemLanguage systemLanguage
+        {
+            get { return s_SystemLanguage; }
+            set { s_SystemLanguage = value; }
+        }
+
+        public static int targetFrameRate
+        {
+            get { return s_TargetFrameRate; }
+            set { s_TargetFrameRate = value; }
+        }
+
+        public static AsyncOperation LoadLevelAdditiveAsync(string levelName)
+        {
+            Debug.Log("Application.LoadLevelAdditiveAsync: " + levelName + " (scenes are not part of this build; nothing loaded)");
+            return new AsyncOperation(true);
+        }
+
+        public static void Quit()
+        {
+            FrameLoop.QuitRequested = true;
+        }
+
+        internal static void RaiseLogMessage(string condition, LogType type)
+        {
+            LogCallback handler = logMessageReceived;
+            if (handler != null)
+            {
+                handler(condition, "", type);
+            }
+        }
+    }
+}

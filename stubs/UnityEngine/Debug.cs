@@ -1,0 +1,62 @@
+// Stand-in for the Unity engine (UnityEngine.Debug, LogType): logging prints to the console (Console.Out), warnings
+// and errors with a prefix; every message is also raised on Application.logMessageReceived for whoever listens.
+using System;
+
+namespace UnityEngine
+{
+    public enum LogType
+    {
+        Error = 0,
+        Assert = 1,
+        Warning = 2,
+        Log = 3,
+        Exception = 4
+    }
+
+    public static class Debug
+    {
+        public static void Log(object message) { Write(LogType.Log, message); }
+        public static void Log(object message, Object context) { Write(LogType.Log, message); }
+
+        public static void LogWarning(object message) { Write(LogType.Warning, message); }
+        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
+
+        public static void LogError(object message) { Write(LogType.Error, message); }
+        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
+
+        public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
+        public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
+
+        public static void Assert(bool condition)
+        {
+            if (!condition)
+            {
+                Write(LogType.Assert, null);
+            }
+        }
+
+        public static void Assert(bool condition, object message)
+        {
+            if (!condition)
+            {
+                Write(LogType.Assert, message);
+            }
+        }
+
+        static void Write(LogType type, object message)
+        {
+            string text = message == null ? (type == LogType.Assert ? "Assertion failed" : "Null") : message.ToString();
+            string prefix;
+            switch (type)
+            {
+                case LogType.Warning: prefix = "Warning: "; break;
+                case LogType.Error: prefix = "Error: "; break;
+                case LogType.Assert: prefix = message == null ? "" : "Assertion failed: "; break;
+                case LogType.Exception: prefix = "Exception: "; break;
+                default: prefix = ""; break;
+            }
+            Console.Out.WriteLine(prefix + text);
+            Application.RaiseLogMessage(text, type);
+        }
+    }
+}

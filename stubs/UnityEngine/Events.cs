@@ -1,0 +1,78 @@
+// Stand-in for the Unity engine (UnityEngine.Events: UnityAction, UnityEvent, UnityEvent<T0>): events that hold
+// runtime listeners and really call them, in the order they were added, on Invoke.
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+
+namespace UnityEngine.Events
+{
+    public delegate void UnityAction();
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    [Serializable]
+    public abstract class UnityEventBase
+    {
+        // Runtime listeners, kept per event object outside its fields: Instantiate copies an event with its
+        // component, and, as in Unity, the copy starts without the original's runtime listeners.
+        private static readonly ConditionalWeakTable<UnityEventBase, List<Delegate>> s_Calls =
+            new ConditionalWeakTable<UnityEventBase, List<Delegate>>();
+
+        protected void AddCall(Delegate call)
+        {
+            if (call != null)
+                Calls.Add(call);
+        }
+
+        protected void RemoveCall(Delegate call)
+        {
+            // As in Unity, removes every registration of that target and method.
+            Calls.RemoveAll(c => c.Equals(call));
+        }
+
+        // Runtime listeners only; the stand-in has no persistent (inspector) listeners.
+        public void RemoveAllListeners()
+        {
+            Calls.Clear();
+        }
+
+        // A copy, so that a listener may add or remove listeners while the event runs.
+        protected Delegate[] GetCalls()
+        {
+            return Calls.ToArray();
+        }
+
+        private List<Delegate> Calls
+        {
+            get { return s_Calls.GetValue(this, e => new List<Delegate>()); }
+        }
+    }
+
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) { AddCall(call); }
+
+        public void RemoveListener(UnityAction call) { RemoveCall(call); }
+
+        public void Invoke()
+        {
+            foreach (Delegate call in GetCalls())
+                ((UnityAction)call)();
+        }
+    }
+
+    [Serializable]
+    public abstract class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) { AddCall(call); }
+
+        public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (Delegate call in GetCalls())
+                ((UnityAction<T0>)call)(arg0);
+        }
+    }
+}
