@@ -322,7 +322,13 @@ namespace UnityEngine
 	// base type, whatever its access; an exception in it is logged and the frame goes on, as in Unity.
 	internal static class Messages
 	{
-		static readonly Dictionary<string, MethodInfo> s_Cache = new Dictionary<string, MethodInfo>();
+		sealed class Target
+		{
+			public MethodInfo method;
+			public Type parameterType;
+		}
+
+		static readonly Dictionary<(Type, string, bool, Type), Target> s_Cache = new Dictionary<(Type, string, bool, Type), Target>();
 
 		internal static bool Send(MonoBehaviour mb, string name)
 		{
@@ -331,18 +337,18 @@ namespace UnityEngine
 
 		internal static bool Send(MonoBehaviour mb, string name, object arg, bool hasArg)
 		{
-			MethodInfo m = Find(mb.GetType(), name, arg, hasArg);
-			if (m == null)
+			Target target = Lookup(mb.GetType(), name, arg, hasArg);
+			if (target == null)
 				return false;
 			object[] args = null;
-			if (m.GetParameters().Length == 1)
+			if (target.parameterType != null)
 			{
-				Type pt = m.GetParameters()[0].ParameterType;
+				Type pt = target.parameterType;
 				args = new object[] { arg ?? (pt.IsValueType ? Activator.CreateInstance(pt) : null) };
 			}
 			try
 			{
-				IEnumerator routine = m.Invoke(mb, args) as IEnumerator;
+				IEnumerator routine = target.method.Invoke(mb, args) as IEnumerator;
 				if (routine != null && (object)mb.m_GameObject != null && mb.m_GameObject.activeInHierarchy)
 					mb.StartCoroutine(routine);
 			}
@@ -353,21 +359,27 @@ namespace UnityEngine
 			return true;
 		}
 
-		// The method of that name with no parameter or one that takes the argument; searched from the runtime type
-		// down to (not including) MonoBehaviour.
 		internal static MethodInfo Find(Type type, string name, object arg, bool hasArg)
 		{
+			Target target = Lookup(type, name, arg, hasArg);
+			return target != null ? target.method : null;
+		}
+
+		// The method of that name with no parameter or one that takes the argument; searched from the runtime type
+		// down to (not including) MonoBehaviour.
+		static Target Lookup(Type type, string name, object arg, bool hasArg)
+		{
 			Type argType = hasArg && arg != null ? arg.GetType() : null;
-			string key = type.AssemblyQualifiedName + "|" + name + "|" + hasArg + "|" + (argType != null ? argType.FullName : "");
-			MethodInfo found;
+			(Type, string, bool, Type) key = (type, name, hasArg, argType);
+			Target found;
 			lock (s_Cache)
 			{
 				if (s_Cache.TryGetValue(key, out found))
 					return found;
 			}
-			for (Type t = type; (object)t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
+			for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
 			{
-				MethodInfo fallback = null;
+				Target fallback = null;
 				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (m.Name != name || m.IsGenericMethodDefinition)
@@ -377,17 +389,17 @@ namespace UnityEngine
 					{
 						if (!hasArg)
 						{
-							found = m;
+							found = new Target { method = m };
 							break;
 						}
-						fallback = fallback ?? m;
+						fallback = fallback ?? new Target { method = m };
 					}
 					else if (ps.Length == 1 && hasArg)
 					{
 						Type pt = ps[0].ParameterType;
-						if (argType == null ? !pt.IsValueType || arg == null : pt.IsAssignableFrom(argType))
+						if (argType == null || pt.IsAssignableFrom(argType))
 						{
-							found = m;
+							found = new Target { method = m, parameterType = pt };
 							break;
 						}
 					}

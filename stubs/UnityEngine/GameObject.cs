@@ -336,27 +336,51 @@ namespace UnityEngine
 			m_Transform = t;
 		}
 
-		// Objects that Unity loads from a scene or prefab have their serialised arrays, lists and strings set (never
-		// null); a component added here gets the same, since there are no prefabs.
+		// Objects that Unity loads from a scene or prefab have their serialised strings, arrays, lists and
+		// [Serializable] objects set (never null); a component added here gets the same, since there are no prefabs.
 		static void InitSerializedFields(Component c)
 		{
-			for (Type t = c.GetType(); (object)t != null && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
+			InitSerializedFields(c, c.GetType(), 0);
+		}
+
+		static void InitSerializedFields(object obj, Type type, int depth)
+		{
+			for (Type t = type; t != null && t != typeof(object) && t.Assembly != typeof(GameObject).Assembly; t = t.BaseType)
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0 || f.GetValue(c) != null)
+					if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0)
 						continue;
 					if (!f.IsPublic && f.GetCustomAttribute(typeof(SerializeField), true) == null)
 						continue;
 					Type ft = f.FieldType;
-					if (ft == typeof(string))
-						f.SetValue(c, "");
-					else if (ft.IsArray && ft.GetArrayRank() == 1)
-						f.SetValue(c, Array.CreateInstance(ft.GetElementType(), 0));
-					else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
-						f.SetValue(c, Activator.CreateInstance(ft));
+					object value = f.GetValue(obj);
+					if (value == null)
+					{
+						if (ft == typeof(string))
+							value = "";
+						else if (ft.IsArray && ft.GetArrayRank() == 1)
+							value = Array.CreateInstance(ft.GetElementType(), 0);
+						else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>))
+							value = Activator.CreateInstance(ft);
+						else if (depth < 7 && IsPlainSerializable(ft) && ft.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+						{
+							value = Activator.CreateInstance(ft, true);
+							InitSerializedFields(value, ft, depth + 1);
+						}
+						else
+							continue;
+						f.SetValue(obj, value);
+					}
 				}
 			}
+		}
+
+		static bool IsPlainSerializable(Type t)
+		{
+			return t.IsClass && !t.IsAbstract && !t.IsGenericType && !typeof(Object).IsAssignableFrom(t)
+				&& !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(GameObject).Assembly
+				&& t.GetCustomAttribute(typeof(SerializableAttribute), false) != null;
 		}
 
 		// Calls the method of that name (any access) on every MonoBehaviour of this object and its active children.
