@@ -349,7 +349,7 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
-					if (f.IsInitOnly || (f.Attributes & FieldAttributes.NotSerialized) != 0)
+					if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false))
 						continue;
 					if (!f.IsPublic && f.GetCustomAttribute(typeof(SerializeField), true) == null)
 						continue;
@@ -378,9 +378,12 @@ namespace UnityEngine
 
 		static bool IsPlainSerializable(Type t)
 		{
-			return t.IsClass && !t.IsAbstract && !t.IsGenericType && !typeof(Object).IsAssignableFrom(t)
-				&& !typeof(Delegate).IsAssignableFrom(t) && t.Assembly != typeof(GameObject).Assembly
-				&& t.GetCustomAttribute(typeof(SerializableAttribute), false) != null;
+			if (!t.IsClass || t.IsAbstract || typeof(Object).IsAssignableFrom(t) || typeof(Delegate).IsAssignableFrom(t))
+				return false;
+			// Engine value classes (UnityEvent, AnimationCurve) are serialised by Unity too.
+			if (t.Assembly == typeof(GameObject).Assembly)
+				return true;
+			return !t.IsGenericType && t.GetCustomAttribute(typeof(SerializableAttribute), false) != null;
 		}
 
 		// Calls the method of that name (any access) on every MonoBehaviour of this object and its active children.
