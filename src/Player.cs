@@ -160,9 +160,10 @@ public class Player
 					max_level_reached = pair_int_val; 
 				}
 			}
-			// The next level after the highest scored one, capped at the last level. E.g. highest
-			// key 4 with 10 levels gives min(5, 9) = 5; highest key 9 gives 9.
-			return Configure.Levels[(int)UnityEngine.Mathf.Min((float)(max_level_reached+1),(float)(Configure.Levels.Count-1))];
+			// The next level after the highest scored one, capped at the last level. Levels are
+			// numbered from -1 (the tutorial), so the last is Count-2: with levels -1..9, highest
+			// key 4 gives min(5, 9) = 5; highest key 9 gives 9.
+			return Configure.Levels[(int)UnityEngine.Mathf.Min((float)(max_level_reached+1),(float)(Configure.Levels.Count-2))];
 		}
 	}
 
