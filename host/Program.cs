@@ -16,9 +16,10 @@ public static class Program
 		}
 	}
 
-	public static int Main(string[] args)
+	/// <summary>Points the settings at this machine and starts the game server stand-in, its users kept in the data
+	/// folder.</summary>
+	public static Backend.Server StartServer()
 	{
-		int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
 		string resources = Path.Combine(AppContext.BaseDirectory, "Resources");
 		SetDefault("UNITY_RESOURCES_PATH", resources);
 		string data = Application.persistentDataPath;
@@ -39,8 +40,12 @@ public static class Program
 		string address = "127.0.0.1:" + port;
 		SetDefault("UNITY_HOST_MAP", "backend.example=" + address + ";payments.example=" + address +
 			";metrics-backend.example=" + address + ";www.facebook.com=" + address);
+		return server;
+	}
 
-		// The first scene's root object, inactive while its inspector fields are set, as a scene loads it.
+	/// <summary>The first scene's root object, inactive while its inspector fields are set, as a scene loads it.</summary>
+	public static GameObject CreateRoot()
+	{
 		GameObject root = new GameObject("Startup");
 		root.SetActive(false);
 		root.AddComponent<PelvivioBackendProcessor>().m_Game = "REDBALL";
@@ -52,6 +57,14 @@ public static class Program
 		root.AddComponent<Inbox>();
 		root.AddComponent<UnitySocialServices>();
 		root.SetActive(true);
+		return root;
+	}
+
+	public static int Main(string[] args)
+	{
+		int frames = args.Length > 0 ? int.Parse(args[0]) : 300;
+		Backend.Server server = StartServer();
+		CreateRoot();
 
 		FrameLoop.RealTime = true;
 		for (int frame = 0; frame < frames && !FrameLoop.QuitRequested; ++frame)

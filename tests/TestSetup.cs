@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -7,11 +9,13 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Base of every test class: a fresh scene and an empty persistent data folder for each test.
+/// Base of every test class: a fresh scene and an empty persistent data folder for each test, as a new process
+/// would have them.
 /// </summary>
 public abstract class GameTest : IDisposable
 {
 	protected readonly string DataPath;
+	protected Backend.Server Server;
 
 	protected GameTest()
 	{
@@ -19,11 +23,48 @@ public abstract class GameTest : IDisposable
 		DataPath = Path.Combine(Path.GetTempPath(), "game-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(DataPath);
 		Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", DataPath);
+		foreach (string setting in new[] { "UNITY_HOST_MAP", "FB_SOCIAL_GRAPH", "FB_USER" })
+		{
+			Environment.SetEnvironmentVariable(setting, null);
+		}
+	}
+
+	/// <summary>
+	/// The start as the host program does it: the server stand-in, the root object with the game's services, and
+	/// frames until the session and the first replies are in.
+	/// </summary>
+	protected GameObject Boot()
+	{
+		Server = Program.StartServer();
+		GameObject root = Program.CreateRoot();
+		Assert.True(RunUntilServed(() => Server.Calls.Exists(call => call.Contains("getUser"))));
+		return root;
+	}
+
+	/// <summary>Frames until the condition holds and the backend client's queue is empty.</summary>
+	protected static bool RunUntilServed(Func<bool> done, int maxFrames = 3000)
+	{
+		IList requests = (IList)typeof(PelvivioBackend).GetField("m_Requests", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		return FrameLoop.RunUntil(() => done() && requests.Count == 0, maxFrames);
 	}
 
 	public virtual void Dispose()
 	{
+		// Quitting sends OnApplicationQuit and OnDestroy, so the components deregister what they registered.
+		FrameLoop.Quit();
 		FrameLoop.Reset();
+		if (Server != null)
+		{
+			Server.Stop();
+		}
+		// Static registries that a new process would start without.
+		ClearStatic(typeof(PelvivioGUIText), "ms_KeyToValueBindings");
+		ClearStatic(typeof(Pelvivio.Messaging), "ms_Handlers");
 		try { Directory.Delete(DataPath, true); } catch (IOException) { }
+	}
+
+	static void ClearStatic(Type type, string field)
+	{
+		((IDictionary)type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 	}
 }
