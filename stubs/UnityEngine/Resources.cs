@@ -3,7 +3,8 @@
 // extension as in Unity ("config.dat" finds "config.dat.bytes"). A text file is a TextAsset; a ScriptableObject
 // subclass is filled from a .json (or .asset) file of its serialized fields by Unity's rules (SerializedData
 // below); art (image, audio, material, font) gives a blank placeholder named after the file; prefabs and scenes
-// are not part of this build, so a GameObject load gives null, as does a missing asset or one of another type.
+// are not part of this build, so a GameObject load gives null (unless a test or driver has handed one in with
+// SetPrefab), as does a missing asset or one of another type.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -82,6 +83,23 @@ namespace UnityEngine
         // One object per file and type, as Unity hands out the same asset on every load.
         static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();
 
+        // Not in Unity: prefabs are not written in this build, so a test or driver that needs one hands in the
+        // GameObject that stands for it; Load then gives that object for the path while it lives (null takes it
+        // away again).
+        static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>();
+
+        public static void SetPrefab(string path, GameObject prefab)
+        {
+            if (prefab == null)
+            {
+                s_Prefabs.Remove(path);
+            }
+            else
+            {
+                s_Prefabs[path] = prefab;
+            }
+        }
+
         public static Object Load(string path)
         {
             return Load(path, typeof(Object));
@@ -95,6 +113,11 @@ namespace UnityEngine
         public static Object Load(string path, Type systemTypeInstance)
         {
             Type type = systemTypeInstance ?? typeof(Object);
+            GameObject prefab;
+            if (path != null && s_Prefabs.TryGetValue(path, out prefab) && prefab != null && type.IsAssignableFrom(typeof(GameObject)))
+            {
+                return prefab;
+            }
             foreach (string file in FindFiles(path))
             {
                 Object asset = LoadFile(file, type);
