@@ -136,7 +136,10 @@ namespace Pelvivio.GraphScript
 						{
 							Debug.LogError(String.Format("Unable to find member {0} for node {1}.", ob, node_description.Name));
 						}
-						output.SetValue(node_instance, node_to_node_links);
+						else
+						{
+							output.SetValue(node_instance, node_to_node_links);
+						}
 					}
 
 					for(int link_index = 0; link_index < connection_description.Count; ++link_index)

@@ -21,7 +21,7 @@ namespace Pelvivio.GraphScript.Nodes
             object scale_var = m_Variables_in_scale[0].GetValue(graph_context);
             Debug.Assert(scale_var is float || scale_var is int || scale_var is Vector3, "SetScale node in_scale variable must be a float, integer or vector type {0}", graph_context);
         
-            Vector3 scale = (scale_var is Vector3) ? (Vector3)scale_var : new Vector3((float)scale_var, (float)scale_var, (float)scale_var);
+            Vector3 scale = (scale_var is Vector3) ? (Vector3)scale_var : new Vector3(System.Convert.ToSingle(scale_var), System.Convert.ToSingle(scale_var), System.Convert.ToSingle(scale_var));
         
             foreach (Variable variable in m_Variables_in_object)
             {
