@@ -255,6 +255,24 @@ public class GraphScriptTests : GameTest
 	}
 
 	[Fact]
+	public void SpawnInstantiatesThePrefabUnderItsNameForTheNextNode()
+	{
+		GameObject crate = new GameObject("crate");
+		Resources.SetPrefab("units/crate", crate);
+		try
+		{
+			Place(new GameObject("spawner"), "graphs/gs_spawn");
+			FrameLoop.Step();
+		}
+		finally
+		{
+			Resources.SetPrefab("units/crate", null);
+		}
+		UnityEngine.Object spawned = Array.Find(UnityEngine.Object.FindObjectsOfType(typeof(GameObject)), go => go != crate && go.name == "crate");
+		Assert.Equal(new Vector3(4, 0, 5), ((GameObject)spawned).transform.position);
+	}
+
+	[Fact]
 	public void AdvertNodesAskTheAdManagerAndRouteAFailedAdvert()
 	{
 		List<Dictionary<string, Messaging.MessageData>> sent = Listen("ad_failed");
