@@ -49,10 +49,11 @@ public static class Program
 		GameObject root = new GameObject("Startup");
 		root.SetActive(false);
 		root.AddComponent<PelvivioBackendProcessor>().m_Game = "REDBALL";
+		// Before Startup: its Awake sends OnConfigurationComplete for the config on disk, which Unibill listens for.
+		root.AddComponent<PelvivioUnibill>().m_PackageName = "com.bravaza.game";
 		root.AddComponent<Startup>();
 		root.AddComponent<PelvivioMetrics>();
 		root.AddComponent<PelvivioFacebook>();
-		root.AddComponent<PelvivioUnibill>().m_PackageName = "com.bravaza.game";
 		root.AddComponent<PelvivioNotifications>();
 		root.AddComponent<Inbox>();
 		root.AddComponent<UnitySocialServices>();

@@ -1,4 +1,8 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -14,5 +18,136 @@ public class StartTests : GameTest
 		Assert.Contains("POST /_ah/api/entity/v1/getConfigData", Server.Calls);
 		// The config reply was applied and saved for the next offline start.
 		Assert.True(File.Exists(Path.Combine(DataPath, "config.dat")));
+		// The platform is ANDROID: NativeX, whose adverts never load.
+		Assert.IsType<Pelvivio.Advertising.NativeX.AdManager>(Pelvivio.Advertising.AdManager.instance);
+
+		// getUser's reply is adopted at the next synchronisation; its time stays text through the reply parser.
+		Player.SynchroniseWithServer();
+		Assert.IsType<string>(Player.UserData["last_action_time"]);
+		Assert.True(File.Exists(Path.Combine(DataPath, "user.dat")));
+	}
+
+	[Fact]
+	public void OfflineStartRunsOnTheShippedData()
+	{
+		Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "backend.example=127.0.0.1:1;metrics-backend.example=127.0.0.1:1;www.facebook.com=127.0.0.1:1");
+		Program.CreateRoot();
+		Assert.True(RunUntilServed(() => true));
+
+		Assert.Equal(4, Configure.CrewTemplates.Count);
+		Assert.Equal(100L, Player.UserData["grind"]);
+		Assert.Equal("Your crew misses you!", PelvivioGUIText.GetLocalisedText("away_for_day_msg"));
+		// OnConfigurationComplete of the shipped config reached billing; nothing came to save.
+		Assert.Equal(5, Unibiller.AllPurchasableItems.Length);
+		Assert.False(File.Exists(Path.Combine(DataPath, "config.dat")));
+	}
+
+	[Fact]
+	public void SaveFilesAreFoundByTheNextStart()
+	{
+		Boot();
+		Player.SynchroniseWithServer();
+		Server.Stop();
+		Player.SetScore(0, 3);
+		Unibiller.CompletePurchaseForTest("com.bravaza.game.google.premium_currency_pack_small", "receipt-1");
+		foreach (string name in new[] { "user.dat", "actions.dat", "send.dat", "receipts.dat" })
+		{
+			// Encrypted: no JSON text on disk.
+			Assert.Null(Pelvivio.JSON.Json.Deserialize(File.ReadAllText(Path.Combine(DataPath, name))));
+		}
+		Assert.Equal("{\"first_time_purchase\":true}", File.ReadAllText(Path.Combine(DataPath, "triggeronce.dat")));
+
+		Restart();
+		// user.dat with actions.dat replayed: the score's grind and the purchase's premium.
+		Assert.Equal(150L, Player.UserData["grind"]);
+		Assert.Equal(30L, Player.UserData["premium"]);
+		Assert.Equal(2, PelvivioFileHelpers.LoadListFromDisk("send.dat", true).Count);
+		Assert.False(Player.CheckSetTriggerOnce("first_time_purchase"));
+		Assert.True(RunUntilServed(() => Server.Receipts.Count > 0));
+		Assert.True(Server.Receipts[0].Verified);
+		Assert.Empty(PelvivioFileHelpers.LoadListFromDisk("receipts.dat", true));
+	}
+
+	[Fact]
+	public void SyncSendsTheActionsAndKeepsThemWhileOffline()
+	{
+		Boot();
+		Player.SetScore(0, 3);
+		Player.SynchroniseWithServer();
+		Assert.True(RunUntilServed(() => !File.Exists(Path.Combine(DataPath, "send.dat"))));
+		string account = Server.FindAccount("UNITY", PelvivioBackend.GetUnityUserId());
+		Assert.Equal(150L, Server.GetUser(account)["grind"]);
+
+		// The next getUser brings the server's copy; the action it already holds is not applied twice.
+		PelvivioBackend.Call("getUser?fields=data", new Dictionary<string, object>(), Player.ReceiveUserDataFromServer, null);
+		Assert.True(RunUntilServed(() => true));
+		Player.SynchroniseWithServer();
+		Assert.Equal(150L, Player.UserData["grind"]);
+
+		Server.Stop();
+		Player.SetScore(1, 2);
+		Player.SynchroniseWithServer();
+		Assert.True(RunUntilServed(() => true));
+		List<object> unsent = PelvivioFileHelpers.LoadListFromDisk("send.dat", true);
+		Assert.Equal("setScore", ((Dictionary<string, object>)Assert.Single(unsent))["action"]);
+	}
+
+	[Fact]
+	public void MetricsArePostedAndThoseThatFailWaitForTheNextStart()
+	{
+		Boot();
+		Assert.True(RunUntilServed(() => Server.MetricPosts.Exists(post => post.Metric == "trackStartGame")));
+		Backend.Server.MetricPost start = Server.MetricPosts.Find(post => post.Metric == "trackStartGame");
+		Assert.Equal(true, start.Params["install"]);
+		Assert.Equal("ANDROID", start.Params["platform"]);
+
+		Server.Stop();
+		PelvivioMetrics.TrackItemUsed("health_small");
+		FrameLoop.RunUntil(() => false, 100); // long enough for the refused post to come back
+		FrameLoop.Quit();
+		Assert.Contains(PelvivioFileHelpers.LoadListFromDisk("metrics.dat", true), post => ((Dictionary<string, object>)post)["metric"].Equals("trackItemUsed"));
+
+		Restart();
+		Assert.True(RunUntilServed(() => Server.MetricPosts.Exists(post => post.Metric == "trackItemUsed")));
+		Assert.False(File.Exists(Path.Combine(DataPath, "metrics.dat")));
+	}
+
+	[Fact]
+	public void NotificationsAreScheduledInTheBackgroundAndCancelledOnResume()
+	{
+		Boot();
+		Player.SetScore(0, 3);
+		Player.ApplyUserUpdateAction(new UserModelActions.TakeDamage("knuckles", 10));
+
+		FrameLoop.Pause(true);
+		// A day, a week, the crew healed (10 health at 1 a minute) and the level 0 cash bank full (200 at 40 an hour).
+		Assert.Equal(4, ELANManager.ScheduledNotifications.Count);
+		Assert.InRange(Delay("OnTeamHealed"), 599, 600);
+		Assert.InRange(Delay("OnCashGenerated"), 17990, 18000);
+		FrameLoop.Pause(false);
+		Assert.Empty(ELANManager.ScheduledNotifications);
+
+		FrameLoop.Quit();
+		Assert.Equal(4, ELANManager.ScheduledNotifications.Count);
+	}
+
+	[Fact]
+	public void TextsAreLocalisedAndFollowTheirBindings()
+	{
+		Boot();
+		PelvivioGUIText title = new GameObject("title").AddComponent<PelvivioGUIText>();
+		PelvivioGUIText grind = new GameObject("grind").AddComponent<PelvivioGUIText>();
+		title.text = "level_0";
+		grind.text = "Grind: $player_grind_currency";
+		Assert.Equal("Level 0", title.text);
+		Assert.Equal("Grind: 100", grind.text);
+
+		Player.SetScore(0, 3);
+		Assert.Equal("Grind: 150", grind.text);
+	}
+
+	static long Delay(string id)
+	{
+		return ELANManager.ScheduledNotifications.Find(notification => notification.ID == id.GetHashCode()).delay;
 	}
 }

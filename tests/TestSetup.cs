@@ -27,6 +27,42 @@ public abstract class GameTest : IDisposable
 		{
 			Environment.SetEnvironmentVariable(setting, null);
 		}
+		Fresh();
+	}
+
+	// The game's statics that a new process starts without.
+	static void Fresh()
+	{
+		Configure.ClearConfig();
+		Unibiller.ResetForTest();
+		FB.ResetForTest();
+		Pelvivio.Advertising.AdManager.instance = new Pelvivio.Advertising.Dummy.AdManager();
+		ClearStatic(typeof(PelvivioGUIText), "ms_Localisation");
+		ClearStatic(typeof(PelvivioMetrics), "m_MetricPostQueue");
+		ClearStatic(typeof(PelvivioBackend), "m_Requests");
+	}
+
+	// Quits, then starts again as a new process would, on the same data folder (and the server's store in it).
+	protected void Restart()
+	{
+		Quit();
+		Environment.SetEnvironmentVariable("UNITY_HOST_MAP", null);
+		Fresh();
+		Boot();
+	}
+
+	// Quitting sends OnApplicationQuit and OnDestroy, so the components deregister what they registered.
+	void Quit()
+	{
+		FrameLoop.Quit();
+		FrameLoop.Reset();
+		if (Server != null)
+		{
+			Server.Stop();
+		}
+		// Static registries that a new process would start without.
+		ClearStatic(typeof(PelvivioGUIText), "ms_KeyToValueBindings");
+		ClearStatic(typeof(Pelvivio.Messaging), "ms_Handlers");
 	}
 
 	/// <summary>
@@ -50,21 +86,20 @@ public abstract class GameTest : IDisposable
 
 	public virtual void Dispose()
 	{
-		// Quitting sends OnApplicationQuit and OnDestroy, so the components deregister what they registered.
-		FrameLoop.Quit();
-		FrameLoop.Reset();
-		if (Server != null)
-		{
-			Server.Stop();
-		}
-		// Static registries that a new process would start without.
-		ClearStatic(typeof(PelvivioGUIText), "ms_KeyToValueBindings");
-		ClearStatic(typeof(Pelvivio.Messaging), "ms_Handlers");
+		Quit();
 		try { Directory.Delete(DataPath, true); } catch (IOException) { }
 	}
 
 	static void ClearStatic(Type type, string field)
 	{
-		((IDictionary)type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		object value = type.GetField(field, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		if (value is IList)
+		{
+			((IList)value).Clear();
+		}
+		else
+		{
+			((IDictionary)value).Clear();
+		}
 	}
 }
