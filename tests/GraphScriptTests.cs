@@ -268,8 +268,8 @@ public class GraphScriptTests : GameTest
 		{
 			Resources.SetPrefab("units/crate", null);
 		}
-		UnityEngine.Object spawned = Array.Find(UnityEngine.Object.FindObjectsOfType(typeof(GameObject)), go => go != crate && go.name == "crate");
-		Assert.Equal(new Vector3(4, 0, 5), ((GameObject)spawned).transform.position);
+		UnityEngine.Object.DestroyImmediate(crate);
+		Assert.Equal(new Vector3(4, 0, 5), GameObject.Find("crate").transform.position);
 	}
 
 	[Fact]
