@@ -97,7 +97,7 @@ public abstract class GameTest : IDisposable
 		{
 			((IList)value).Clear();
 		}
-		else
+		else if (value is IDictionary)
 		{
 			((IDictionary)value).Clear();
 		}
