@@ -565,6 +565,10 @@ public class MapController : MonoBehaviour, ITutorialGameplayObject
 
                     var handler = new FriendClickedHandler(map_data.InfoBubble.PizzaPanel, friend_user_data.Id);
                     m_FriendClickedHandlers.Add(handler);
+                    map_data.InfoBubble.SendPizzaButton.onClick.RemoveAllListeners();
+                    map_data.InfoBubble.SendPizzaButton.onClick.AddListener(handler.OnSendPizzaButtonPressed);
+                    map_data.InfoBubble.RequestPizzaButton.onClick.RemoveAllListeners();
+                    map_data.InfoBubble.RequestPizzaButton.onClick.AddListener(handler.OnRequestPizzaButtonPressed);
                 }
             }
             else

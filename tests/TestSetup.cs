@@ -40,6 +40,11 @@ public abstract class GameTest : IDisposable
 		ClearStatic(typeof(PelvivioGUIText), "ms_Localisation");
 		ClearStatic(typeof(PelvivioMetrics), "m_MetricPostQueue");
 		ClearStatic(typeof(PelvivioBackend), "m_Requests");
+		// No friends and no reachability check under way.
+		foreach (string field in new[] { "m_FriendsData", "m_UserData", "m_TestConnection" })
+		{
+			typeof(PelvivioFacebook).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		}
 	}
 
 	// Quits, then starts again as a new process would, on the same data folder (and the server's store in it).
