@@ -25,6 +25,6 @@ public class CashCollectInfoPanel : MonoBehaviour
     void Update()
     {
         AmountText.text = UserModelActions.CollectGrind.GetMaximumGrind(_levelNumber).ToString();
-        TimerText.text = UserModelActions.CollectGrind.GetTimeTillFullGrind(DateTime.Now, _levelNumber).ToPelvivioString();
+        TimerText.text = UserModelActions.CollectGrind.GetTimeTillFullGrind(PelvivioMetrics.GetUtcTimeTruncated(), _levelNumber).ToPelvivioString();
     }
 }

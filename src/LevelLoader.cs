@@ -2,7 +2,8 @@ using UnityEngine;
 using Pelvivio.Utils;
 
 /// <summary>
-/// Registers this object as a scene with the SceneManager while it is enabled.
+/// Registers this object as a scene with the SceneManager from when it is first enabled until it is
+/// destroyed, so a scene that is hidden stays registered.
 /// </summary>
 public class LevelLoader : MonoBehaviour 
 {
@@ -11,11 +12,10 @@ public class LevelLoader : MonoBehaviour
     void OnEnable()
     {
         Singleton<SceneManager>.Instance.RegisterScene(gameObject);
-        // Deactivating here triggers OnDisable, which deregisters the object again right away.
         if (DeactivateOnRegistration) gameObject.SetActive(false);
     }
 
-    void OnDisable()
+    void OnDestroy()
     {
         Singleton<SceneManager>.Instance.DeRegisterScene(gameObject);
     }

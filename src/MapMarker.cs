@@ -204,7 +204,7 @@ public class MapMarker : MonoBehaviour {
 		if (!GetSelected() &&
 			Configure.CurrencyGeneratorTemplates.TryGetValue(this.id, out currencyGeneratorTemplate)
 			&& UserModelActions.CollectGrind.HasActiveTimer(this.id) && !InfoBubble.PlayingMoneyCollectEffect) {
-			var grind = UserModelActions.CollectGrind.CalculateGrindAvailable(DateTime.Now, this.id);
+			var grind = UserModelActions.CollectGrind.CalculateGrindAvailable(PelvivioMetrics.GetUtcTimeTruncated(), this.id);
 			// Exact equality, so the envelope opens only when the available grind has reached the
 			// maximum.
 			bool grindFull = (grind == currencyGeneratorTemplate.MaximumGrind);
@@ -212,7 +212,7 @@ public class MapMarker : MonoBehaviour {
 				var collectCash = this.InfoBubble.gameObject.GetComponent<CollectCash>();
 				collectCash.SetCurrencyCollectorTemplate(currencyGeneratorTemplate);
 			} else {
-				var timeToGrindComplete = UserModelActions.CollectGrind.GetTimeTillFullGrind(DateTime.Now, this.id);
+				var timeToGrindComplete = UserModelActions.CollectGrind.GetTimeTillFullGrind(PelvivioMetrics.GetUtcTimeTruncated(), this.id);
 				InfoBubble.SetEnvelopeTimerText(timeToGrindComplete.ToPelvivioString());
 			}
 			InfoBubble.ShowEnvelopePanel(grindFull);

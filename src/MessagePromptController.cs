@@ -288,7 +288,7 @@ public class MessagePromptController : MonoBehaviour {
 		{
 			CurrencyGeneratorTemplate generator = pair.Value;
 
-			int currentGrind = UserModelActions.CollectGrind.CalculateGrindAvailable(System.DateTime.Now, generator.LevelNumber);
+			int currentGrind = UserModelActions.CollectGrind.CalculateGrindAvailable(PelvivioMetrics.GetUtcTimeTruncated(), generator.LevelNumber);
 
 			// True when any currency generator is completely full.
 			if (currentGrind == generator.MaximumGrind)

@@ -24,6 +24,8 @@ public class OverlayLockToTarget : MonoBehaviour
         Pelvivio.Messaging.RegisterMessage("ModalActiveUpdated", _OnModalActiveUpdated);
         Pelvivio.Messaging.RegisterMessage("HealthBarModalOverrideEnabled", _SetModalOverrideEnabled);
         Pelvivio.Messaging.RegisterMessage("HealthBarModalOverrideDisabled", _SetModalOverrideDisabled);
+        Pelvivio.Messaging.RegisterMessage("BrawlHideUI", _OnHideUI);
+        Pelvivio.Messaging.RegisterMessage("BrawlShowUI", _OnShowUI);
     }
 
     public void SetTarget(Transform t)
@@ -74,6 +76,8 @@ public class OverlayLockToTarget : MonoBehaviour
         Pelvivio.Messaging.DeRegisterMessage("ModalActiveUpdated", _OnModalActiveUpdated);
         Pelvivio.Messaging.DeRegisterMessage("HealthBarModalOverrideEnabled", _SetModalOverrideEnabled);
         Pelvivio.Messaging.DeRegisterMessage("HealthBarModalOverrideDisabled", _SetModalOverrideDisabled);
+        Pelvivio.Messaging.DeRegisterMessage("BrawlHideUI", _OnHideUI);
+        Pelvivio.Messaging.DeRegisterMessage("BrawlShowUI", _OnShowUI);
     }
 
     private void _OnHideUI(Dictionary<string, Pelvivio.Messaging.MessageData> args)

@@ -51,7 +51,7 @@ public class PoochTutorials : MonoBehaviour
 		GameObject brawl_gui = GameObject.Find("brawl_ui");
 		if (brawl_gui != null)
 		{
-			UIHideable[] widgets = brawl_gui.transform.GetComponentsInChildren<UIHideable>();
+			UIHideable[] widgets = brawl_gui.transform.GetComponentsInChildren<UIHideable>(true);
 			foreach (UIHideable widget in widgets)
 			{
 				widget.gameObject.SetActive(active);

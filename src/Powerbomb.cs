@@ -24,7 +24,6 @@ public class Powerbomb : MonoBehaviour {
 		Brawl.PowerBombActive = true;
 		List<Unit> apply_to_units = new List<Unit>();
 		apply_to_units.AddRange(Brawl.GetUnits((int)Brawl.PlayerId.PLAYER1));
-		apply_to_units.AddRange(Brawl.GetUnits((int)Brawl.PlayerId.PLAYER1));
 		apply_to_units.AddRange(Brawl.GetUnits((int)Brawl.PlayerId.ENEMY));
 		foreach(Unit u in apply_to_units){
 			// Units can be destroyed during the waits between hits, so each one is checked again

@@ -145,6 +145,7 @@ public class SoundPlayer
 	public static AudioClip Play(string name, SoundLoopType type = SoundLoopType.Once, float volume = 1f, float pan = 0f, float pitch = 1f, float seekTime = 0f)
 	{
 		CheckInitialized();
+		name = name.ToLower();
         if (type == SoundLoopType.LoopedUnique || type == SoundLoopType.OnceUnique)
             StopAllByName(name);
 		

@@ -5,9 +5,9 @@ using UnityEngine;
 /// Runs a tutorial: the TutorialState components on this object and its children, one after the
 /// other in hierarchy order. A state is left once its condition has been met (OnStateConditionMet),
 /// it has lasted MinTimeInState and DelayAfterConditionMet has passed since the condition was met.
-/// The gameplay objects that take part register with RegisterGameplayObject and are told when the
-/// tutorial starts, at every state change and when it ends. After the last state the tutorial ends
-/// and this object is destroyed.
+/// The gameplay objects that take part (those in the scene when it starts, and any that register
+/// with RegisterGameplayObject later) are told when the tutorial starts, at every state change and
+/// when it ends. After the last state the tutorial ends and this object is destroyed.
 /// </summary>
 public class TutorialStateMachine : MonoBehaviour
 {
@@ -59,6 +59,11 @@ public class TutorialStateMachine : MonoBehaviour
 	void Start()
 	{
 		m_States = GetComponentsInChildren<TutorialState>(true);
+		// The gameplay objects of the loaded scenes take part without being named to the tutorial.
+		foreach (Object found in FindObjectsOfType(typeof(MonoBehaviour)))
+		{
+			RegisterGameplayObject(found as ITutorialGameplayObject);
+		}
 		m_Running = true;
 
 		foreach (ITutorialGameplayObject gameplay_object in m_GameplayObjects.ToArray())

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -40,6 +41,17 @@ public abstract class GameTest : IDisposable
 		ClearStatic(typeof(PelvivioGUIText), "ms_Localisation");
 		ClearStatic(typeof(PelvivioMetrics), "m_MetricPostQueue");
 		ClearStatic(typeof(PelvivioBackend), "m_Requests");
+		ClearStatic(typeof(Player), "m_Crew");
+		typeof(Player).GetField("m_CurrentLevel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		foreach (System.Collections.Generic.List<Unit> list in BrawlScene.units.Concat(BrawlScene.knocked_out_units))
+		{
+			list.Clear();
+		}
+		BrawlScene.units_to_revive.Clear();
+		Brawl.UnitIsAttacking = false;
+		PelvivioCamera.CameraStack.Clear();
+		SoundPlayer.initialized = false;
+		Input.ResetState();
 		// No friends and no reachability check under way.
 		foreach (string field in new[] { "m_FriendsData", "m_UserData", "m_TestConnection" })
 		{

@@ -109,6 +109,25 @@ namespace UnityEngine
 				c.gameObject.m_DontDestroyOnLoad = true;
 		}
 
+		// The components (or GameObjects) of the type on the GameObjects that are active in the scene.
+		public static Object[] FindObjectsOfType(Type type)
+		{
+			List<Object> found = new List<Object>();
+			foreach (GameObject go in FrameLoop.SceneObjects())
+			{
+				if (go.m_Destroyed || !go.activeInHierarchy)
+					continue;
+				if (type.IsInstanceOfType(go))
+					found.Add(go);
+				foreach (Component c in go.m_Components)
+				{
+					if (!c.m_Destroyed && type.IsInstanceOfType(c))
+						found.Add(c);
+				}
+			}
+			return found.ToArray();
+		}
+
 		public static Object Instantiate(Object original)
 		{
 			return Cloner.Clone(original, false, default(Vector3), default(Quaternion));

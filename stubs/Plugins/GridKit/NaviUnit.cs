@@ -35,13 +35,18 @@ public class NaviUnit : MonoBehaviour
 
 	// Places an already instantiated unit object on node: takes its NaviUnit component (a Unit in the game; a plain
 	// NaviUnit is added when there is none), sets its MapNav, moves it to the tile and links it with the tile.
-	// Also used to re-place a unit (Unit.TeleportTo): a walk in progress ends there.
+	// Also used to re-place a unit (Unit.TeleportTo): a walk in progress ends there. A unit placed for the first time
+	// has that tile as its _previousNode until it moves (Brawl revives knocked-out units there).
 	public static NaviUnit InitResourceUnit(GameObject unitFab, MapNav mapnav, TileNode node)
 	{
 		NaviUnit unit = unitFab.GetComponent<NaviUnit>();
 		if (unit == null)
 		{
 			unit = unitFab.AddComponent<NaviUnit>();
+		}
+		if (unit._previousNode == null)
+		{
+			unit._previousNode = node;
 		}
 		unit.StopWalk();
 		unit.mapnav = mapnav;
@@ -79,7 +84,8 @@ public class NaviUnit : MonoBehaviour
 		}
 	}
 
-	// Free of other units, of one of this unit's tile types, and neither a hole nor a static obstacle.
+	// Free of units (its own tile is not somewhere to move to: a knockback of 0 tiles lands nowhere), of one of this
+	// unit's tile types, and neither a hole nor a static obstacle.
 	public bool CanStandOn(TileNode target)
 	{
 		if (target == null)
@@ -96,7 +102,7 @@ public class NaviUnit : MonoBehaviour
 		}
 		foreach (NaviUnit u in target.units)
 		{
-			if (u != null && u != this)
+			if (u != null)
 			{
 				return false;
 			}
