@@ -10,6 +10,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Pelvivio.JSON;
 
 namespace Backend
 {
@@ -66,6 +67,12 @@ namespace Backend
 		string m_DataFolder;
 		int m_Port;
 
+		// A deep copy in the data's plain shapes (objects, lists, long, double, string, bool).
+		static object Copy(object value)
+		{
+			return Json.Deserialize(Json.Serialize(value));
+		}
+
 		/// <summary>
 		/// config: the object getConfigData serves (the same object as the game's config.dat); default_user: the user
 		/// a new account starts with (the same object as the game's user.dat). Both are copied.
@@ -76,8 +83,8 @@ namespace Backend
 			{
 				throw new ArgumentNullException(config == null ? "config" : "default_user");
 			}
-			m_Config = (Dictionary<string, object>)JsonData.Copy(config);
-			m_DefaultUser = (Dictionary<string, object>)JsonData.Copy(default_user);
+			m_Config = (Dictionary<string, object>)Copy(config);
+			m_DefaultUser = (Dictionary<string, object>)Copy(default_user);
 		}
 
 		/// <summary>The social graph file of the Facebook stand-in, where a Facebook token is looked up (default: the
@@ -161,7 +168,7 @@ namespace Backend
 					Dictionary<string, Dictionary<string, object>> copy = new Dictionary<string, Dictionary<string, object>>();
 					foreach (KeyValuePair<string, Dictionary<string, object>> pair in m_Users)
 					{
-						copy[pair.Key] = (Dictionary<string, object>)JsonData.Copy(pair.Value);
+						copy[pair.Key] = (Dictionary<string, object>)Copy(pair.Value);
 					}
 					return copy;
 				}
@@ -184,7 +191,7 @@ namespace Backend
 			lock (m_Lock)
 			{
 				Dictionary<string, object> user;
-				return m_Users.TryGetValue(account_id ?? string.Empty, out user) ? (Dictionary<string, object>)JsonData.Copy(user) : null;
+				return m_Users.TryGetValue(account_id ?? string.Empty, out user) ? (Dictionary<string, object>)Copy(user) : null;
 			}
 		}
 
@@ -258,7 +265,7 @@ namespace Backend
 				return Error(404, method + " " + path + ": not found");
 			}
 
-			Dictionary<string, object> request = JsonData.ParseObject(body);
+			Dictionary<string, object> request = Json.Deserialize(body) as Dictionary<string, object>;
 			if (request == null)
 			{
 				return Error(400, path + ": the body is not a JSON object");
@@ -304,7 +311,7 @@ namespace Backend
 				{
 					account = (int.Parse(account) + 1).ToString();
 				}
-				Dictionary<string, object> user = (Dictionary<string, object>)JsonData.Copy(m_DefaultUser);
+				Dictionary<string, object> user = (Dictionary<string, object>)Copy(m_DefaultUser);
 				if (!user.ContainsKey("last_action_time"))
 				{
 					user["last_action_time"] = NoActionTime;
@@ -336,14 +343,7 @@ namespace Backend
 			object actions = request.ContainsKey("actions") ? request["actions"] : null;
 			if (actions is string)
 			{
-				try
-				{
-					actions = JsonData.Parse((string)actions);
-				}
-				catch (Exception)
-				{
-					actions = null;
-				}
+				actions = Json.Deserialize((string)actions);
 			}
 			if (!(actions is List<object>))
 			{
@@ -361,7 +361,7 @@ namespace Backend
 				try
 				{
 					// Applied to a copy, so that an action that fails half-way leaves the user as it was.
-					Dictionary<string, object> changed = (Dictionary<string, object>)JsonData.Copy(user);
+					Dictionary<string, object> changed = (Dictionary<string, object>)Copy(user);
 					UserRules.Apply(changed, name, args ?? new Dictionary<string, object>(), m_Config);
 					DateTime time = args != null && args.ContainsKey("last_action_time")
 						? UserRules.ParseTime((string)args["last_action_time"])
@@ -376,7 +376,7 @@ namespace Backend
 				}
 				catch (Exception e)
 				{
-					Log("updateUser: account " + account + ": action " + JsonData.ToText(entry) + " not applied: " + e.Message);
+					Log("updateUser: account " + account + ": action " + Json.Serialize(entry) + " not applied: " + e.Message);
 				}
 			}
 			m_Users[account] = user;
@@ -514,7 +514,7 @@ namespace Backend
 			{
 				text = reader.ReadToEnd();
 			}
-			Dictionary<string, object> graph = JsonData.ParseObject(text);
+			Dictionary<string, object> graph = Json.Deserialize(text) as Dictionary<string, object>;
 			List<object> users = graph != null && graph.ContainsKey("users") ? graph["users"] as List<object> : null;
 			foreach (object entry in users ?? new List<object>())
 			{
@@ -547,14 +547,14 @@ namespace Backend
 
 		static Reply Ok(Dictionary<string, object> reply)
 		{
-			return new Reply { Status = 200, Text = JsonData.ToText(reply) };
+			return new Reply { Status = 200, Text = Json.Serialize(reply) };
 		}
 
 		Reply Error(int status, string message)
 		{
 			Log(status + " " + message);
 			Dictionary<string, object> error = new Dictionary<string, object> { { "code", status }, { "message", message } };
-			return new Reply { Status = status, Text = JsonData.ToText(new Dictionary<string, object> { { "error", error } }) };
+			return new Reply { Status = status, Text = Json.Serialize(new Dictionary<string, object> { { "error", error } }) };
 		}
 
 		void Log(string message)
@@ -571,7 +571,7 @@ namespace Backend
 			{
 				return;
 			}
-			Dictionary<string, object> saved = JsonData.ParseObject(File.ReadAllText(path));
+			Dictionary<string, object> saved = Json.Deserialize(File.ReadAllText(path)) as Dictionary<string, object>;
 			if (saved == null)
 			{
 				Log(path + ": not a JSON object; starting without users");
@@ -595,7 +595,7 @@ namespace Backend
 			}
 			Dictionary<string, object> saved = new Dictionary<string, object> { { "users", m_Users }, { "identities", m_Identities } };
 			string path = Path.Combine(m_DataFolder, UsersFileName);
-			File.WriteAllText(path + ".tmp", JsonData.ToText(saved, true));
+			File.WriteAllText(path + ".tmp", Json.Serialize(saved));
 			File.Move(path + ".tmp", path, true);
 		}
 	}
