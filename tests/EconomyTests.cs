@@ -23,23 +23,6 @@ public class EconomyTests : GameTest
 		return root;
 	}
 
-	static GameObject Go(string path, GameObject parent, params Type[] components)
-	{
-		GameObject go = null;
-		foreach (string name in path.Split('/'))
-		{
-			Transform found = parent == null ? null : parent.transform.Find(name);
-			go = found != null ? found.gameObject : new GameObject(name);
-			go.transform.SetParent(parent == null ? null : parent.transform, false);
-			parent = go;
-		}
-		foreach (Type type in components)
-		{
-			go.AddComponent(type);
-		}
-		return go;
-	}
-
 	static T Get<T>(GameObject root, string path) where T : Component
 	{
 		return root.transform.Find(path).GetComponent<T>();

@@ -26,23 +26,6 @@ public class MapUiTests : GameTest
 		base.Dispose();
 	}
 
-	static GameObject Go(string path, GameObject parent, params Type[] components)
-	{
-		GameObject go = null;
-		foreach (string name in path.Split('/'))
-		{
-			Transform found = parent == null ? null : parent.transform.Find(name);
-			go = found != null ? found.gameObject : new GameObject(name);
-			go.transform.SetParent(parent == null ? null : parent.transform, false);
-			parent = go;
-		}
-		foreach (Type type in components)
-		{
-			go.AddComponent(type);
-		}
-		return go;
-	}
-
 	void Listen(params string[] messages)
 	{
 		foreach (string message in messages)

@@ -82,6 +82,25 @@ public abstract class GameTest : IDisposable
 		ClearStatic(typeof(Pelvivio.Messaging), "ms_Handlers");
 	}
 
+	/// <summary>The object at the path under the parent (made where missing), with the components added, as a
+	/// scene or prefab would hold it.</summary>
+	protected static GameObject Go(string path, GameObject parent, params Type[] components)
+	{
+		GameObject go = null;
+		foreach (string name in path.Split('/'))
+		{
+			Transform found = parent == null ? null : parent.transform.Find(name);
+			go = found != null ? found.gameObject : new GameObject(name);
+			go.transform.SetParent(parent == null ? null : parent.transform, false);
+			parent = go;
+		}
+		foreach (Type type in components)
+		{
+			go.AddComponent(type);
+		}
+		return go;
+	}
+
 	/// <summary>
 	/// The start as the host program does it: the server stand-in, the root object with the game's services, and
 	/// frames until the session and the first replies are in.
