@@ -1,7 +1,7 @@
 // The start: does what Unity does for the first scene and no more. It points the settings at this machine, starts
 // the game server stand-in, creates the root GameObject with the service components that the game's code expects,
-// runs the frame loop for the number of frames given on the command line (default 300, at 30 frames a second) or
-// until the game quits, then quits so that OnApplicationQuit and OnDestroy run.
+// runs the frame loop for the number of frames given on the command line (default 300, at 30 frames a second), then
+// quits so that OnApplicationQuit and OnDestroy run.
 using System;
 using System.IO;
 using UnityEngine;
@@ -68,7 +68,7 @@ public static class Program
 		CreateRoot();
 
 		FrameLoop.RealTime = true;
-		for (int frame = 0; frame < frames && !FrameLoop.QuitRequested; ++frame)
+		for (int frame = 0; frame < frames; ++frame)
 		{
 			FrameLoop.Step();
 		}

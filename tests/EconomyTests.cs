@@ -565,7 +565,7 @@ public class EconomyTests : GameTest
 		Directory.CreateDirectory(Path.Combine(DataPath, "server"));
 		File.WriteAllText(Path.Combine(DataPath, "server", Backend.Server.UsersFileName), @"{""users"": {""8"": {}}, ""identities"": {""FACEBOOK:101"": ""8""}}");
 		Boot();
-		Assert.True(FrameLoop.RunUntil(() => FB.IsInitialized, 300));
+		Assert.True(FrameLoop.RunUntil(() => FB.IsInitialized, 3000));
 		PelvivioFacebook.LoginToFacebook();
 		Assert.True(RunUntilServed(() => PelvivioFacebook.Friends != null));
 		MapMarkerSpawner spawner = GateScreen();

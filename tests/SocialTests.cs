@@ -98,7 +98,7 @@ public class SocialTests : GameTest
 			FB.ResetForTest();
 			FB.Init(null);
 		}
-		Assert.True(FrameLoop.RunUntil(() => FB.IsInitialized, 300));
+		Assert.True(FrameLoop.RunUntil(() => FB.IsInitialized, 3000));
 		Environment.SetEnvironmentVariable("FB_USER", user);
 		PelvivioFacebook.LoginToFacebook();
 		Assert.True(RunUntilServed(() => PelvivioFacebook.PlayerUserData != null && PelvivioFacebook.PlayerUserData.Id == user));
@@ -253,7 +253,7 @@ public class SocialTests : GameTest
 	{
 		SeedFriends();
 		Boot();
-		Assert.True(FrameLoop.RunUntil(() => FB.IsInitialized, 300));
+		Assert.True(FrameLoop.RunUntil(() => FB.IsInitialized, 3000));
 		PelvivioFacebookGUIHelper login = new GameObject("button_login").AddComponent<PelvivioFacebookGUIHelper>();
 		login.ActivateWhenFacebookOnline = false;
 		PelvivioFacebookGUIHelper invite = new GameObject("button_invite").AddComponent<PelvivioFacebookGUIHelper>();

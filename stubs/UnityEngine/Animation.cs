@@ -21,8 +21,6 @@ namespace UnityEngine
         public string name { get; set; }
 
         public AnimatorControllerParameterType type { get; set; }
-
-        public int nameHash { get { return Animator.StringToHash(name); } }
     }
 
     public struct AnimatorStateInfo
@@ -42,9 +40,6 @@ namespace UnityEngine
 
         // StringToHash("Base Layer.<state>").
         public int fullPathHash { get { return m_FullPath; } }
-
-        // StringToHash("<state>").
-        public int shortNameHash { get { return m_Name; } }
 
         // Whole part: loops done; fraction: progress in the current loop.
         public float normalizedTime { get { return m_NormalizedTime; } }
@@ -128,8 +123,6 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { Declare(name, AnimatorControllerParameterType.Float); m_Floats[name] = value; }
 
-        public float GetFloat(string name) { float value; m_Floats.TryGetValue(name, out value); return value; }
-
         public void SetInteger(string name, int value) { Declare(name, AnimatorControllerParameterType.Int); m_Ints[name] = value; }
 
         public int GetInteger(string name) { int value; m_Ints.TryGetValue(name, out value); return value; }
@@ -158,13 +151,9 @@ namespace UnityEngine
     // The argument of an animation event (a clip calls a method of the animated object's scripts with it).
     public class AnimationEvent
     {
-        public string functionName { get; set; }
-
         public string stringParameter { get; set; }
 
         public int intParameter { get; set; }
-
-        public float floatParameter { get; set; }
     }
 
     // A curve set in the inspector; the scripts only declare it.

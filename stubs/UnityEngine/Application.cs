@@ -26,7 +26,6 @@ namespace UnityEngine
 
         static bool s_IsPlaying = true;
         static int s_TargetFrameRate = -1;
-        static SystemLanguage s_SystemLanguage = SystemLanguage.English;
 
         // Settable so that code with an editor (not playing) branch can be tried.
         public static bool isPlaying
@@ -51,11 +50,9 @@ namespace UnityEngine
             }
         }
 
-        // English unless a test sets another language.
         public static SystemLanguage systemLanguage
         {
-            get { return s_SystemLanguage; }
-            set { s_SystemLanguage = value; }
+            get { return SystemLanguage.English; }
         }
 
         public static int targetFrameRate
@@ -68,11 +65,6 @@ namespace UnityEngine
         {
             Debug.Log("Application.LoadLevelAdditiveAsync: " + levelName + " (scenes are not part of this build; nothing loaded)");
             return new AsyncOperation(true);
-        }
-
-        public static void Quit()
-        {
-            FrameLoop.QuitRequested = true;
         }
 
         internal static void RaiseLogMessage(string condition, LogType type)

@@ -9,18 +9,12 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
-        // A placeholder clip has no samples, so its length is 0 unless whoever made it says otherwise.
+        // A placeholder clip has no samples, so its length is 0.
         public AudioClip()
         {
         }
 
-        internal AudioClip(string name, float length)
-        {
-            this.name = name;
-            this.length = length;
-        }
-
-        public float length { get; internal set; }
+        public float length { get; }
     }
 
     public class AudioSource : Behaviour
@@ -41,9 +35,6 @@ namespace UnityEngine
         private float m_PanStereo;
 
         [SerializeField]
-        private bool m_Mute;
-
-        [SerializeField]
         private AudioMixerGroup m_OutputAudioMixerGroup;
 
         private float m_Time;
@@ -59,8 +50,6 @@ namespace UnityEngine
         public float pitch { get { return m_Pitch; } set { m_Pitch = value; } }
 
         public float panStereo { get { return m_PanStereo; } set { m_PanStereo = Mathf.Clamp(value, -1f, 1f); } }
-
-        public bool mute { get { return m_Mute; } set { m_Mute = value; } }
 
         // The playback position in seconds, as set (it does not advance: nothing plays).
         public float time { get { return m_Time; } set { m_Time = value; } }

@@ -16,8 +16,6 @@ namespace UnityEngine
         }
 
         public Vector3 center { get { return m_Center; } }
-        public Vector3 size { get { return m_Extents * 2f; } }
-        public Vector3 extents { get { return m_Extents; } }
         public Vector3 min { get { return m_Center - m_Extents; } }
         public Vector3 max { get { return m_Center + m_Extents; } }
 
@@ -36,12 +34,6 @@ namespace UnityEngine
         {
             amount *= 0.5f;
             m_Extents += new Vector3(amount, amount, amount);
-        }
-
-        public bool Contains(Vector3 point)
-        {
-            Vector3 lo = min, hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
         }
 
         public override string ToString()

@@ -51,25 +51,14 @@ namespace UnityEngine
 	{
 		bool m_IsDone;
 
-		public AsyncOperation()
-		{
-		}
-
 		internal AsyncOperation(bool isDone)
 		{
 			m_IsDone = isDone;
 		}
 
-		// An operation that is already over (scene loads and unloads here have nothing to wait for).
-		internal static AsyncOperation Finished()
-		{
-			return new AsyncOperation(true);
-		}
-
 		public bool isDone
 		{
 			get { return m_IsDone; }
-			internal set { m_IsDone = value; }
 		}
 	}
 
@@ -104,11 +93,6 @@ namespace UnityEngine
 		{
 			m_Done = true;
 			m_Stack.Clear();
-		}
-
-		internal bool WaitsForEndOfFrame
-		{
-			get { return m_Wait == Wait.EndOfFrame; }
 		}
 
 		// Whether what the coroutine yielded is over (checked in the coroutine phase of a frame, or at its end).

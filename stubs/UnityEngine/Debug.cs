@@ -16,42 +16,21 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Write(LogType.Log, message); }
-        public static void Log(object message, Object context) { Write(LogType.Log, message); }
 
         public static void LogWarning(object message) { Write(LogType.Warning, message); }
-        public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
 
         public static void LogError(object message) { Write(LogType.Error, message); }
-        public static void LogError(object message, Object context) { Write(LogType.Error, message); }
 
         public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
-        public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception); }
-
-        public static void Assert(bool condition)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, null);
-            }
-        }
-
-        public static void Assert(bool condition, object message)
-        {
-            if (!condition)
-            {
-                Write(LogType.Assert, message);
-            }
-        }
 
         static void Write(LogType type, object message)
         {
-            string text = message == null ? (type == LogType.Assert ? "Assertion failed" : "Null") : message.ToString();
+            string text = message == null ? "Null" : message.ToString();
             string prefix;
             switch (type)
             {
                 case LogType.Warning: prefix = "Warning: "; break;
                 case LogType.Error: prefix = "Error: "; break;
-                case LogType.Assert: prefix = message == null ? "" : "Assertion failed: "; break;
                 case LogType.Exception: prefix = "Exception: "; break;
                 default: prefix = ""; break;
             }

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine (UnityEngine.Events: UnityAction, UnityEvent, UnityEvent<T0>): events that hold
+// Stand-in for the Unity engine (UnityEngine.Events: UnityAction, UnityEvent): events that hold
 // runtime listeners and really call them, in the order they were added, on Invoke.
 using System;
 using System.Collections.Generic;
@@ -7,8 +7,6 @@ using System.Runtime.CompilerServices;
 namespace UnityEngine.Events
 {
     public delegate void UnityAction();
-
-    public delegate void UnityAction<T0>(T0 arg0);
 
     [Serializable]
     public abstract class UnityEventBase
@@ -22,12 +20,6 @@ namespace UnityEngine.Events
         {
             if (call != null)
                 Calls.Add(call);
-        }
-
-        protected void RemoveCall(Delegate call)
-        {
-            // As in Unity, removes every registration of that target and method.
-            Calls.RemoveAll(c => c.Equals(call));
         }
 
         // Runtime listeners only; the stand-in has no persistent (inspector) listeners.
@@ -53,26 +45,10 @@ namespace UnityEngine.Events
     {
         public void AddListener(UnityAction call) { AddCall(call); }
 
-        public void RemoveListener(UnityAction call) { RemoveCall(call); }
-
         public void Invoke()
         {
             foreach (Delegate call in GetCalls())
                 ((UnityAction)call)();
-        }
-    }
-
-    [Serializable]
-    public abstract class UnityEvent<T0> : UnityEventBase
-    {
-        public void AddListener(UnityAction<T0> call) { AddCall(call); }
-
-        public void RemoveListener(UnityAction<T0> call) { RemoveCall(call); }
-
-        public void Invoke(T0 arg0)
-        {
-            foreach (Delegate call in GetCalls())
-                ((UnityAction<T0>)call)(arg0);
         }
     }
 }

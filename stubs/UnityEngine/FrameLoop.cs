@@ -20,13 +20,10 @@ namespace UnityEngine
 		static readonly Stopwatch s_Pace = new Stopwatch();
 
 		// Length of a frame in (unscaled) game seconds.
-		public static float FrameTime { get; set; } = 1f / 30f;
+		public static float FrameTime { get; } = 1f / 30f;
 
 		// When true, Step sleeps so that frames pace at FrameTime in wall-clock time.
 		public static bool RealTime { get; set; }
-
-		// Set by Application.Quit; the start program stops its loop on it.
-		public static bool QuitRequested { get; set; }
 
 		internal static bool InEndOfFrame { get; private set; }
 
@@ -144,7 +141,6 @@ namespace UnityEngine
 			s_Behaviours.Clear();
 			s_Coroutines.Clear();
 			s_PendingDestroy.Clear();
-			QuitRequested = false;
 			InEndOfFrame = false;
 			Time.Reset();
 		}

@@ -14,10 +14,6 @@ namespace UnityEngine
 		internal bool m_ActiveSelf = true;
 		int m_Layer;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name) : this(name, typeof(Transform), true)
 		{
 		}

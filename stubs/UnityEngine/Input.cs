@@ -95,8 +95,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) { return Mouse(button).Down; }
         public static bool GetMouseButtonUp(int button) { return Mouse(button).Up; }
 
-        public static bool GetKey(KeyCode key) { return Key(key).Pressed; }
-        public static bool GetKeyDown(KeyCode key) { return Key(key).Down; }
         public static bool GetKeyUp(KeyCode key) { return Key(key).Up; }
 
         // Axes are 0 unless set (e.g. "Mouse ScrollWheel").

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.Random): one shared generator; Range(int, int) excludes max,
-// Range(float, float) includes both ends, as in Unity. InitState(seed) makes runs repeatable.
+// Range(float, float) includes both ends, as in Unity.
 using System;
 
 namespace UnityEngine
@@ -7,8 +7,6 @@ namespace UnityEngine
     public static class Random
     {
         private static System.Random s_Generator = new System.Random();
-
-        public static void InitState(int seed) { s_Generator = new System.Random(seed); }
 
         // A float in [0, 1], both ends included.
         public static float value { get { return (float)((double)NextUInt() / uint.MaxValue); } }

@@ -36,7 +36,6 @@ namespace UnityEngine
         private readonly Dictionary<string, float> m_Floats = new Dictionary<string, float>();
         private readonly Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
         private readonly Dictionary<string, Vector2> m_TextureScales = new Dictionary<string, Vector2>();
-        private readonly Dictionary<string, Vector2> m_TextureOffsets = new Dictionary<string, Vector2>();
 
         // The renderer whose material read made this copy (Renderer.material).
         internal Renderer m_InstanceOwner;
@@ -63,7 +62,6 @@ namespace UnityEngine
             m_Floats = new Dictionary<string, float>(source.m_Floats);
             m_Textures = new Dictionary<string, Texture>(source.m_Textures);
             m_TextureScales = new Dictionary<string, Vector2>(source.m_TextureScales);
-            m_TextureOffsets = new Dictionary<string, Vector2>(source.m_TextureOffsets);
         }
 
         public Shader shader { get; set; }
@@ -73,13 +71,6 @@ namespace UnityEngine
         {
             get { return GetColor("_Color"); }
             set { SetColor("_Color", value); }
-        }
-
-        // The "_MainTex" property.
-        public Texture mainTexture
-        {
-            get { return GetTexture("_MainTex"); }
-            set { SetTexture("_MainTex", value); }
         }
 
         public void SetColor(string name, Color value) { m_Colors[name] = value; }
@@ -93,21 +84,7 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) { m_Floats[name] = value; }
 
-        public float GetFloat(string name)
-        {
-            float value;
-            m_Floats.TryGetValue(name, out value);
-            return value;
-        }
-
         public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
-
-        public Texture GetTexture(string name)
-        {
-            Texture value;
-            m_Textures.TryGetValue(name, out value);
-            return value;
-        }
 
         public void SetTextureScale(string name, Vector2 value) { m_TextureScales[name] = value; }
 
@@ -116,15 +93,6 @@ namespace UnityEngine
         {
             Vector2 value;
             return m_TextureScales.TryGetValue(name, out value) ? value : new Vector2(1f, 1f);
-        }
-
-        public void SetTextureOffset(string name, Vector2 value) { m_TextureOffsets[name] = value; }
-
-        public Vector2 GetTextureOffset(string name)
-        {
-            Vector2 value;
-            m_TextureOffsets.TryGetValue(name, out value);
-            return value;
         }
     }
 
@@ -169,11 +137,6 @@ namespace UnityEngine
         {
         }
 
-        public Font(string name)
-        {
-            this.name = name;
-        }
-
         // The font's own material (made on first read).
         public Material material
         {
@@ -186,7 +149,6 @@ namespace UnityEngine
                 }
                 return m_Material;
             }
-            set { m_Material = value; }
         }
     }
 
@@ -210,12 +172,6 @@ namespace UnityEngine
         {
             get { return (int[])m_Triangles.Clone(); }
             set { m_Triangles = value == null ? new int[0] : (int[])value.Clone(); }
-        }
-
-        public Vector3[] normals
-        {
-            get { return (Vector3[])m_Normals.Clone(); }
-            set { m_Normals = value == null ? new Vector3[0] : (Vector3[])value.Clone(); }
         }
 
         public Bounds bounds { get; set; }
@@ -258,12 +214,6 @@ namespace UnityEngine
         private Mesh m_Mesh;
 
         public Mesh mesh
-        {
-            get { return m_Mesh; }
-            set { m_Mesh = value; }
-        }
-
-        public Mesh sharedMesh
         {
             get { return m_Mesh; }
             set { m_Mesh = value; }
@@ -354,16 +304,6 @@ namespace UnityEngine
         [SerializeField]
         private float m_EndWidth = 1f;
 
-        public int positionCount { get { return m_Positions.Length; } }
-
-        public Color startColor { get { return m_StartColor; } }
-
-        public Color endColor { get { return m_EndColor; } }
-
-        public float startWidth { get { return m_StartWidth; } }
-
-        public float endWidth { get { return m_EndWidth; } }
-
         // Keeps the existing points; new ones start at the origin.
         public void SetVertexCount(int count)
         {
@@ -412,7 +352,7 @@ namespace UnityEngine
             set { m_Text = value; }
         }
 
-        // The material the text draws with (a blank one, made on first read, until one is set).
+        // The material the text draws with (a blank one, made on first read).
         public Material material
         {
             get
@@ -421,7 +361,6 @@ namespace UnityEngine
                     m_Material = new Material();
                 return m_Material;
             }
-            set { m_Material = value; }
         }
     }
 

@@ -8,14 +8,12 @@ namespace UnityEngine.SocialPlatforms
     public interface ILocalUser
     {
         string id { get; }
-        bool authenticated { get; }
         void Authenticate(Action<bool> callback);
     }
 
     class LocalUser : ILocalUser
     {
         public string id { get { return "0"; } }
-        public bool authenticated { get { return false; } }
 
         public void Authenticate(Action<bool> callback)
         {

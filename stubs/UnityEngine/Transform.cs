@@ -71,16 +71,6 @@ namespace UnityEngine
 			get { return RotateVector(rotation, new Vector3(0f, 0f, 1f)); }
 		}
 
-		public Vector3 right
-		{
-			get { return RotateVector(rotation, new Vector3(1f, 0f, 0f)); }
-		}
-
-		public Vector3 up
-		{
-			get { return RotateVector(rotation, new Vector3(0f, 1f, 0f)); }
-		}
-
 		// Moving keeps the world position, rotation and scale (Unity's parent setter).
 		public Transform parent
 		{

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine.UI: Graphic, Image, RawImage, Text, Selectable, Button, Slider,
-// Toggle, ScrollRect, layout groups): state only, nothing is drawn or laid out; Button.onClick, Slider and
-// Toggle events really call their listeners; Selectable keeps the list of enabled selectables.
+// Toggle, ScrollRect, layout groups): state only, nothing is drawn or laid out; Button.onClick really calls its
+// listeners; Selectable keeps the list of enabled selectables.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -126,17 +126,11 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick
         {
             get { return m_OnClick; }
-            set { m_OnClick = value; }
         }
     }
 
     public class Slider : Selectable
     {
-        [Serializable]
-        public class SliderEvent : UnityEvent<float>
-        {
-        }
-
         [SerializeField]
         private float m_MinValue = 0f;
 
@@ -146,27 +140,7 @@ namespace UnityEngine.UI
         [SerializeField]
         private float m_Value;
 
-        private SliderEvent m_OnValueChanged = new SliderEvent();
-
-        public SliderEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        public float minValue
-        {
-            get { return m_MinValue; }
-            set { m_MinValue = value; Set(m_Value); }
-        }
-
-        public float maxValue
-        {
-            get { return m_MaxValue; }
-            set { m_MaxValue = value; Set(m_Value); }
-        }
-
-        // Setting clamps to minValue..maxValue and, when the value changes, invokes onValueChanged with it.
+        // Setting clamps to m_MinValue..m_MaxValue.
         public virtual float value
         {
             get { return m_Value; }
@@ -183,39 +157,18 @@ namespace UnityEngine.UI
             if (m_Value == newValue)
                 return;
             m_Value = newValue;
-            m_OnValueChanged.Invoke(newValue);
         }
     }
 
     public class Toggle : Selectable
     {
-        [Serializable]
-        public class ToggleEvent : UnityEvent<bool>
-        {
-        }
-
         [SerializeField]
         private bool m_IsOn;
 
-        private ToggleEvent m_OnValueChanged = new ToggleEvent();
-
-        public ToggleEvent onValueChanged
-        {
-            get { return m_OnValueChanged; }
-            set { m_OnValueChanged = value; }
-        }
-
-        // Setting a new value invokes onValueChanged with it.
         public bool isOn
         {
             get { return m_IsOn; }
-            set
-            {
-                if (m_IsOn == value)
-                    return;
-                m_IsOn = value;
-                m_OnValueChanged.Invoke(value);
-            }
+            set { m_IsOn = value; }
         }
     }
 
@@ -252,12 +205,6 @@ namespace UnityEngine.UI
             get { return m_NormalizedPosition.x; }
             set { m_NormalizedPosition = new Vector2(value, m_NormalizedPosition.y); }
         }
-
-        public float verticalNormalizedPosition
-        {
-            get { return m_NormalizedPosition.y; }
-            set { m_NormalizedPosition = new Vector2(m_NormalizedPosition.x, value); }
-        }
     }
 
     public abstract class LayoutGroup : UIBehaviour
@@ -272,7 +219,6 @@ namespace UnityEngine.UI
         public float spacing
         {
             get { return m_Spacing; }
-            set { m_Spacing = value; }
         }
     }
 

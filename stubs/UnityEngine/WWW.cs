@@ -20,10 +20,6 @@ namespace UnityEngine
 
         public WWW(string url) : this(url, null, null) { }
 
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
-
-        public WWW(string url, WWWForm form) : this(url, form.data, form.headers) { }
-
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
             HttpRequestMessage request;
@@ -43,8 +39,6 @@ namespace UnityEngine
 
         // Null on success; "<code> <reason>" for an HTTP error status, else the failure's message.
         public string error { get { return m_IsDone ? m_Error : null; } }
-
-        public byte[] bytes { get { return m_IsDone ? m_Bytes : new byte[0]; } }
 
         public string text { get { return m_IsDone ? Encoding.UTF8.GetString(m_Bytes) : ""; } }
 
@@ -152,11 +146,6 @@ namespace UnityEngine
             m_Fields.Add(new KeyValuePair<string, string>(fieldName, value ?? ""));
         }
 
-        public void AddField(string fieldName, int i)
-        {
-            AddField(fieldName, i.ToString(System.Globalization.CultureInfo.InvariantCulture));
-        }
-
         public byte[] data
         {
             get
@@ -172,11 +161,6 @@ namespace UnityEngine
                 }
                 return Encoding.UTF8.GetBytes(body.ToString());
             }
-        }
-
-        public Dictionary<string, string> headers
-        {
-            get { return new Dictionary<string, string> { { "Content-Type", "application/x-www-form-urlencoded" } }; }
         }
     }
 }

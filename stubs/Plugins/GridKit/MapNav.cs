@@ -56,11 +56,6 @@ public class MapNav : MonoBehaviour
 			}
 			return _nodesCache;
 		}
-		set
-		{
-			_nodesCache = value;
-			_nodesVersion = TileNode.s_version;
-		}
 	}
 
 	public TileNode this[int idx]

@@ -58,7 +58,6 @@ public class TileNode : MonoBehaviour
 			}
 			return _mapnav;
 		}
-		set { _mapnav = value; }
 	}
 
 	// The neighbours for the MapNav's current tilesLayout (read again after switching the layout).
