@@ -99,44 +99,18 @@ public class TileNode : MonoBehaviour
 	// i.e. the pull distance as a positive number of steps.)
 	public List<TileNode> GetAllInRange(int radius, TileType validNodesLayer, bool checkIfUnitInWay = true, bool includeSelf = false, bool spreadOverAnyType = false)
 	{
-		radius = Math.Abs(radius);
 		List<TileNode> result = new List<TileNode>();
 		if (includeSelf && (tileTypeMask & validNodesLayer) != 0)
 		{
 			result.Add(this);
 		}
-		Dictionary<TileNode, int> steps = new Dictionary<TileNode, int>();
-		Queue<TileNode> queue = new Queue<TileNode>();
-		steps[this] = 0;
-		queue.Enqueue(this);
-		while (queue.Count > 0)
+		Func<TileNode, bool> enters = n => !(checkIfUnitInWay && n.units.Count > 0)
+			&& (spreadOverAnyType || (n.tileTypeMask & validNodesLayer) != 0);
+		foreach (KeyValuePair<TileNode, int> reached in Spread(Math.Abs(radius), enters))
 		{
-			TileNode current = queue.Dequeue();
-			int d = steps[current];
-			if (d >= radius)
+			if (reached.Key != this && (reached.Key.tileTypeMask & validNodesLayer) != 0)
 			{
-				continue;
-			}
-			foreach (TileNode n in current.nodeLinks)
-			{
-				if (n == null || steps.ContainsKey(n))
-				{
-					continue;
-				}
-				steps[n] = d + 1;
-				if (checkIfUnitInWay && n.units.Count > 0)
-				{
-					continue;
-				}
-				bool valid = (n.tileTypeMask & validNodesLayer) != 0;
-				if (valid)
-				{
-					result.Add(n);
-				}
-				if (valid || spreadOverAnyType)
-				{
-					queue.Enqueue(n);
-				}
+				result.Add(reached.Key);
 			}
 		}
 		return result;
@@ -195,15 +169,22 @@ public class TileNode : MonoBehaviour
 	// Breadth-first step count to node, or -1 when it is not within limit steps.
 	int StepsTo(TileNode node, int limit)
 	{
-		if (node == null)
+		foreach (KeyValuePair<TileNode, int> reached in Spread(limit, n => true))
 		{
-			return -1;
+			if (reached.Key == node)
+			{
+				return reached.Value;
+			}
 		}
-		if (node == this)
-		{
-			return 0;
-		}
+		return -1;
+	}
+
+	// Breadth-first over nodeLinks from this tile: every tile within limit steps that enters() lets in (and spreads
+	// through), with its steps, in the order reached; this tile first, at 0.
+	List<KeyValuePair<TileNode, int>> Spread(int limit, Func<TileNode, bool> enters)
+	{
 		Dictionary<TileNode, int> steps = new Dictionary<TileNode, int>();
+		List<KeyValuePair<TileNode, int>> order = new List<KeyValuePair<TileNode, int>>();
 		Queue<TileNode> queue = new Queue<TileNode>();
 		steps[this] = 0;
 		queue.Enqueue(this);
@@ -211,6 +192,7 @@ public class TileNode : MonoBehaviour
 		{
 			TileNode current = queue.Dequeue();
 			int d = steps[current];
+			order.Add(new KeyValuePair<TileNode, int>(current, d));
 			if (d >= limit)
 			{
 				continue;
@@ -221,14 +203,13 @@ public class TileNode : MonoBehaviour
 				{
 					continue;
 				}
-				if (n == node)
-				{
-					return d + 1;
-				}
 				steps[n] = d + 1;
-				queue.Enqueue(n);
+				if (enters(n))
+				{
+					queue.Enqueue(n);
+				}
 			}
 		}
-		return -1;
+		return order;
 	}
 }
