@@ -44,9 +44,7 @@ public class at<T>
 }
 
 // OnTurnChange from the brawl tutorial screen: the same "player" argument as aq.
-public class MessageDataValue<T>
+public class MessageDataValue<T> : aq<T>
 {
-	private readonly T m_player;
-	public MessageDataValue(T player) { m_player = player; }
-	public T player { get { return m_player; } }
+	public MessageDataValue(T player) : base(player) { }
 }

@@ -47,13 +47,9 @@ namespace Vectrosity
 		}
 
 		public VectorLine(string name, Vector2[] points, Material material, float width, LineType lineType = LineType.Continuous, Joins joins = Joins.None)
+			: this(name, (Vector3[])null, material, width, lineType, joins)
 		{
-			this.name = name;
 			points2 = points;
-			this.material = material;
-			lineWidth = width;
-			this.lineType = lineType;
-			this.joins = joins;
 		}
 
 		int PointCount
