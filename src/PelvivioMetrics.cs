@@ -369,6 +369,10 @@ public class PelvivioMetrics : MonoBehaviour
                 {
                     m_Retry = new PelvivioBackend.RetryWithExponentialBackoff();
                 }
+                else
+                {
+                    m_Retry.OnRetryFailed();
+                }
             }
             else if (result == MetricPost.ProcessResult.Done)
             {

@@ -95,7 +95,9 @@ public class SocialTests : GameTest
 	{
 		if (FB.IsLoggedIn)
 		{
+			// The earlier player signs out.
 			FB.ResetForTest();
+			Environment.SetEnvironmentVariable("FB_USER", null);
 			FB.Init(null);
 		}
 		Assert.True(FrameLoop.RunUntil(() => FB.IsInitialized, 3000));
@@ -277,6 +279,12 @@ public class SocialTests : GameTest
 		Assert.Single(Requests("102"));
 		Assert.Empty(Requests("101"));
 		Assert.Equal(1L, Metric("invite_friends")["recipient_count"]);
+
+		// The next start keeps the sign-in: with no login press, the session is on Facebook and the friends load again.
+		Restart();
+		Assert.True(RunUntilServed(() => PelvivioFacebook.Friends != null));
+		Assert.True(PelvivioFacebook.FacebookAttached);
+		Assert.Equal("FACEBOOK", typeof(PelvivioBackend).GetField("m_CurrentNetwork", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
 	}
 
 	[Fact]

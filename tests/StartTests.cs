@@ -2,7 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 
@@ -101,9 +104,19 @@ public class StartTests : GameTest
 		Assert.Equal(true, start.Params["install"]);
 		Assert.Equal("ANDROID", start.Params["platform"]);
 
+		// A metrics server that takes each post and closes the connection: the post fails.
 		Server.Stop();
+		TcpListener refuser = new TcpListener(IPAddress.Loopback, 0);
+		refuser.Start();
+		int posts = 0;
+		new Thread(() => { try { while (true) { refuser.AcceptTcpClient().Close(); Interlocked.Increment(ref posts); } } catch (SocketException) { } }) { IsBackground = true }.Start();
+		Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "metrics-backend.example=" + refuser.LocalEndpoint + ";" + Environment.GetEnvironmentVariable("UNITY_HOST_MAP"));
 		PelvivioMetrics.TrackItemUsed("health_small");
-		FrameLoop.RunUntil(() => false, 100); // long enough for the refused post to come back
+		// The first failure waits 2 s (60 frames), the second 4 s (120 frames) before the post is sent again.
+		Assert.True(FrameLoop.RunUntil(() => Volatile.Read(ref posts) >= 2, 3000));
+		Assert.False(FrameLoop.RunUntil(() => Volatile.Read(ref posts) > 2, 110));
+		Assert.True(FrameLoop.RunUntil(() => Volatile.Read(ref posts) > 2, 3000));
+		refuser.Stop();
 		FrameLoop.Quit();
 		Assert.Contains(PelvivioFileHelpers.LoadListFromDisk("metrics.dat", true), post => ((Dictionary<string, object>)post)["metric"].Equals("trackItemUsed"));
 

@@ -1,6 +1,7 @@
 // Stand-in for the Facebook SDK for Unity (6.x API shape): FB, the sign-in and social calls, answered from the social
 // graph file that the setting FB_SOCIAL_GRAPH names (see SocialGraph.cs); Login signs in the user that the setting
-// FB_USER names. No network. Callbacks run at once, inside the call.
+// FB_USER names, and Init takes back that user's sign-in kept in the file. No network. Callbacks run at once, inside
+// the call.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -59,6 +60,15 @@ public static class FB
 	{
 		// No dialog ever covers the game, so onHideUnity is never called.
 		ms_IsInitialized = true;
+		// The sign-in that Login kept in the social graph holds at later starts, as the SDK's does.
+		SocialGraph graph = SocialGraph.Load();
+		JsonObject user = graph == null ? null : graph.FindUser(System.Environment.GetEnvironmentVariable(UserSetting));
+		if (user != null && SocialGraph.Str(user, "access_token") != null)
+		{
+			ms_UserId = SocialGraph.Str(user, "id");
+			ms_AccessToken = SocialGraph.Str(user, "access_token");
+			SetPermissions(SocialGraph.Str(user, "permissions"));
+		}
 		if (onInitComplete != null)
 		{
 			onInitComplete();
@@ -90,16 +100,10 @@ public static class FB
 
 		ms_UserId = user_id;
 		ms_AccessToken = "FBTOKEN." + user_id + "." + SocialGraph.NewId();
-		ms_Permissions = new List<string>();
-		foreach (string permission in (scope ?? string.Empty).Split(','))
-		{
-			if (permission.Trim().Length > 0 && !ms_Permissions.Contains(permission.Trim()))
-			{
-				ms_Permissions.Add(permission.Trim());
-			}
-		}
+		SetPermissions(scope);
 		user["installed"] = true;
 		user["access_token"] = ms_AccessToken;
+		user["permissions"] = string.Join(",", ms_Permissions);
 		graph.Save();
 
 		long expires = DateTimeOffset.UtcNow.AddDays(60).ToUnixTimeSeconds();
@@ -111,6 +115,18 @@ public static class FB
 			["access_token_expires"] = expires
 		};
 		Answer(callback, new FBResult(SocialGraph.ToText(answer)));
+	}
+
+	static void SetPermissions(string scope)
+	{
+		ms_Permissions = new List<string>();
+		foreach (string permission in (scope ?? string.Empty).Split(','))
+		{
+			if (permission.Trim().Length > 0 && !ms_Permissions.Contains(permission.Trim()))
+			{
+				ms_Permissions.Add(permission.Trim());
+			}
+		}
 	}
 
 	/// <summary>

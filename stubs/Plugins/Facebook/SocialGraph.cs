@@ -4,7 +4,7 @@
 // {
 //   "app_id": "<app id>", "app_name": "<app name>",
 //   "users": [ {"id": "100", "name": "Ann Lee", "first_name": "Ann", "installed": true, "friends": ["101", ...],
-//               "access_token": "<written by Login>"}, ... ],
+//               "access_token": "<written by Login>", "permissions": "<granted, written by Login>"}, ... ],
 //   "apprequests": [ {"id": "<request>_<recipient>", "application": {"id", "name"}, "from": {"id", "name"},
 //                     "to": {"id", "name"}, "message", "data", "created_time"}, ... ],
 //   "app_link_hosts": [ {"id", "name", "ios", "iphone", "ipad", "android", "windows_phone", "web"}, ... ],
