@@ -330,8 +330,10 @@ namespace Backend
 			return refused ?? Ok(Data(m_Users[m_Identities[identity]]));
 		}
 
-		// {"actions": "<JSON list of {action, args}>"}: each action is applied in order; one that cannot be applied
-		// is left out (and logged), the others still count. last_action_time = the latest applied action's time.
+		// {"actions": "<JSON list of {action, args}>"}: each action is applied in order with the game's own actions, as
+		// the client replays actions.dat (Startup.Awake registers them in this process; they read the config through
+		// Configure, which holds the config this server serves). One that cannot be applied is left out (and logged),
+		// the others still count. last_action_time = the latest applied action's time.
 		Reply UpdateUser(Dictionary<string, object> request)
 		{
 			string identity;
@@ -355,21 +357,18 @@ namespace Backend
 			int applied = 0;
 			foreach (object entry in (List<object>)actions)
 			{
-				Dictionary<string, object> action = entry as Dictionary<string, object>;
-				string name = action != null && action.ContainsKey("action") ? action["action"] as string : null;
-				Dictionary<string, object> args = action != null && action.ContainsKey("args") ? action["args"] as Dictionary<string, object> : null;
 				try
 				{
-					// Applied to a copy, so that an action that fails half-way leaves the user as it was.
+					// Built one at a time, so that one that cannot be built leaves out no other, and applied to a copy, so
+					// that an action that fails half-way leaves the user as it was.
+					UserModelAction action = UserModelAction.ConstructActionList(new List<object> { entry })[0];
 					Dictionary<string, object> changed = (Dictionary<string, object>)Copy(user);
-					UserRules.Apply(changed, name, args ?? new Dictionary<string, object>(), m_Config);
-					DateTime time = args != null && args.ContainsKey("last_action_time")
-						? UserRules.ParseTime((string)args["last_action_time"])
-						: DateTime.UtcNow.AddTicks(-(DateTime.UtcNow.Ticks % TimeSpan.TicksPerSecond));
+					action.Apply(changed);
 					object last;
-					if (!changed.TryGetValue("last_action_time", out last) || !(last is string) || UserRules.ParseTime((string)last) < time)
+					if (!changed.TryGetValue("last_action_time", out last) || !(last is string) || action.IsYoungerThan(DateTime.Parse((string)last)))
 					{
-						changed["last_action_time"] = UserRules.TimeToText(time);
+						// The action's time as it serialises it: the posted last_action_time, else now.
+						changed["last_action_time"] = ((Dictionary<string, object>)action.Serialise()["args"])["last_action_time"];
 					}
 					user = changed;
 					++applied;
