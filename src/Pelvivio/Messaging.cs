@@ -63,11 +63,6 @@ namespace Pelvivio
 		/// </summary>
 		public static void RegisterMessage(string message, MessageHandler handler)
 		{
-			if (message == null || handler == null)
-			{
-				return;
-			}
-
 			List<MessageHandler> handlers;
 			if (!ms_Handlers.TryGetValue(message, out handlers))
 			{
@@ -84,7 +79,7 @@ namespace Pelvivio
 		public static void DeRegisterMessage(string message, MessageHandler handler)
 		{
 			List<MessageHandler> handlers;
-			if (message == null || handler == null || !ms_Handlers.TryGetValue(message, out handlers))
+			if (!ms_Handlers.TryGetValue(message, out handlers))
 			{
 				return;
 			}
@@ -99,7 +94,7 @@ namespace Pelvivio
 		public static bool IsRegistered(string message, MessageHandler handler)
 		{
 			List<MessageHandler> handlers;
-			if (message == null || handler == null || !ms_Handlers.TryGetValue(message, out handlers))
+			if (!ms_Handlers.TryGetValue(message, out handlers))
 			{
 				return false;
 			}
@@ -114,7 +109,7 @@ namespace Pelvivio
 		public static void SendMessage(string message, Dictionary<string, MessageData> args)
 		{
 			List<MessageHandler> handlers;
-			if (message == null || !ms_Handlers.TryGetValue(message, out handlers))
+			if (!ms_Handlers.TryGetValue(message, out handlers))
 			{
 				return;
 			}
@@ -160,11 +155,6 @@ namespace Pelvivio
 		/// </summary>
 		public static string CreateNamespacedMessage(this GameObject obj, string message)
 		{
-			if (message == null)
-			{
-				return message;
-			}
-
 			int levels;
 			string name;
 			if (message.StartsWith(LocalPrefix, StringComparison.Ordinal))

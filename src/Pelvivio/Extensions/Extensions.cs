@@ -14,7 +14,6 @@ namespace Pelvivio.Extensions
 		{
 			if (prefab == null)
 			{
-				UnityEngine.Debug.LogWarning((self != null ? self.name : "InstantiateObject") + ": no prefab to instantiate");
 				return null;
 			}
 
