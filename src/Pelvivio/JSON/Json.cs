@@ -85,8 +85,9 @@ namespace Pelvivio.JSON
 		}
 
 		/// <summary>
-		/// Dictionaries (keys as text) become objects, other lists arrays; numbers are written in the
-		/// invariant culture; values of any other type are written as their ToString text.
+		/// Dictionaries (keys as text) become objects, other lists arrays; int, long, float and double
+		/// are written in the invariant culture; values of any other type are written as their
+		/// ToString text.
 		/// </summary>
 		public static string Serialize(object obj)
 		{
@@ -117,10 +118,6 @@ namespace Pelvivio.JSON
 			{
 				SerializeArray((IList)value, builder);
 			}
-			else if (value is char)
-			{
-				SerializeString(value.ToString(), builder);
-			}
 			else if (value is float)
 			{
 				builder.Append(((float)value).ToString("R", CultureInfo.InvariantCulture));
@@ -129,8 +126,7 @@ namespace Pelvivio.JSON
 			{
 				builder.Append(((double)value).ToString("R", CultureInfo.InvariantCulture));
 			}
-			else if (value is int || value is long || value is short || value is sbyte || value is byte
-				|| value is uint || value is ulong || value is ushort || value is decimal)
+			else if (value is int || value is long)
 			{
 				builder.Append(Convert.ToString(value, CultureInfo.InvariantCulture));
 			}
