@@ -15,25 +15,15 @@ namespace Pelvivio.Advertising
 
 		public void StartLoading()
 		{
-			if (m_Status != EStatus.Preload)
-			{
-				return;
-			}
-			m_Status = EStatus.Loading;
 			// No ad network answers.
 			m_Status = EStatus.Failure;
 		}
 
 		/// <summary>
-		/// Shows the advert if it is Ready, which it never becomes here.
+		/// Does nothing: only a Ready advert is shown, and none becomes Ready here.
 		/// </summary>
 		public void Show()
 		{
-			if (m_Status != EStatus.Ready)
-			{
-				return;
-			}
-			m_Status = EStatus.Showing;
 		}
 	}
 

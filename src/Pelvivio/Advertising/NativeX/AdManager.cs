@@ -2,13 +2,11 @@ namespace Pelvivio.Advertising.NativeX
 {
 	/// <summary>
 	/// The NativeX ad manager. The NativeX SDK is not part of this build (PELVIVIO_NATIVEX_ENABLED is
-	/// not defined), so initialisation fails when the manager is first enabled, and the adverts it
+	/// not defined), so initialisation fails whenever the manager is enabled, and the adverts it
 	/// creates fail to load.
 	/// </summary>
 	public class AdManager : AdManagerInterface
 	{
-		private NativeXStatus m_Status = NativeXStatus.Uninitialized;
-
 		public Advert CreateAd(EAdEntryPoint entry_point)
 		{
 			return new Advert();
@@ -16,13 +14,8 @@ namespace Pelvivio.Advertising.NativeX
 
 		public void Enable()
 		{
-			if (m_Status == NativeXStatus.Uninitialized)
-			{
-				m_Status = NativeXStatus.PendingInitialization;
-				// No SDK to initialise.
-				m_Status = NativeXStatus.InitializeFailed;
-				Debug.Log("NativeX: initialisation failed, no SDK in this build");
-			}
+			// No SDK to initialise.
+			Debug.Log("NativeX: initialisation failed, no SDK in this build");
 		}
 
 		// Outstanding ad requests are left alone.
