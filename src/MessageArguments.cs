@@ -1,12 +1,10 @@
 // Argument objects for Pelvivio.Messaging.SendMessage(string, object): each public property reaches
 // the receivers as args["<property name>"], so the property names are the keys the receivers read.
 
-// RefreshDeckSprites from Brawl.Start (no receiver in the scripts reads it).
+// RefreshDeckSprites from Brawl.Start: no receiver in the scripts reads the argument, so it sends none.
 public class ao<T>
 {
-	private readonly T m_brawl;
-	public ao(T brawl) { m_brawl = brawl; }
-	public T brawl { get { return m_brawl; } }
+	public ao(T brawl) { }
 }
 
 // on_ui_event: args["UIEvent"].String (AudioController).
