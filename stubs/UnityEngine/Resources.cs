@@ -1,14 +1,12 @@
 // Stand-in for the Unity engine (UnityEngine.Resources, TextAsset, ScriptableObject): assets are files under the
 // Resources root (UNITY_RESOURCES_PATH, default <app folder>/Resources), found by their path without the last
-// extension as in Unity ("config.dat" finds "config.dat.bytes"). A text file is a TextAsset; a ScriptableObject
-// subclass is filled from a .json (or .asset) file of its serialized fields by Unity's rules (SerializedData
-// below); art (image, audio, material, font) gives a blank placeholder named after the file; prefabs and scenes
-// are not part of this build, so a GameObject load gives null (unless a test or driver has handed one in with
-// SetPrefab), as does a missing asset or one of another type.
+// extension as in Unity ("config.dat" finds "config.dat.bytes"). A text file (.txt .bytes .json .xml) is a
+// TextAsset; a ScriptableObject subclass is filled from a .json file of its serialized fields by Unity's rules
+// (SerializedData below); an image (.png) or sound (.wav), like a built-in font, gives a blank placeholder named
+// after it; prefabs and scenes are not part of this build, so a GameObject load gives null (unless a test or
+// driver has handed one in with SetPrefab), as does a missing asset or one of another type.
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -63,22 +61,18 @@ namespace UnityEngine
             return (T)CreateInstance(typeof(T));
         }
 
-        // The serialized fields start as Unity leaves them: arrays, lists and serializable classes never null.
+        // The serialized fields start as Unity leaves them: arrays, strings and serializable classes never null.
         public static ScriptableObject CreateInstance(Type type)
         {
             ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(type, true);
-            SerializedData.Populate(instance, null, 0);
+            SerializedData.Populate(instance, null);
             return instance;
         }
     }
 
     public static class Resources
     {
-        static readonly string[] s_TextExtensions = { ".txt", ".bytes", ".json", ".xml", ".csv", ".html", ".htm", ".yaml", ".fnt" };
-        static readonly string[] s_ImageExtensions = { ".png", ".jpg", ".jpeg", ".tga", ".psd", ".gif", ".bmp", ".tif", ".tiff", ".exr", ".hdr" };
-        static readonly string[] s_AudioExtensions = { ".wav", ".mp3", ".ogg", ".aif", ".aiff", ".xm", ".mod", ".it", ".s3m" };
-        static readonly string[] s_FontExtensions = { ".ttf", ".otf", ".fontsettings" };
-        static readonly string[] s_DataExtensions = { ".json", ".asset" };
+        static readonly string[] s_TextExtensions = { ".txt", ".bytes", ".json", ".xml" };
 
         // One object per file and type, as Unity hands out the same asset on every load.
         static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();
@@ -281,9 +275,9 @@ namespace UnityEngine
             else if (typeof(ScriptableObject).IsAssignableFrom(assetType))
             {
                 ScriptableObject instance = (ScriptableObject)Activator.CreateInstance(assetType, true);
-                using (JsonDocument document = JsonDocument.Parse(File.ReadAllBytes(file), new JsonDocumentOptions { AllowTrailingCommas = true, CommentHandling = JsonCommentHandling.Skip }))
+                using (JsonDocument document = JsonDocument.Parse(File.ReadAllBytes(file)))
                 {
-                    SerializedData.Populate(instance, document.RootElement, 0);
+                    SerializedData.Populate(instance, document.RootElement);
                 }
                 instance.name = name;
                 asset = instance;
@@ -304,27 +298,19 @@ namespace UnityEngine
         {
             if (typeof(ScriptableObject).IsAssignableFrom(requested) && requested != typeof(ScriptableObject) && !requested.IsAbstract)
             {
-                return HasExtension(file, s_DataExtensions) ? requested : null;
+                return HasExtension(file, new[] { ".json" }) ? requested : null;
             }
             if (HasExtension(file, s_TextExtensions))
             {
                 return typeof(TextAsset);
             }
-            if (HasExtension(file, s_ImageExtensions))
+            if (HasExtension(file, new[] { ".png" }))
             {
                 return requested == typeof(Sprite) ? typeof(Sprite) : typeof(Texture2D);
             }
-            if (HasExtension(file, s_AudioExtensions))
+            if (HasExtension(file, new[] { ".wav" }))
             {
                 return typeof(AudioClip);
-            }
-            if (HasExtension(file, s_FontExtensions))
-            {
-                return typeof(Font);
-            }
-            if (HasExtension(file, new[] { ".mat" }))
-            {
-                return typeof(Material);
             }
             return null;
         }
@@ -332,7 +318,7 @@ namespace UnityEngine
         static Object CreatePlaceholder(Type type, string name)
         {
             Object asset;
-            if (type == typeof(Texture2D) || type == typeof(Texture))
+            if (type == typeof(Texture2D))
             {
                 asset = new Texture2D();
             }
@@ -348,14 +334,6 @@ namespace UnityEngine
             {
                 asset = new Font();
             }
-            else if (type == typeof(Material))
-            {
-                asset = new Material();
-            }
-            else if (type == typeof(TextAsset))
-            {
-                asset = new TextAsset();
-            }
             else
             {
                 return null;
@@ -365,133 +343,51 @@ namespace UnityEngine
         }
     }
 
-    // Unity's serialization rules for filling an object from JSON: the fields are the public and [SerializeField]
-    // instance fields (not [NonSerialized], const or readonly) of serializable types; nested [Serializable]
-    // classes and structs, arrays and List<T>, enums (number or name), strings, numbers, bools, engine structs
-    // such as Vector3 and Color ({"x":..}), and asset references (a Resources path string). A field missing from
-    // the data keeps its value, but arrays, lists, strings and serializable classes are never left null.
+    // Unity's serialization rules for filling an object from JSON, as far as the loaded assets need them: the
+    // fields are the public and [SerializeField] instance fields; an int or a string is read as such, an array
+    // item by item, a nested [Serializable] class field by field. A field missing from the data keeps its value,
+    // but arrays, strings and serializable classes are never left null.
     internal static class SerializedData
     {
-        const int MaxDepth = 10;
-
-        static bool IsEngineObject(Type type)
+        static List<FieldInfo> Fields(Type type)
         {
-            return typeof(Object).IsAssignableFrom(type);
-        }
-
-        static bool IsList(Type type)
-        {
-            return type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
-        }
-
-        static bool IsEngineStruct(Type type)
-        {
-            return type.IsValueType && !type.IsEnum && !type.IsPrimitive && type.Assembly == typeof(Object).Assembly;
-        }
-
-        static bool IsSerializableClass(Type type)
-        {
-            if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type.IsArray || IsEngineObject(type) || IsEngineStruct(type))
-            {
-                return false;
-            }
-            if (type.IsAbstract || type.IsInterface || type.IsGenericTypeDefinition || typeof(Delegate).IsAssignableFrom(type))
-            {
-                return false;
-            }
-            if (type.Namespace != null && type.Namespace.StartsWith("System", StringComparison.Ordinal))
-            {
-                return false;
-            }
-            return type.IsDefined(typeof(SerializableAttribute), false);
-        }
-
-        static bool IsSerializableType(Type type, bool asElement)
-        {
-            if (type.IsPrimitive || type.IsEnum || type == typeof(string) || IsEngineObject(type) || IsEngineStruct(type))
-            {
-                return type != typeof(IntPtr) && type != typeof(UIntPtr);
-            }
-            if (type.IsArray || IsList(type))
-            {
-                Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
-                return !asElement && (!type.IsArray || type.GetArrayRank() == 1) && IsSerializableType(element, true);
-            }
-            return IsSerializableClass(type);
-        }
-
-        // Serialized fields, base class first; the engine's own base classes (Object, ScriptableObject,
-        // MonoBehaviour...) contribute none.
-        internal static List<FieldInfo> Fields(Type type)
-        {
-            List<Type> chain = new List<Type>();
-            for (Type t = type; t != null && t != typeof(object) && !(IsEngineObject(t) && t.Assembly == typeof(Object).Assembly); t = t.BaseType)
-            {
-                chain.Insert(0, t);
-            }
             List<FieldInfo> fields = new List<FieldInfo>();
-            foreach (Type t in chain)
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
-                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                if (field.IsPublic || field.IsDefined(typeof(SerializeField), true))
                 {
-#pragma warning disable SYSLIB0050 // [NonSerialized] is what Unity honours too
-                    if (field.IsInitOnly || field.IsLiteral || field.IsNotSerialized)
-                    {
-                        continue;
-                    }
-#pragma warning restore SYSLIB0050
-                    if (!field.IsPublic && !field.IsDefined(typeof(SerializeField), true))
-                    {
-                        continue;
-                    }
-                    if (IsSerializableType(field.FieldType, false))
-                    {
-                        fields.Add(field);
-                    }
+                    fields.Add(field);
                 }
             }
             return fields;
         }
 
         // Sets the serialized fields of target from data (null: none given), then makes sure none is left null.
-        internal static void Populate(object target, JsonElement? data, int depth)
+        internal static void Populate(object target, JsonElement? data)
         {
             foreach (FieldInfo field in Fields(target.GetType()))
             {
-                object current = field.GetValue(target);
                 JsonElement value;
-                if (data.HasValue && data.Value.ValueKind == JsonValueKind.Object && data.Value.TryGetProperty(field.Name, out value))
+                if (data.HasValue && data.Value.TryGetProperty(field.Name, out value))
                 {
-                    field.SetValue(target, Read(field.FieldType, value, current, depth));
+                    field.SetValue(target, Read(field.FieldType, value));
                 }
-                else if (current == null)
+                else if (field.GetValue(target) == null)
                 {
-                    field.SetValue(target, Empty(field.FieldType, depth));
-                }
-                else if (IsSerializableClass(field.FieldType) && depth < MaxDepth)
-                {
-                    Populate(current, null, depth + 1);
-                    if (field.FieldType.IsValueType)
-                    {
-                        field.SetValue(target, current);
-                    }
+                    field.SetValue(target, Empty(field.FieldType));
                 }
             }
         }
 
         static object NewInstance(Type type)
         {
-            if (type.IsValueType)
-            {
-                return Activator.CreateInstance(type);
-            }
             ConstructorInfo constructor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
             return constructor != null ? constructor.Invoke(null) : RuntimeHelpers.GetUninitializedObject(type);
         }
 
-        // The value Unity gives a field with no data: "" for a string, an empty array or list, a new instance of
-        // a serializable class (down to the depth limit); null for an asset reference.
-        static object Empty(Type type, int depth)
+        // The value Unity gives a field with no data: "" for a string, an empty array, a new instance of a
+        // serializable class.
+        static object Empty(Type type)
         {
             if (type == typeof(string))
             {
@@ -501,134 +397,39 @@ namespace UnityEngine
             {
                 return Array.CreateInstance(type.GetElementType(), 0);
             }
-            if (IsList(type))
-            {
-                return Activator.CreateInstance(type);
-            }
-            if (IsSerializableClass(type) && depth < MaxDepth)
+            if (type.IsDefined(typeof(SerializableAttribute), false))
             {
                 object instance = NewInstance(type);
-                Populate(instance, null, depth + 1);
+                Populate(instance, null);
                 return instance;
             }
-            return type.IsValueType ? Activator.CreateInstance(type) : null;
+            return null;
         }
 
-        static object Read(Type type, JsonElement value, object current, int depth)
+        static object Read(Type type, JsonElement value)
         {
-            if (value.ValueKind == JsonValueKind.Null)
-            {
-                return type.IsValueType ? (current ?? Activator.CreateInstance(type)) : Empty(type, depth);
-            }
             if (type == typeof(string))
             {
-                return value.ValueKind == JsonValueKind.String ? value.GetString() : value.GetRawText();
+                return value.GetString();
             }
-            if (type == typeof(bool))
+            if (type == typeof(int))
             {
-                switch (value.ValueKind)
-                {
-                    case JsonValueKind.True: return true;
-                    case JsonValueKind.False: return false;
-                    case JsonValueKind.Number: return value.GetDouble() != 0;
-                    default:
-                        string text = value.GetString();
-                        return text == "1" || string.Equals(text, "true", StringComparison.OrdinalIgnoreCase);
-                }
+                return value.GetInt32();
             }
-            if (type.IsEnum)
+            if (type.IsArray)
             {
-                if (value.ValueKind == JsonValueKind.Number)
+                Type element = type.GetElementType();
+                Array array = Array.CreateInstance(element, value.GetArrayLength());
+                int index = 0;
+                foreach (JsonElement item in value.EnumerateArray())
                 {
-                    return Enum.ToObject(type, value.GetInt64());
+                    array.SetValue(Read(element, item), index++);
                 }
-                return Enum.Parse(type, value.GetString(), true);
-            }
-            if (type == typeof(char))
-            {
-                string text = value.ValueKind == JsonValueKind.String ? value.GetString() : value.GetRawText();
-                return text.Length > 0 ? text[0] : '\0';
-            }
-            if (type.IsPrimitive)
-            {
-                if (value.ValueKind == JsonValueKind.String)
-                {
-                    return Convert.ChangeType(value.GetString(), type, CultureInfo.InvariantCulture);
-                }
-                if (type == typeof(float) || type == typeof(double))
-                {
-                    return Convert.ChangeType(value.GetDouble(), type, CultureInfo.InvariantCulture);
-                }
-                long integer;
-                if (type == typeof(ulong) && value.TryGetUInt64(out ulong unsigned))
-                {
-                    return unsigned;
-                }
-                if (value.TryGetInt64(out integer))
-                {
-                    return Convert.ChangeType(integer, type, CultureInfo.InvariantCulture);
-                }
-                return Convert.ChangeType(value.GetDouble(), type, CultureInfo.InvariantCulture);
-            }
-            if (IsEngineObject(type))
-            {
-                return value.ValueKind == JsonValueKind.String ? Resources.Load(value.GetString(), type) : null;
-            }
-            if (type.IsArray || IsList(type))
-            {
-                Type element = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
-                IList items = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(element));
-                if (value.ValueKind == JsonValueKind.Array)
-                {
-                    foreach (JsonElement item in value.EnumerateArray())
-                    {
-                        items.Add(Read(element, item, null, depth + 1));
-                    }
-                }
-                if (!type.IsArray)
-                {
-                    return items;
-                }
-                Array array = Array.CreateInstance(element, items.Count);
-                items.CopyTo(array, 0);
                 return array;
             }
-            if (IsEngineStruct(type))
-            {
-                return ReadEngineStruct(type, value, current);
-            }
-            if (IsSerializableClass(type))
-            {
-                object instance = current ?? NewInstance(type);
-                Populate(instance, value, depth + 1);
-                return instance;
-            }
-            return current;
-        }
-
-        // Engine structs (Vector2/3/4, Quaternion, Color, Rect...) by their public fields or settable properties.
-        static object ReadEngineStruct(Type type, JsonElement value, object current)
-        {
-            object boxed = current ?? Activator.CreateInstance(type);
-            if (value.ValueKind != JsonValueKind.Object)
-            {
-                return boxed;
-            }
-            foreach (JsonProperty property in value.EnumerateObject())
-            {
-                FieldInfo field = type.GetField(property.Name, BindingFlags.Instance | BindingFlags.Public);
-                if (field != null)
-                {
-                    field.SetValue(boxed, Read(field.FieldType, property.Value, field.GetValue(boxed), 0));
-                    continue;
-                }
-                PropertyInfo setter = type.GetProperty(property.Name, BindingFlags.Instance | BindingFlags.Public);
-                if (setter != null && setter.CanWrite && setter.GetIndexParameters().Length == 0)
-                {
-                    setter.SetValue(boxed, Read(setter.PropertyType, property.Value, setter.GetValue(boxed), 0));
-                }
-            }
-            return boxed;
+            object instance = NewInstance(type);
+            Populate(instance, value);
+            return instance;
         }
     }
 }
