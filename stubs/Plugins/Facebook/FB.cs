@@ -131,8 +131,8 @@ public static class FB
 
 	/// <summary>
 	/// Answers the Graph paths the game asks: GET /me (or /{user-id}) with fields, /{id}/picture, /me/apprequests,
-	/// /me/permissions, /app/app_link_hosts; POST /app/app_link_hosts and /me/{namespace}:{action}; DELETE
-	/// {request-id}. Anything else is answered with an error.
+	/// /me/permissions, /app/app_link_hosts; POST /me/{namespace}:{action}; DELETE {request-id}. Anything else is
+	/// answered with an error.
 	/// </summary>
 	public static void API(string query, HttpMethod method, FacebookDelegate callback = null, WWWForm formData = null)
 	{
@@ -261,7 +261,7 @@ public static class FB
 			{
 				string fields;
 				parameters.TryGetValue("fields", out fields);
-				return new FBResult(SocialGraph.ToText(UserFields(graph, user, fields ?? "id,name,first_name")));
+				return new FBResult(SocialGraph.ToText(UserFields(graph, user, fields ?? "id,name")));
 			}
 		}
 		if (method == HttpMethod.GET && parts.Length == 2 && parts[1] == "picture")
@@ -293,27 +293,9 @@ public static class FB
 			}
 			return new FBResult(SocialGraph.ToText(new JsonObject { ["data"] = new JsonArray(granted) }));
 		}
-		if (path.Trim('/') == "app/app_link_hosts")
+		if (method == HttpMethod.GET && path.Trim('/') == "app/app_link_hosts")
 		{
-			JsonArray hosts = graph.List("app_link_hosts");
-			if (method == HttpMethod.GET)
-			{
-				return new FBResult(SocialGraph.ToText(new JsonObject { ["data"] = hosts.DeepClone() }));
-			}
-			if (method == HttpMethod.POST)
-			{
-				JsonObject host = new JsonObject { ["id"] = SocialGraph.NewId() };
-				foreach (KeyValuePair<string, string> field in FormFields(formData))
-				{
-					if (field.Key != "access_token")
-					{
-						host[field.Key] = field.Value;
-					}
-				}
-				hosts.Add(host);
-				graph.Save();
-				return new FBResult(SocialGraph.ToText(new JsonObject { ["id"] = SocialGraph.Str(host, "id") }));
-			}
+			return new FBResult(SocialGraph.ToText(new JsonObject { ["data"] = graph.List("app_link_hosts").DeepClone() }));
 		}
 		if (method == HttpMethod.POST && parts.Length == 2 && parts[0] == "me" && parts[1].IndexOf(':') > 0)
 		{
@@ -354,7 +336,7 @@ public static class FB
 		return Failure("(#803) Unsupported " + method + " request: " + query);
 	}
 
-	/// <summary>The fields asked for, e.g. "id,name,friends.fields(id,name,installed)" or "friends{id,name}".</summary>
+	/// <summary>The fields asked for, e.g. "id,name,friends.fields(id,name,installed)".</summary>
 	static JsonObject UserFields(SocialGraph graph, JsonObject user, string fields)
 	{
 		JsonObject answer = new JsonObject();
@@ -362,12 +344,12 @@ public static class FB
 		{
 			string name = field;
 			string sub_fields = "id,name";
-			int open = field.IndexOfAny(new char[] { '.', '{' });
+			int open = field.IndexOf('.');
 			if (open > 0)
 			{
 				name = field.Substring(0, open);
-				int start = field.IndexOf(field[open] == '{' ? '{' : '(');
-				int end = field.LastIndexOf(field[open] == '{' ? '}' : ')');
+				int start = field.IndexOf('(');
+				int end = field.LastIndexOf(')');
 				if (start >= 0 && end > start)
 				{
 					sub_fields = field.Substring(start + 1, end - start - 1);
@@ -392,10 +374,6 @@ public static class FB
 			{
 				answer[name] = SocialGraph.Str(user, name);
 			}
-			else if (name == "first_name")
-			{
-				answer[name] = SocialGraph.FirstName(user);
-			}
 			else if (name == "installed")
 			{
 				// As Graph does: present only for users who play the game.
@@ -415,11 +393,11 @@ public static class FB
 		StringBuilder current = new StringBuilder();
 		foreach (char c in fields)
 		{
-			if (c == '(' || c == '{')
+			if (c == '(')
 			{
 				++depth;
 			}
-			else if (c == ')' || c == '}')
+			else if (c == ')')
 			{
 				--depth;
 			}

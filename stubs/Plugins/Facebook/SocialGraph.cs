@@ -3,7 +3,7 @@
 // same file, one after the other (or two processes), see each other's requests. Format:
 // {
 //   "app_id": "<app id>", "app_name": "<app name>",
-//   "users": [ {"id": "100", "name": "Ann Lee", "first_name": "Ann", "installed": true, "friends": ["101", ...],
+//   "users": [ {"id": "100", "name": "Ann Lee", "installed": true, "friends": ["101", ...],
 //               "access_token": "<written by Login>", "permissions": "<granted, written by Login>"}, ... ],
 //   "apprequests": [ {"id": "<request>_<recipient>", "application": {"id", "name"}, "from": {"id", "name"},
 //                     "to": {"id", "name"}, "message", "data", "created_time"}, ... ],
@@ -164,18 +164,6 @@ namespace Facebook
 		{
 			JsonNode installed = user["installed"];
 			return installed != null && installed.GetValueKind() == JsonValueKind.True;
-		}
-
-		public static string FirstName(JsonObject user)
-		{
-			string first_name = Str(user, "first_name");
-			if (first_name != null)
-			{
-				return first_name;
-			}
-			string name = Str(user, "name") ?? string.Empty;
-			int space = name.IndexOf(' ');
-			return space < 0 ? name : name.Substring(0, space);
 		}
 
 		/// <summary>{"id", "name"} of a user, as Graph gives it for "from" and "to".</summary>
