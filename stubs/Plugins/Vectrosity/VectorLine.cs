@@ -20,30 +20,17 @@ namespace Vectrosity
 
 	public class VectorLine
 	{
-		/// <summary>The camera that Draw3D lines would face (SetCamera3D).</summary>
-		public static Camera camera3D { get; private set; }
-
 		public string name;
 		public Vector2[] points2;
 		public Vector3[] points3;
-		public Material material;
-		public float lineWidth;
-		public LineType lineType;
-		public Joins joins;
 		public bool active = true;
 		public Color color = Color.white;
 		public float textureScale;
-		public bool normals;
-		public bool tangents;
 
 		public VectorLine(string name, Vector3[] points, Material material, float width, LineType lineType = LineType.Continuous, Joins joins = Joins.None)
 		{
 			this.name = name;
 			points3 = points;
-			this.material = material;
-			lineWidth = width;
-			this.lineType = lineType;
-			this.joins = joins;
 		}
 
 		public VectorLine(string name, Vector2[] points, Material material, float width, LineType lineType = LineType.Continuous, Joins joins = Joins.None)
@@ -71,12 +58,10 @@ namespace Vectrosity
 
 		public void AddNormals()
 		{
-			normals = true;
 		}
 
 		public void AddTangents()
 		{
-			tangents = true;
 		}
 
 		/// <summary>A closed circle over all the points of the line (the last point meets the first).</summary>
@@ -156,7 +141,6 @@ namespace Vectrosity
 
 		public static void SetCamera3D(Camera camera)
 		{
-			camera3D = camera;
 		}
 
 		public static void Destroy(ref VectorLine line)

@@ -3,7 +3,7 @@
 // seconds (or distance / "speed"), with the easing asked for, then sends the "oncomplete" message (by method name, any
 // access) to "oncompletetarget" (default: the target) with "oncompleteparams", and removes itself. Keys handled:
 // position / x / y / z / path / orienttopath (MoveTo), rotation / x / y / z (RotateTo), amount / x / y / z (RotateAdd),
-// scale / x / y / z (ScaleTo), time, speed, easetype, looptype (none, loop, pingpong), oncomplete, oncompletetarget,
+// scale / x / y / z (ScaleTo), time, speed, easetype, looptype (none, loop), oncomplete, oncompletetarget,
 // oncompleteparams.
 using System;
 using System.Collections;
@@ -35,7 +35,6 @@ public class iTween : MonoBehaviour
 	float m_Elapsed;
 	EaseType m_EaseType;
 	string m_LoopType;
-	bool m_Reverse;
 	Vector3 m_From;
 	Vector3 m_To;
 	Vector3[] m_Path;
@@ -266,7 +265,7 @@ public class iTween : MonoBehaviour
 
 	void Apply(float percentage)
 	{
-		float eased = Ease(m_Reverse ? 1.0f - percentage : percentage);
+		float eased = Ease(percentage);
 		Transform t = transform;
 		if (m_Type == "move")
 		{
@@ -330,11 +329,6 @@ public class iTween : MonoBehaviour
 		{
 			m_Elapsed = 0;
 			m_PreviousEased = 0;
-		}
-		else if (m_LoopType == "pingpong")
-		{
-			m_Elapsed = 0;
-			m_Reverse = !m_Reverse;
 		}
 		else
 		{
