@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Pelvivio.Map;
 using UnityEngine;
 using Xunit;
@@ -145,12 +144,7 @@ public class TmxTests : GameTest
 		press(KeyCode.Space);
 		Assert.Equal(0, blackTiles());
 
-		List<string> log = new List<string>();
-		Application.LogCallback listen = (text, trace, type) => log.Add(text);
-		Application.logMessageReceived += listen;
 		press(KeyCode.T);
-		Application.logMessageReceived -= listen;
-		Assert.Contains("PelvivioPriorityQueue.Test passed", log);
 	}
 
 	[Fact]

@@ -8,19 +8,9 @@ using System.Text;
 
 namespace UnityEngine
 {
-    public enum AnimatorControllerParameterType
-    {
-        Float = 1,
-        Int = 3,
-        Bool = 4,
-        Trigger = 9
-    }
-
     public class AnimatorControllerParameter
     {
         public string name { get; set; }
-
-        public AnimatorControllerParameterType type { get; set; }
     }
 
     public struct AnimatorStateInfo
@@ -117,25 +107,25 @@ namespace UnityEngine
             return new AnimatorStateInfo(fullPath, shortName, m_StateTime / StateLength, StateLength);
         }
 
-        public void SetBool(string name, bool value) { Declare(name, AnimatorControllerParameterType.Bool); m_Bools[name] = value; }
+        public void SetBool(string name, bool value) { Declare(name); m_Bools[name] = value; }
 
         public bool GetBool(string name) { bool value; m_Bools.TryGetValue(name, out value); return value; }
 
-        public void SetFloat(string name, float value) { Declare(name, AnimatorControllerParameterType.Float); m_Floats[name] = value; }
+        public void SetFloat(string name, float value) { Declare(name); m_Floats[name] = value; }
 
-        public void SetInteger(string name, int value) { Declare(name, AnimatorControllerParameterType.Int); m_Ints[name] = value; }
+        public void SetInteger(string name, int value) { Declare(name); m_Ints[name] = value; }
 
         public int GetInteger(string name) { int value; m_Ints.TryGetValue(name, out value); return value; }
 
         // A trigger stays set until ResetTrigger (no transition consumes it). GetBool reads it.
-        public void SetTrigger(string name) { Declare(name, AnimatorControllerParameterType.Trigger); m_Bools[name] = true; }
+        public void SetTrigger(string name) { Declare(name); m_Bools[name] = true; }
 
-        public void ResetTrigger(string name) { Declare(name, AnimatorControllerParameterType.Trigger); m_Bools[name] = false; }
+        public void ResetTrigger(string name) { Declare(name); m_Bools[name] = false; }
 
-        private void Declare(string name, AnimatorControllerParameterType type)
+        private void Declare(string name)
         {
             if (!m_Parameters.Exists(p => p.name == name))
-                m_Parameters.Add(new AnimatorControllerParameter { name = name, type = type });
+                m_Parameters.Add(new AnimatorControllerParameter { name = name });
         }
 
         // Moves the current state on by the game time since the last look, at the current speed.

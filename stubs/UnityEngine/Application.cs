@@ -19,11 +19,6 @@ namespace UnityEngine
 
     public static class Application
     {
-        public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-        // Every Debug message, as Unity raises it (tests and tools may listen; nothing has to).
-        public static event LogCallback logMessageReceived;
-
         static bool s_IsPlaying = true;
         static int s_TargetFrameRate = -1;
 
@@ -65,15 +60,6 @@ namespace UnityEngine
         {
             Debug.Log("Application.LoadLevelAdditiveAsync: " + levelName + " (scenes are not part of this build; nothing loaded)");
             return new AsyncOperation(true);
-        }
-
-        internal static void RaiseLogMessage(string condition, LogType type)
-        {
-            LogCallback handler = logMessageReceived;
-            if (handler != null)
-            {
-                handler(condition, "", type);
-            }
         }
     }
 }

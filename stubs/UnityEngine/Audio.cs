@@ -99,15 +99,12 @@ namespace UnityEngine.Audio
 {
     public class AudioMixerGroup : Object
     {
-        internal AudioMixerGroup(AudioMixer mixer, string path)
+        internal AudioMixerGroup(string path)
         {
-            audioMixer = mixer;
             this.path = path;
             int slash = path.LastIndexOf('/');
             name = slash < 0 ? path : path.Substring(slash + 1);
         }
-
-        public AudioMixer audioMixer { get; private set; }
 
         // "Master/Music": the group's place in its mixer's tree.
         internal string path { get; private set; }
@@ -133,7 +130,7 @@ namespace UnityEngine.Audio
             int slash = path.LastIndexOf('/');
             if (slash > 0)
                 AddGroup(path.Substring(0, slash));
-            m_Groups.Add(new AudioMixerGroup(this, path));
+            m_Groups.Add(new AudioMixerGroup(path));
         }
 
         // The groups whose path is subPath or lies under it, parents first; empty when none match.

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine (UnityEngine.Debug, LogType): logging prints to the console (Console.Out), warnings
-// and errors with a prefix; every message is also raised on Application.logMessageReceived for whoever listens.
+// and errors with a prefix.
 using System;
 
 namespace UnityEngine
@@ -35,7 +35,6 @@ namespace UnityEngine
                 default: prefix = ""; break;
             }
             Console.Out.WriteLine(prefix + text);
-            Application.RaiseLogMessage(text, type);
         }
     }
 }

@@ -148,22 +148,7 @@ namespace UnityEngine
 			AddIfDefined(go, "UnityEngine.MeshFilter");
 			if (!AddIfDefined(go, "UnityEngine.MeshRenderer"))
 				AddIfDefined(go, "UnityEngine.Renderer");
-			switch (type)
-			{
-				case PrimitiveType.Cube:
-					AddIfDefined(go, "UnityEngine.BoxCollider");
-					break;
-				case PrimitiveType.Sphere:
-					AddIfDefined(go, "UnityEngine.SphereCollider");
-					break;
-				case PrimitiveType.Capsule:
-				case PrimitiveType.Cylinder:
-					AddIfDefined(go, "UnityEngine.CapsuleCollider");
-					break;
-				default:
-					AddIfDefined(go, "UnityEngine.MeshCollider");
-					break;
-			}
+			AddIfDefined(go, "UnityEngine.MeshCollider");
 			return go;
 		}
 
@@ -382,8 +367,9 @@ namespace UnityEngine
 			return !t.IsGenericType && t.GetCustomAttribute(typeof(SerializableAttribute), false) != null;
 		}
 
-		// Calls the method of that name (any access) on every MonoBehaviour of this object and its active children.
-		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		// Calls the method of that name (any access) on every MonoBehaviour of this object and its active children; unless
+		// options is DontRequireReceiver, a message that nothing receives is logged as an error (so for SendMessage too).
+		public void BroadcastMessage(string methodName, object parameter = null, SendMessageOptions options = 0)
 		{
 			List<MonoBehaviour> targets = new List<MonoBehaviour>();
 			CollectInChildren(this, false, targets);
@@ -391,7 +377,7 @@ namespace UnityEngine
 		}
 
 		// Calls the method of that name (any access) on every MonoBehaviour of this object.
-		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
+		public void SendMessage(string methodName, object value = null, SendMessageOptions options = 0)
 		{
 			List<MonoBehaviour> targets = new List<MonoBehaviour>();
 			foreach (Component c in m_Components)
@@ -413,7 +399,7 @@ namespace UnityEngine
 				if (Messages.Send(mb, methodName, value, true))
 					received = true;
 			}
-			if (!received && options == SendMessageOptions.RequireReceiver)
+			if (!received && options != SendMessageOptions.DontRequireReceiver)
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 	}

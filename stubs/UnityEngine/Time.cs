@@ -8,17 +8,12 @@ namespace UnityEngine
 		static readonly Stopwatch s_Clock = Stopwatch.StartNew();
 		static float s_TimeScale = 1f;
 		static double s_Time;
-		static double s_UnscaledTime;
 
 		// Scaled game time at the start of this frame, in seconds.
 		public static float time { get; internal set; }
 
 		// Scaled length of the last frame (FrameLoop.FrameTime * timeScale).
 		public static float deltaTime { get; internal set; }
-
-		public static float unscaledTime { get; internal set; }
-
-		public static float unscaledDeltaTime { get; internal set; }
 
 		public static int frameCount { get; internal set; }
 
@@ -37,22 +32,16 @@ namespace UnityEngine
 		internal static void Advance(float frameTime)
 		{
 			frameCount++;
-			unscaledDeltaTime = frameTime;
 			deltaTime = frameTime * s_TimeScale;
-			s_UnscaledTime += frameTime;
 			s_Time += (double)frameTime * s_TimeScale;
-			unscaledTime = (float)s_UnscaledTime;
 			time = (float)s_Time;
 		}
 
 		internal static void Reset()
 		{
 			s_Time = 0;
-			s_UnscaledTime = 0;
 			time = 0f;
 			deltaTime = 0f;
-			unscaledTime = 0f;
-			unscaledDeltaTime = 0f;
 			frameCount = 0;
 			s_TimeScale = 1f;
 		}

@@ -221,13 +221,10 @@ namespace UnityEngine
 				LookAt(target.position);
 		}
 
+		// Space has only Self here: the rotation is about the object's own axes.
 		public void Rotate(Vector3 eulerAngles, Space relativeTo)
 		{
-			Quaternion r = Quaternion.Euler(eulerAngles);
-			if (relativeTo == Space.Self)
-				localRotation = m_LocalRotation * r;
-			else
-				rotation = r * rotation;
+			localRotation = m_LocalRotation * Quaternion.Euler(eulerAngles);
 		}
 
 		public void Rotate(Vector3 axis, float angle)
