@@ -19,14 +19,14 @@ namespace UnityEngine
 
     public static class Application
     {
-        static bool s_IsPlaying = true;
-        static int s_TargetFrameRate = -1;
+        static bool ms_IsPlaying = true;
+        static int ms_TargetFrameRate = -1;
 
         // Settable so that code with an editor (not playing) branch can be tried.
         public static bool isPlaying
         {
-            get { return s_IsPlaying; }
-            set { s_IsPlaying = value; }
+            get { return ms_IsPlaying; }
+            set { ms_IsPlaying = value; }
         }
 
         public static bool isEditor { get { return false; } }
@@ -52,8 +52,8 @@ namespace UnityEngine
 
         public static int targetFrameRate
         {
-            get { return s_TargetFrameRate; }
-            set { s_TargetFrameRate = value; }
+            get { return ms_TargetFrameRate; }
+            set { ms_TargetFrameRate = value; }
         }
 
         public static AsyncOperation LoadLevelAdditiveAsync(string levelName)

@@ -85,12 +85,12 @@ namespace UnityEngine
 
     public class AudioListener : Behaviour
     {
-        private static float s_Volume = 1f;
+        private static float ms_Volume = 1f;
 
         public static float volume
         {
-            get { return s_Volume; }
-            set { s_Volume = value; }
+            get { return ms_Volume; }
+            set { ms_Volume = value; }
         }
     }
 }

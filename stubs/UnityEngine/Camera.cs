@@ -17,11 +17,11 @@ namespace UnityEngine
     public class Camera : Behaviour
     {
         // Every camera made, in order; destroyed ones are dropped when the list is next read.
-        private static readonly List<Camera> s_All = new List<Camera>();
+        private static readonly List<Camera> ms_All = new List<Camera>();
 
         public Camera()
         {
-            s_All.Add(this);
+            ms_All.Add(this);
         }
 
         public float fieldOfView { get; set; } = 60f;
@@ -43,10 +43,10 @@ namespace UnityEngine
         {
             get
             {
-                s_All.RemoveAll(c => c == null);
-                for (int i = 0; i < s_All.Count; i++)
+                ms_All.RemoveAll(c => c == null);
+                for (int i = 0; i < ms_All.Count; i++)
                 {
-                    if (s_All[i].ActiveAndEnabled) return s_All[i];
+                    if (ms_All[i].ActiveAndEnabled) return ms_All[i];
                 }
                 return null;
             }

@@ -11,13 +11,13 @@ namespace UnityEngine
 	{
 		// The GameObject that AddComponent is building a component for; a component made by a plain `new` has none.
 		[ThreadStatic]
-		internal static GameObject s_PendingOwner;
+		internal static GameObject ms_PendingOwner;
 
 		internal GameObject m_GameObject;
 
 		public Component()
 		{
-			m_GameObject = s_PendingOwner;
+			m_GameObject = ms_PendingOwner;
 		}
 
 		public Transform transform

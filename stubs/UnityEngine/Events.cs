@@ -13,7 +13,7 @@ namespace UnityEngine.Events
     {
         // Runtime listeners, kept per event object outside its fields: Instantiate copies an event with its
         // component, and, as in Unity, the copy starts without the original's runtime listeners.
-        private static readonly ConditionalWeakTable<UnityEventBase, List<Delegate>> s_Calls =
+        private static readonly ConditionalWeakTable<UnityEventBase, List<Delegate>> ms_Calls =
             new ConditionalWeakTable<UnityEventBase, List<Delegate>>();
 
         protected void AddCall(Delegate call)
@@ -36,7 +36,7 @@ namespace UnityEngine.Events
 
         private List<Delegate> Calls
         {
-            get { return s_Calls.GetValue(this, e => new List<Delegate>()); }
+            get { return ms_Calls.GetValue(this, e => new List<Delegate>()); }
         }
     }
 

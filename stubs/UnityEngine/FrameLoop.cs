@@ -13,11 +13,11 @@ namespace UnityEngine
 {
 	public static class FrameLoop
 	{
-		static readonly List<GameObject> s_Objects = new List<GameObject>();
-		static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
-		static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
-		static readonly List<KeyValuePair<Object, float>> s_PendingDestroy = new List<KeyValuePair<Object, float>>();
-		static readonly Stopwatch s_Pace = new Stopwatch();
+		static readonly List<GameObject> ms_Objects = new List<GameObject>();
+		static readonly List<MonoBehaviour> ms_Behaviours = new List<MonoBehaviour>();
+		static readonly List<Coroutine> ms_Coroutines = new List<Coroutine>();
+		static readonly List<KeyValuePair<Object, float>> ms_PendingDestroy = new List<KeyValuePair<Object, float>>();
+		static readonly Stopwatch ms_Pace = new Stopwatch();
 
 		// Length of a frame in (unscaled) game seconds.
 		public static float FrameTime { get; } = 1f / 30f;
@@ -29,14 +29,14 @@ namespace UnityEngine
 
 		public static void Step()
 		{
-			if (!s_Pace.IsRunning)
-				s_Pace.Start();
+			if (!ms_Pace.IsRunning)
+				ms_Pace.Start();
 
 			Time.Advance(FrameTime);
 
 			RunStarts();
 
-			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+			foreach (MonoBehaviour mb in ms_Behaviours.ToArray())
 			{
 				if (!mb.ActiveAndEnabled)
 					continue;
@@ -48,7 +48,7 @@ namespace UnityEngine
 
 			ResumeCoroutines(false);
 
-			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+			foreach (MonoBehaviour mb in ms_Behaviours.ToArray())
 			{
 				if (mb.m_Started && mb.ActiveAndEnabled)
 					Messages.Send(mb, "LateUpdate");
@@ -68,11 +68,11 @@ namespace UnityEngine
 
 			if (RealTime)
 			{
-				double wait = FrameTime - s_Pace.Elapsed.TotalSeconds;
+				double wait = FrameTime - ms_Pace.Elapsed.TotalSeconds;
 				if (wait > 0)
 					Thread.Sleep(TimeSpan.FromSeconds(wait));
 			}
-			s_Pace.Restart();
+			ms_Pace.Restart();
 		}
 
 		public static void Run(int frames)
@@ -98,7 +98,7 @@ namespace UnityEngine
 
 		public static void Pause(bool paused)
 		{
-			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+			foreach (MonoBehaviour mb in ms_Behaviours.ToArray())
 			{
 				if (!mb.m_Destroyed && (object)mb.m_GameObject != null && mb.m_GameObject.activeInHierarchy)
 					Messages.Send(mb, "OnApplicationPause", paused, true);
@@ -108,67 +108,67 @@ namespace UnityEngine
 		// OnApplicationQuit to every live MonoBehaviour, then every object is destroyed (OnDisable, OnDestroy).
 		public static void Quit()
 		{
-			foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+			foreach (MonoBehaviour mb in ms_Behaviours.ToArray())
 			{
 				if (!mb.m_Destroyed)
 					Messages.Send(mb, "OnApplicationQuit");
 			}
-			foreach (GameObject go in s_Objects.ToArray())
+			foreach (GameObject go in ms_Objects.ToArray())
 			{
 				if (!go.m_Destroyed && (object)go.transform.m_Parent == null)
 					DestroyNow(go);
 			}
-			foreach (GameObject go in s_Objects.ToArray())
+			foreach (GameObject go in ms_Objects.ToArray())
 				DestroyNow(go);
-			s_PendingDestroy.Clear();
-			s_Coroutines.Clear();
+			ms_PendingDestroy.Clear();
+			ms_Coroutines.Clear();
 		}
 
 		// For tests: every object goes at once without messages; the scene and Time start again.
 		public static void Reset()
 		{
-			foreach (GameObject go in s_Objects)
+			foreach (GameObject go in ms_Objects)
 			{
 				go.m_Destroyed = true;
 				foreach (Component c in go.m_Components)
 					c.m_Destroyed = true;
 			}
-			foreach (MonoBehaviour mb in s_Behaviours)
+			foreach (MonoBehaviour mb in ms_Behaviours)
 				mb.m_Destroyed = true;
-			foreach (Coroutine c in s_Coroutines)
+			foreach (Coroutine c in ms_Coroutines)
 				c.Stop();
-			s_Objects.Clear();
-			s_Behaviours.Clear();
-			s_Coroutines.Clear();
-			s_PendingDestroy.Clear();
+			ms_Objects.Clear();
+			ms_Behaviours.Clear();
+			ms_Coroutines.Clear();
+			ms_PendingDestroy.Clear();
 			InEndOfFrame = false;
 			Time.Reset();
 		}
 
 		internal static IEnumerable<GameObject> SceneObjects()
 		{
-			return s_Objects.ToArray();
+			return ms_Objects.ToArray();
 		}
 
 		internal static void Register(GameObject go)
 		{
-			s_Objects.Add(go);
+			ms_Objects.Add(go);
 			foreach (Component c in go.m_Components)
 			{
 				MonoBehaviour mb = c as MonoBehaviour;
 				if ((object)mb != null)
-					s_Behaviours.Add(mb);
+					ms_Behaviours.Add(mb);
 			}
 		}
 
 		internal static void Register(MonoBehaviour mb)
 		{
-			s_Behaviours.Add(mb);
+			ms_Behaviours.Add(mb);
 		}
 
 		internal static void AddCoroutine(Coroutine c)
 		{
-			s_Coroutines.Add(c);
+			ms_Coroutines.Add(c);
 		}
 
 		// Start for every active, enabled behaviour that has not started (again for ones added by a Start).
@@ -177,7 +177,7 @@ namespace UnityEngine
 			for (int round = 0; round < 100; round++)
 			{
 				bool any = false;
-				foreach (MonoBehaviour mb in s_Behaviours.ToArray())
+				foreach (MonoBehaviour mb in ms_Behaviours.ToArray())
 				{
 					if (!mb.m_Started && mb.ActiveAndEnabled)
 					{
@@ -192,7 +192,7 @@ namespace UnityEngine
 
 		static void ResumeCoroutines(bool endOfFrame)
 		{
-			foreach (Coroutine c in s_Coroutines.ToArray())
+			foreach (Coroutine c in ms_Coroutines.ToArray())
 			{
 				if (c.m_Done)
 					continue;
@@ -205,21 +205,21 @@ namespace UnityEngine
 				if (c.Ready(endOfFrame))
 					c.Advance();
 			}
-			s_Coroutines.RemoveAll(c => c.m_Done);
+			ms_Coroutines.RemoveAll(c => c.m_Done);
 		}
 
 		internal static void ScheduleDestroy(Object obj, float delay)
 		{
-			s_PendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + (delay > 0f ? delay : 0f)));
+			ms_PendingDestroy.Add(new KeyValuePair<Object, float>(obj, Time.time + (delay > 0f ? delay : 0f)));
 		}
 
 		static void DestroyDue()
 		{
-			if (s_PendingDestroy.Count == 0)
+			if (ms_PendingDestroy.Count == 0)
 				return;
 			List<KeyValuePair<Object, float>> due = new List<KeyValuePair<Object, float>>();
 			float now = Time.time;
-			s_PendingDestroy.RemoveAll(p =>
+			ms_PendingDestroy.RemoveAll(p =>
 			{
 				if (p.Value > now)
 					return false;
@@ -280,9 +280,9 @@ namespace UnityEngine
 					}
 					comp.m_Destroyed = true;
 					if ((object)mb != null)
-						s_Behaviours.Remove(mb);
+						ms_Behaviours.Remove(mb);
 				}
-				s_Objects.Remove(g);
+				ms_Objects.Remove(g);
 			}
 			Transform t = go.transform;
 			if ((object)t.m_Parent != null)
@@ -306,7 +306,7 @@ namespace UnityEngine
 				mb.StopCoroutines();
 				if (mb.m_Awakened)
 					Messages.Send(mb, "OnDestroy");
-				s_Behaviours.Remove(mb);
+				ms_Behaviours.Remove(mb);
 			}
 			c.m_Destroyed = true;
 			if ((object)c.m_GameObject != null)
@@ -324,7 +324,7 @@ namespace UnityEngine
 			public Type parameterType;
 		}
 
-		static readonly Dictionary<(Type, string, bool, Type), Target> s_Cache = new Dictionary<(Type, string, bool, Type), Target>();
+		static readonly Dictionary<(Type, string, bool, Type), Target> ms_Cache = new Dictionary<(Type, string, bool, Type), Target>();
 
 		internal static bool Send(MonoBehaviour mb, string name)
 		{
@@ -368,9 +368,9 @@ namespace UnityEngine
 			Type argType = hasArg && arg != null ? arg.GetType() : null;
 			(Type, string, bool, Type) key = (type, name, hasArg, argType);
 			Target found;
-			lock (s_Cache)
+			lock (ms_Cache)
 			{
-				if (s_Cache.TryGetValue(key, out found))
+				if (ms_Cache.TryGetValue(key, out found))
 					return found;
 			}
 			for (Type t = type; t != null && t != typeof(MonoBehaviour) && found == null; t = t.BaseType)
@@ -403,8 +403,8 @@ namespace UnityEngine
 				if (found == null)
 					found = fallback;
 			}
-			lock (s_Cache)
-				s_Cache[key] = found;
+			lock (ms_Cache)
+				ms_Cache[key] = found;
 			return found;
 		}
 	}

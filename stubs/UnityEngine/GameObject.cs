@@ -278,8 +278,8 @@ namespace UnityEngine
 
 		internal Component ConstructComponent(Type type)
 		{
-			GameObject previous = Component.s_PendingOwner;
-			Component.s_PendingOwner = this;
+			GameObject previous = Component.ms_PendingOwner;
+			Component.ms_PendingOwner = this;
 			Component c;
 			try
 			{
@@ -292,7 +292,7 @@ namespace UnityEngine
 			}
 			finally
 			{
-				Component.s_PendingOwner = previous;
+				Component.ms_PendingOwner = previous;
 			}
 			c.m_GameObject = this;
 			return c;

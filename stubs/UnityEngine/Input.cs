@@ -74,19 +74,19 @@ namespace UnityEngine
             }
         }
 
-        static Vector3 s_MousePosition;
-        static readonly Dictionary<int, ButtonState> s_MouseButtons = new Dictionary<int, ButtonState>();
-        static readonly Dictionary<KeyCode, ButtonState> s_Keys = new Dictionary<KeyCode, ButtonState>();
-        static readonly Dictionary<string, float> s_Axes = new Dictionary<string, float>();
-        static Touch[] s_Touches = new Touch[0];
+        static Vector3 ms_MousePosition;
+        static readonly Dictionary<int, ButtonState> ms_MouseButtons = new Dictionary<int, ButtonState>();
+        static readonly Dictionary<KeyCode, ButtonState> ms_Keys = new Dictionary<KeyCode, ButtonState>();
+        static readonly Dictionary<string, float> ms_Axes = new Dictionary<string, float>();
+        static Touch[] ms_Touches = new Touch[0];
 
-        public static Vector3 mousePosition { get { return s_MousePosition; } }
+        public static Vector3 mousePosition { get { return ms_MousePosition; } }
 
-        public static int touchCount { get { return s_Touches.Length; } }
+        public static int touchCount { get { return ms_Touches.Length; } }
 
         public static Touch GetTouch(int index)
         {
-            return s_Touches[index];
+            return ms_Touches[index];
         }
 
         public static bool GetMouseButton(int button) { return Mouse(button).Pressed; }
@@ -99,20 +99,20 @@ namespace UnityEngine
         public static float GetAxis(string axisName)
         {
             float value;
-            return s_Axes.TryGetValue(axisName, out value) ? value : 0f;
+            return ms_Axes.TryGetValue(axisName, out value) ? value : 0f;
         }
 
         // --- Not in Unity: for tests and drivers. ---
 
         public static void SetMouse(Vector3 position, bool down)
         {
-            s_MousePosition = position;
+            ms_MousePosition = position;
             Mouse(0).Set(down);
         }
 
         public static void SetMousePosition(Vector3 position)
         {
-            s_MousePosition = position;
+            ms_MousePosition = position;
         }
 
         public static void SetMouseButton(int button, bool down)
@@ -127,31 +127,31 @@ namespace UnityEngine
 
         public static void SetAxis(string axisName, float value)
         {
-            s_Axes[axisName] = value;
+            ms_Axes[axisName] = value;
         }
 
         public static void SetTouches(params Touch[] touches)
         {
-            s_Touches = touches == null ? new Touch[0] : (Touch[])touches.Clone();
+            ms_Touches = touches == null ? new Touch[0] : (Touch[])touches.Clone();
         }
 
         // Nothing pressed, no touches, axes 0, pointer at the origin.
         public static void ResetState()
         {
-            s_MousePosition = Vector3.zero;
-            s_MouseButtons.Clear();
-            s_Keys.Clear();
-            s_Axes.Clear();
-            s_Touches = new Touch[0];
+            ms_MousePosition = Vector3.zero;
+            ms_MouseButtons.Clear();
+            ms_Keys.Clear();
+            ms_Axes.Clear();
+            ms_Touches = new Touch[0];
         }
 
         static ButtonState Mouse(int button)
         {
             ButtonState state;
-            if (!s_MouseButtons.TryGetValue(button, out state))
+            if (!ms_MouseButtons.TryGetValue(button, out state))
             {
                 state = new ButtonState();
-                s_MouseButtons[button] = state;
+                ms_MouseButtons[button] = state;
             }
             return state;
         }
@@ -159,10 +159,10 @@ namespace UnityEngine
         static ButtonState Key(KeyCode key)
         {
             ButtonState state;
-            if (!s_Keys.TryGetValue(key, out state))
+            if (!ms_Keys.TryGetValue(key, out state))
             {
                 state = new ButtonState();
-                s_Keys[key] = state;
+                ms_Keys[key] = state;
             }
             return state;
         }

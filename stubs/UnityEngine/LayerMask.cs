@@ -7,7 +7,7 @@ namespace UnityEngine
 {
     public struct LayerMask
     {
-        private static readonly string[] s_Names = CreateNames();
+        private static readonly string[] ms_Names = CreateNames();
 
         private static string[] CreateNames()
         {
@@ -22,9 +22,9 @@ namespace UnityEngine
 
         public static int NameToLayer(string layerName)
         {
-            for (int i = 0; i < s_Names.Length; i++)
+            for (int i = 0; i < ms_Names.Length; i++)
             {
-                if (s_Names[i] != null && s_Names[i] == layerName) return i;
+                if (ms_Names[i] != null && ms_Names[i] == layerName) return i;
             }
             return -1;
         }
@@ -33,7 +33,7 @@ namespace UnityEngine
         public static void SetLayerName(int layer, string name)
         {
             if (layer < 8 || layer > 31) throw new ArgumentOutOfRangeException("layer", "user layers are 8 to 31");
-            s_Names[layer] = name;
+            ms_Names[layer] = name;
         }
     }
 }

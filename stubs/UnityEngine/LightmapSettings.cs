@@ -8,13 +8,13 @@ namespace UnityEngine
 
     public static class LightmapSettings
     {
-        static LightmapData[] s_Lightmaps = new LightmapData[0];
+        static LightmapData[] ms_Lightmaps = new LightmapData[0];
 
         // Unity copies the array both ways.
         public static LightmapData[] lightmaps
         {
-            get { return (LightmapData[])s_Lightmaps.Clone(); }
-            set { s_Lightmaps = value == null ? new LightmapData[0] : (LightmapData[])value.Clone(); }
+            get { return (LightmapData[])ms_Lightmaps.Clone(); }
+            set { ms_Lightmaps = value == null ? new LightmapData[0] : (LightmapData[])value.Clone(); }
         }
     }
 }

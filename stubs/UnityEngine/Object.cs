@@ -9,7 +9,7 @@ namespace UnityEngine
 {
 	public class Object
 	{
-		static int s_NextInstanceID;
+		static int ms_NextInstanceID;
 
 		int m_InstanceID;
 		string m_Name;
@@ -23,7 +23,7 @@ namespace UnityEngine
 
 		static int NewInstanceID()
 		{
-			return System.Threading.Interlocked.Increment(ref s_NextInstanceID);
+			return System.Threading.Interlocked.Increment(ref ms_NextInstanceID);
 		}
 
 		public string name
@@ -158,7 +158,7 @@ namespace UnityEngine
 	// lists and [Serializable] objects are copied. Any other Object is a field copy of the original.
 	internal static class Cloner
 	{
-		static readonly Assembly s_EngineAssembly = typeof(Object).Assembly;
+		static readonly Assembly ms_EngineAssembly = typeof(Object).Assembly;
 
 		sealed class Context
 		{
@@ -246,7 +246,7 @@ namespace UnityEngine
 			{
 				if (IsCoreType(t))
 					continue;
-				bool engineType = t.Assembly == s_EngineAssembly;
+				bool engineType = t.Assembly == ms_EngineAssembly;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					// Stand-in types keep all their state; a game type gets what Unity serialises, the rest keeps
@@ -275,7 +275,7 @@ namespace UnityEngine
 				return true;
 			if (typeof(Object).IsAssignableFrom(t))
 				return true;
-			if (t.Assembly == s_EngineAssembly && !t.IsInterface)
+			if (t.Assembly == ms_EngineAssembly && !t.IsInterface)
 				return true;
 			if (depth > 0)
 				return false;
@@ -346,18 +346,18 @@ namespace UnityEngine
 					return nd;
 				}
 			}
-			bool engineType = t.Assembly == s_EngineAssembly;
+			bool engineType = t.Assembly == ms_EngineAssembly;
 			if (t.IsValueType)
 			{
 				if (engineType || t.GetCustomAttribute(typeof(SerializableAttribute), false) == null)
 					return v;
-				object boxed = s_MemberwiseClone.Invoke(v, null);
+				object boxed = ms_MemberwiseClone.Invoke(v, null);
 				CopyFields(v, boxed, ctx);
 				return boxed;
 			}
 			if (engineType || IsSerializableClass(t))
 			{
-				object copy = s_MemberwiseClone.Invoke(v, null);
+				object copy = ms_MemberwiseClone.Invoke(v, null);
 				ctx.copies[v] = copy;
 				CopyNested(v, copy, ctx, depth + 1);
 				return copy;
@@ -370,7 +370,7 @@ namespace UnityEngine
 		{
 			for (Type t = src.GetType(); (object)t != null && t != typeof(object); t = t.BaseType)
 			{
-				bool engineType = t.Assembly == s_EngineAssembly;
+				bool engineType = t.Assembly == ms_EngineAssembly;
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
 				{
 					if (!engineType && !IsSerialized(f))
@@ -380,7 +380,7 @@ namespace UnityEngine
 			}
 		}
 
-		static readonly MethodInfo s_MemberwiseClone =
+		static readonly MethodInfo ms_MemberwiseClone =
 			typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic);
 	}
 }

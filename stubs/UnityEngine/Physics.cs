@@ -50,11 +50,11 @@ namespace UnityEngine
     public class Collider : Component
     {
         // Every collider made; destroyed ones are dropped when the list is next read.
-        private static readonly List<Collider> s_All = new List<Collider>();
+        private static readonly List<Collider> ms_All = new List<Collider>();
 
         public Collider()
         {
-            s_All.Add(this);
+            ms_All.Add(this);
         }
 
         public bool enabled { get; set; } = true;
@@ -100,8 +100,8 @@ namespace UnityEngine
 
         internal static List<Collider> Live()
         {
-            s_All.RemoveAll(c => c == null);
-            return new List<Collider>(s_All);
+            ms_All.RemoveAll(c => c == null);
+            return new List<Collider>(ms_All);
         }
     }
 

@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     public static class Random
     {
-        private static System.Random s_Generator = new System.Random();
+        private static System.Random ms_Generator = new System.Random();
 
         // A float in [0, 1], both ends included.
         public static float value { get { return (float)((double)NextUInt() / uint.MaxValue); } }
@@ -36,10 +36,10 @@ namespace UnityEngine
         private static uint NextUInt()
         {
             byte[] bytes = new byte[4];
-            s_Generator.NextBytes(bytes);
+            ms_Generator.NextBytes(bytes);
             return BitConverter.ToUInt32(bytes, 0);
         }
 
-        private static long NextLong(long count) { return s_Generator.NextInt64(count); }
+        private static long NextLong(long count) { return ms_Generator.NextInt64(count); }
     }
 }

@@ -8,7 +8,7 @@ namespace UnityEngine
 {
     public class Shader : Object
     {
-        private static readonly Dictionary<string, Shader> s_Shaders = new Dictionary<string, Shader>();
+        private static readonly Dictionary<string, Shader> ms_Shaders = new Dictionary<string, Shader>();
 
         private Shader(string name)
         {
@@ -21,10 +21,10 @@ namespace UnityEngine
             if (String.IsNullOrEmpty(name))
                 return null;
             Shader shader;
-            if (!s_Shaders.TryGetValue(name, out shader) || shader == null)
+            if (!ms_Shaders.TryGetValue(name, out shader) || shader == null)
             {
                 shader = new Shader(name);
-                s_Shaders[name] = shader;
+                ms_Shaders[name] = shader;
             }
             return shader;
         }

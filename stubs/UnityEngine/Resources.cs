@@ -72,25 +72,25 @@ namespace UnityEngine
 
     public static class Resources
     {
-        static readonly string[] s_TextExtensions = { ".txt", ".bytes", ".json", ".xml" };
+        static readonly string[] ms_TextExtensions = { ".txt", ".bytes", ".json", ".xml" };
 
         // One object per file and type, as Unity hands out the same asset on every load.
-        static readonly Dictionary<string, Object> s_Loaded = new Dictionary<string, Object>();
+        static readonly Dictionary<string, Object> ms_Loaded = new Dictionary<string, Object>();
 
         // Not in Unity: prefabs are not written in this build, so a test or driver that needs one hands in the
         // GameObject that stands for it; Load then gives that object for the path while it lives (null takes it
         // away again).
-        static readonly Dictionary<string, GameObject> s_Prefabs = new Dictionary<string, GameObject>();
+        static readonly Dictionary<string, GameObject> ms_Prefabs = new Dictionary<string, GameObject>();
 
         public static void SetPrefab(string path, GameObject prefab)
         {
             if (prefab == null)
             {
-                s_Prefabs.Remove(path);
+                ms_Prefabs.Remove(path);
             }
             else
             {
-                s_Prefabs[path] = prefab;
+                ms_Prefabs[path] = prefab;
             }
         }
 
@@ -108,7 +108,7 @@ namespace UnityEngine
         {
             Type type = systemTypeInstance ?? typeof(Object);
             GameObject prefab;
-            if (path != null && s_Prefabs.TryGetValue(path, out prefab) && prefab != null && type.IsAssignableFrom(typeof(GameObject)))
+            if (path != null && ms_Prefabs.TryGetValue(path, out prefab) && prefab != null && type.IsAssignableFrom(typeof(GameObject)))
             {
                 return prefab;
             }
@@ -152,7 +152,7 @@ namespace UnityEngine
         // Forgets the loaded assets, so later loads read the files again; objects already handed out stay valid.
         public static AsyncOperation UnloadUnusedAssets()
         {
-            s_Loaded.Clear();
+            ms_Loaded.Clear();
             return new AsyncOperation(true);
         }
 
@@ -262,7 +262,7 @@ namespace UnityEngine
             }
             string key = file + "|" + assetType.FullName;
             Object asset;
-            if (s_Loaded.TryGetValue(key, out asset) && asset != null)
+            if (ms_Loaded.TryGetValue(key, out asset) && asset != null)
             {
                 return asset;
             }
@@ -288,7 +288,7 @@ namespace UnityEngine
             }
             if (asset != null)
             {
-                s_Loaded[key] = asset;
+                ms_Loaded[key] = asset;
             }
             return asset;
         }
@@ -300,7 +300,7 @@ namespace UnityEngine
             {
                 return HasExtension(file, new[] { ".json" }) ? requested : null;
             }
-            if (HasExtension(file, s_TextExtensions))
+            if (HasExtension(file, ms_TextExtensions))
             {
                 return typeof(TextAsset);
             }

@@ -29,8 +29,8 @@ namespace UnityEngine
 {
     public static class Social
     {
-        static readonly ILocalUser s_LocalUser = new LocalUser();
+        static readonly ILocalUser ms_LocalUser = new LocalUser();
 
-        public static ILocalUser localUser { get { return s_LocalUser; } }
+        public static ILocalUser localUser { get { return ms_LocalUser; } }
     }
 }

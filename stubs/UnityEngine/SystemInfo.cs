@@ -9,13 +9,13 @@ namespace UnityEngine
 {
     public static class SystemInfo
     {
-        static string s_DeviceUniqueIdentifier;
+        static string ms_DeviceUniqueIdentifier;
 
         public static string deviceUniqueIdentifier
         {
             get
             {
-                if (s_DeviceUniqueIdentifier == null)
+                if (ms_DeviceUniqueIdentifier == null)
                 {
                     string source = null;
                     foreach (string file in new[] { "/etc/machine-id", "/var/lib/dbus/machine-id" })
@@ -31,9 +31,9 @@ namespace UnityEngine
                         source = Environment.MachineName;
                     }
                     byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(source));
-                    s_DeviceUniqueIdentifier = Convert.ToHexString(hash).ToLowerInvariant();
+                    ms_DeviceUniqueIdentifier = Convert.ToHexString(hash).ToLowerInvariant();
                 }
-                return s_DeviceUniqueIdentifier;
+                return ms_DeviceUniqueIdentifier;
             }
         }
     }

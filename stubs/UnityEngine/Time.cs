@@ -5,9 +5,9 @@ namespace UnityEngine
 {
 	public static class Time
 	{
-		static readonly Stopwatch s_Clock = Stopwatch.StartNew();
-		static float s_TimeScale = 1f;
-		static double s_Time;
+		static readonly Stopwatch ms_Clock = Stopwatch.StartNew();
+		static float ms_TimeScale = 1f;
+		static double ms_Time;
 
 		// Scaled game time at the start of this frame, in seconds.
 		public static float time { get; internal set; }
@@ -20,30 +20,30 @@ namespace UnityEngine
 		// Wall-clock seconds since the process started, as in Unity.
 		public static float realtimeSinceStartup
 		{
-			get { return (float)s_Clock.Elapsed.TotalSeconds; }
+			get { return (float)ms_Clock.Elapsed.TotalSeconds; }
 		}
 
 		public static float timeScale
 		{
-			get { return s_TimeScale; }
-			set { s_TimeScale = value < 0f ? 0f : value; }
+			get { return ms_TimeScale; }
+			set { ms_TimeScale = value < 0f ? 0f : value; }
 		}
 
 		internal static void Advance(float frameTime)
 		{
 			frameCount++;
-			deltaTime = frameTime * s_TimeScale;
-			s_Time += (double)frameTime * s_TimeScale;
-			time = (float)s_Time;
+			deltaTime = frameTime * ms_TimeScale;
+			ms_Time += (double)frameTime * ms_TimeScale;
+			time = (float)ms_Time;
 		}
 
 		internal static void Reset()
 		{
-			s_Time = 0;
+			ms_Time = 0;
 			time = 0f;
 			deltaTime = 0f;
 			frameCount = 0;
-			s_TimeScale = 1f;
+			ms_TimeScale = 1f;
 		}
 	}
 }

@@ -79,7 +79,7 @@ namespace UnityEngine.UI
 
     public class Selectable : UIBehaviour
     {
-        private static List<Selectable> s_List = new List<Selectable>();
+        private static List<Selectable> ms_List = new List<Selectable>();
 
         [SerializeField]
         private bool m_Interactable = true;
@@ -90,8 +90,8 @@ namespace UnityEngine.UI
         {
             get
             {
-                s_List.RemoveAll(s => s == null);
-                return new List<Selectable>(s_List);
+                ms_List.RemoveAll(s => s == null);
+                return new List<Selectable>(ms_List);
             }
         }
 
@@ -104,12 +104,12 @@ namespace UnityEngine.UI
         protected override void OnEnable()
         {
             base.OnEnable();
-            s_List.Add(this);
+            ms_List.Add(this);
         }
 
         protected override void OnDisable()
         {
-            s_List.Remove(this);
+            ms_List.Remove(this);
             base.OnDisable();
         }
     }

@@ -12,7 +12,7 @@ namespace UnityEngine
 {
     public class WWW : CustomYieldInstruction
     {
-        static readonly HttpClient s_Client = new HttpClient();
+        static readonly HttpClient ms_Client = new HttpClient();
 
         volatile bool m_IsDone;
         string m_Error;
@@ -48,7 +48,7 @@ namespace UnityEngine
         {
             try
             {
-                using (HttpResponseMessage response = await s_Client.SendAsync(request).ConfigureAwait(false))
+                using (HttpResponseMessage response = await ms_Client.SendAsync(request).ConfigureAwait(false))
                 {
                     byte[] body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                     int code = (int)response.StatusCode;

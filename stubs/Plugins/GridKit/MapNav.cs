@@ -49,9 +49,9 @@ public class MapNav : MonoBehaviour
 	{
 		get
 		{
-			if (_nodesCache == null || _nodesVersion != TileNode.s_version || HasDestroyedNode())
+			if (_nodesCache == null || _nodesVersion != TileNode.ms_Version || HasDestroyedNode())
 			{
-				_nodesVersion = TileNode.s_version;
+				_nodesVersion = TileNode.ms_Version;
 				_nodesCache = GetComponentsInChildren<TileNode>(true);
 			}
 			return _nodesCache;

@@ -20,7 +20,7 @@ public class TileNode : MonoBehaviour
 	}
 
 	// Bumped whenever a TileNode is created or destroyed, so that MapNav gathers its nodes again.
-	internal static int s_version;
+	internal static int ms_Version;
 
 	public TileType tileTypeMask = TileType.Normal;
 
@@ -72,12 +72,12 @@ public class TileNode : MonoBehaviour
 
 	void Awake()
 	{
-		s_version++;
+		ms_Version++;
 	}
 
 	void OnDestroy()
 	{
-		s_version++;
+		ms_Version++;
 	}
 
 	public void EnableCollider(bool enable)
