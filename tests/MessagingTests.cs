@@ -35,7 +35,6 @@ public class MessagingTests : GameTest
 		Messaging.SendMessage("OnCommitTurn", new { player = 1 });
 
 		Assert.True(screen == null);
-		Assert.False(screen.activeSelf);
 		Messaging.DeRegisterMessage("OnCommitTurn", destroyScreen);
 		Assert.False(Messaging.IsRegistered("OnCommitTurn", destroyScreen));
 	}
