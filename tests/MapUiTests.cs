@@ -388,8 +388,8 @@ public class MapUiTests : GameTest
 		// Spreading two fingers zooms in down to the narrowest field of view; the wheel zooms out to the widest.
 		for (int spread = 50; spread < 100; spread += 5)
 		{
-			Input.SetTouches(new Touch(0, centre - Vector3.right * spread, Vector2.zero, TouchPhase.Moved),
-				new Touch(1, centre + Vector3.right * spread, Vector2.zero, TouchPhase.Moved));
+			Input.SetTouches(new Touch(centre - Vector3.right * spread, Vector2.zero, TouchPhase.Moved),
+				new Touch(centre + Vector3.right * spread, Vector2.zero, TouchPhase.Moved));
 			FrameLoop.Step();
 		}
 		Assert.True(map.Zooming());

@@ -24,9 +24,9 @@ public class MessagingTests : GameTest
 	{
 		GameObject screen = new GameObject("commit_confirm");
 		screen.SetActive(false);
-		// Registered before the screen's handler: it destroys the screen, whose OnDestroy
-		// deregisters; the screen's handler, next in the same send, must not run.
-		Messaging.MessageHandler destroyScreen = delegate { Object.DestroyImmediate(screen); };
+		// Registered before the screen's handler: it destroys the screen component, whose OnDestroy
+		// deregisters; the screen's handler, next in the same send, must not run (it would show the object).
+		Messaging.MessageHandler destroyScreen = delegate { Object.DestroyImmediate(screen.GetComponent<CommitConfirmScreen>()); };
 		Messaging.RegisterMessage("OnCommitTurn", destroyScreen);
 		screen.AddComponent<CommitConfirmScreen>();
 		screen.SetActive(true);
@@ -34,7 +34,7 @@ public class MessagingTests : GameTest
 
 		Messaging.SendMessage("OnCommitTurn", new { player = 1 });
 
-		Assert.True(screen == null);
+		Assert.False(screen.activeSelf);
 		Messaging.DeRegisterMessage("OnCommitTurn", destroyScreen);
 		Assert.False(Messaging.IsRegistered("OnCommitTurn", destroyScreen));
 	}

@@ -27,7 +27,7 @@ namespace UnityEngine
 
     public struct Touch
     {
-        public Touch(int fingerId, Vector2 position, Vector2 deltaPosition, TouchPhase phase)
+        public Touch(Vector2 position, Vector2 deltaPosition, TouchPhase phase)
         {
             this.position = position;
             this.deltaPosition = deltaPosition;
