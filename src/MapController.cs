@@ -514,7 +514,11 @@ public class MapController : MonoBehaviour, ITutorialGameplayObject
             return;
         }
 
-        // Old providers are dropped without Destroy, unlike OnDestroy.
+        // Old providers are destroyed before they are dropped, as in OnDestroy.
+        foreach (var provider in m_FBUserImageProviders)
+        {
+            provider.Destroy();
+        }
         m_FBUserImageProviders.Clear();
         m_FriendClickedHandlers.Clear();
 

@@ -269,22 +269,24 @@ public class MapMarker : MonoBehaviour {
 				AudioController.PlaySound("1percent_level_stars_03");
 				m_star3Played = true;
 			}
-			// Clears the level-complete state only when a next marker is set; without one this
-			// branch keeps running every frame.
+			// Once the clip ends the level-complete state clears, and a next marker set to unlock
+			// starts its unlock.
 			if (!IsPlayingAnim("LevelCompleted")) {
 				if (m_nextMarkerToUnlock != null) {
 					MapMarker marker = m_nextMarkerToUnlock.GetComponent<MapMarker>();
 					marker.PlayUnlockAnim();
 					m_nextMarkerToUnlock = null;
-					m_updateLevelCompleteAnim = false;
 				}
+				m_updateLevelCompleteAnim = false;
 			}
 		}
 	}
 
 
 	void UpdateLevelUnlock() {
-		if (!m_delayedAnimTriggered) {
+		if (m_pauseFramesBeforeAnim > 0) {
+			m_pauseFramesBeforeAnim--;
+		} else if (!m_delayedAnimTriggered) {
 			m_anim.Play("LevelUnlocked");
 			m_anim.speed = 0.77f;
 			AudioController.PlaySound("level_unlock");

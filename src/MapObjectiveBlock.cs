@@ -21,6 +21,7 @@ public class MapObjectiveBlock : MonoBehaviour {
 		int objective = args["objective"].Int;
 		if(_objectives.Contains(objective))
 			_objectives.Remove(objective);
+		UpdateCompletion();
 	}
 
 	void UpdateCompletion() {

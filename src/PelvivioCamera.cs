@@ -99,6 +99,8 @@ public class PelvivioCamera : MonoBehaviour {
 			if(!keep_blend_time || !ms_MoveTo) {
 				ms_MoveToTime = blend_time;
 				ms_MoveToTimeLeft = ms_MoveToTime;
+			} else {
+				ms_MoveToTime = ms_MoveToTimeLeft;
 			}
 
 			ms_MoveToDisplacement = difference;

@@ -92,6 +92,7 @@ public class PelvivioPIDController<T>
 	public void Clear()
 	{
 		m_Index = 0;
+		System.Array.Clear(m_Buffer, 0, m_Buffer.Length);
 		
 		// Resetting m_P to zero makes the first derivative after Clear measure the jump from zero
 		// to the current error.

@@ -294,6 +294,24 @@ public class MapUiTests : GameTest
 	}
 
 	[Fact]
+	public void CompletedLevelBeforeAGateEndsItsSequenceWithNoMarkerToUnlock()
+	{
+		Boot();
+		AddAudio();
+		Player.SetScore(0, 3);
+		Player.SetScore(1, 2);
+		Player.SetScore(2, 1);
+		MapScene s = BuildMap();
+		MapMarker done = s.Marker(2);
+		Assert.True(FrameLoop.RunUntil(() => Channel("level_done") != null, 20));
+		// Once the clip ends the marker grows again when it is selected.
+		done.transform.Find("base").GetComponent<Animator>().Play("LevelCompleteIdle");
+		FrameLoop.Step();
+		s.Spawner.SelectMarker(done.gameObject);
+		Assert.True(FrameLoop.RunUntil(() => done.transform.localScale.x > 1f, 60));
+	}
+
+	[Fact]
 	public void GateScreenShowsWhatTheGateStillNeedsUntilItOpens()
 	{
 		Boot();
@@ -1122,6 +1140,10 @@ public class MapUiTests : GameTest
 			pid.Update(10f, 8f, 0.5f);
 		}
 		Assert.Equal(2f * 2f + 1f * 4f, pid.GetOutput());
+		// Clear forgets the earlier samples.
+		pid.Clear();
+		pid.Update(10f, 8f, 0.5f);
+		Assert.Equal(2f * 2f + 1f * 1f + 0.5f * 4f, pid.GetOutput());
 
 		PelvivioOrderedDictionary<string, int> ordered = new PelvivioOrderedDictionary<string, int>();
 		ordered["b"] = 1;
