@@ -65,9 +65,8 @@ public class BoneAttachment : MonoBehaviour {
 	public void Attach (GameObject item_to_clone) {
 		if(m_AttachmentInstance != null) {
 			Debug.LogWarning("Attaching item to BoneAttachment that is already occupied, will remove existing attachment.");
+			Remove();
 		}
-		// An occupying instance is not removed here: the reference is overwritten and the old
-		// object stays in the scene.
 		m_AttachmentInstance = Instantiate(item_to_clone) as GameObject;
 		// The clone's own prefab rotation is applied on top of the bind-pose offset.
 		Quaternion expected_rot = m_InverseBoneRotation * m_InitialWorldAttachRotation * m_AttachmentInstance.transform.localRotation;

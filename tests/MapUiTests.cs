@@ -990,6 +990,10 @@ public class MapUiTests : GameTest
 		BoneAttachment.ShowAttachment(character, gear);
 		Transform worn = bone.transform.Find("brass_knuckles_mesh(Clone)");
 		Assert.True((worn.position - slot.transform.position).magnitude < 1e-4f);
+		// Put on again, it takes the old one's place.
+		BoneAttachment.ShowAttachment(character, gear);
+		FrameLoop.Step();
+		Assert.Equal(1, bone.transform.childCount);
 
 		// Animation events reach the handler's subscribers.
 		List<string> events = new List<string>();
