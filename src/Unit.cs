@@ -324,14 +324,13 @@ public class Unit : NaviUnit
 		if ( explosion ) { return true; }
 
 		// The attack layout is swapped in for the range check and the previous layout put back
-		// afterwards; the early returns for same side, shared node or out of range leave the
-		// attack layout in place.
+		// afterwards, also on the early returns for same side, shared node or out of range.
 		MapNav.TilesLayout currentLayout = node.mapnav.tilesLayout;
 		SwitchMapLayout(_unitType.AttackLayout);
 
-		if (target.playerSide == playerSide) { return false; }
-		if (node.units.Contains(target))     { return false; }
-		if (!node.IsInRange(target.node, _unitType.AttackRange)) { return false; }
+		if (target.playerSide == playerSide) { SwitchMapLayout(currentLayout); return false; }
+		if (node.units.Contains(target))     { SwitchMapLayout(currentLayout); return false; }
+		if (!node.IsInRange(target.node, _unitType.AttackRange)) { SwitchMapLayout(currentLayout); return false; }
 
 		SwitchMapLayout(currentLayout);
 
@@ -707,6 +706,7 @@ public class Unit : NaviUnit
 							unit._isExploding = true;
 
 							// kaboom!
+							MapNav.TilesLayout currentLayout = unit.node.mapnav.tilesLayout;
 							unit.SwitchMapLayout(unit._unitType.AttackLayout);
 	
 							List<Unit>  unitsToAttack = new List<Unit>();
@@ -726,6 +726,7 @@ public class Unit : NaviUnit
 								// which is how one exploder can set off neighbouring exploders.
 								unit.Attack(u, true /*explosion*/);
 							}
+							unit.SwitchMapLayout(currentLayout);
 
 							Messaging.SendMessage("BigBadaBoom");
 							Messaging.SendMessage("ShakeCamera");

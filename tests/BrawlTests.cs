@@ -375,6 +375,11 @@ public class BrawlTests : GameTest
 		Assert.Equal(22, knuckles._unitType.Health.HealthExact);
 		Assert.Equal(16, bottles._unitType.Health.HealthExact);
 		Assert.Equal(Tile(1, 1), bottles.node);
+		// Neither the blast nor a refused attack leaves the board on their layouts: knuckles reaches no diagonal.
+		Assert.False(knuckles.CanHeal(bottles));
+		bottles.Reset();
+		Assert.False(bottles.CanAttack(knuckles));
+		Assert.False(knuckles.CanHeal(bottles));
 
 		// The enemy's turn starts by clearing the knocked-out units away.
 		m_Brawl.CommitTurn();
