@@ -419,7 +419,7 @@ public class BrawlDeployMenu : MonoBehaviour
                 unitsToRemove.Add(o);
             }
 
-            if (swapTarget != string.Empty)
+            if (swapTarget != string.Empty && swapTarget != crewName)
             {
                 tilesToSpawn.Add(swapTarget, m_context.brawlScene.TileBySpawnedCrewName[crewName]);
             }

@@ -291,7 +291,10 @@ public class BrawlTests : GameTest
 		Tap(Tile(0, 0));
 		FrameLoop.Run(10);
 		BrawlDeployMenu menu = m_Brawl.GetComponentsInChildren<BrawlDeployMenu>().Single(m => m.Tile() == Tile(0, 0));
-		menu.GetComponentsInChildren<BrawlDeployMenuItem>().Single(i => i.CrewName == "bottles").GetComponent<Button>().onClick.Invoke();
+		Button bottles = menu.GetComponentsInChildren<BrawlDeployMenuItem>().Single(i => i.CrewName == "bottles").GetComponent<Button>();
+		bottles.onClick.Invoke();
+		// A second tap while the fan closes places bottles there again.
+		bottles.onClick.Invoke();
 		Assert.Equal("bottles", UnitAt(0, 0).name);
 		Assert.Equal("knuckles", UnitAt(1, 0).name);
 		Assert.Equal(2, BrawlScene.units[0].Count);
