@@ -96,7 +96,7 @@ public class BrawlScene : MonoBehaviour
                 if (obstacle == null)
                 {
                     // With no prefab set on the node, a random one for the current scene is
-                    // loaded; this can return null and the position set below would then throw.
+                    // loaded; this can return null, and the tile is then left bare.
                     obstacle = SpawnObstacleByScene(type.Contains(TileNode.TileType.Obstacle));
                 }
                 else
@@ -104,40 +104,43 @@ public class BrawlScene : MonoBehaviour
                     obstacle = this.InstantiateObject(obstacle, 
                         parentObj: _instantiatedObjectContainer);
                 }
-                obstacle.transform.position = node.transform.position;
-
-                if (type.Contains(TileNode.TileType.Obstacle)) // static
+                if (obstacle != null)
                 {
-                    var objectScaler = new GameObject("Scaler: " + obstacle.name);
-                    // Cancels the map's vertical scale: at a map y scale of 2 the scaler uses 0.5,
-                    // so static obstacles keep their own height.
-                    objectScaler.transform.localScale = new Vector3(1, 1/mapNav.transform.localScale.y, 1);
-                    objectScaler.transform.SetParent(mapNav.transform, false);
-                    obstacle.transform.SetParent(objectScaler.transform, false);
-                }
-                else
-                { // dynamic (live obstacles use the 'explosive_barrel' unit type for their attributes)
+                    obstacle.transform.position = node.transform.position;
 
-                    var bartype = new CrewMemberInstance(
-                        Configure.EnemyTemplates["explosive_barrel"],
-                        PelvivioMetrics.GetUtcTimeTruncated()
-                        );
-                    var unit = obstacle.GetComponent<Unit>();
-                    // Explosive obstacles keep _obstacleValue as their priming value on side 2;
-                    // the rest use it as current health on side 3.
-                    if (node._explosive)
+                    if (type.Contains(TileNode.TileType.Obstacle)) // static
                     {
-                        unit.playerSide = 2;
-                        unit._explosionPriming = node._obstacleValue;
+                        var objectScaler = new GameObject("Scaler: " + obstacle.name);
+                        // Cancels the map's vertical scale: at a map y scale of 2 the scaler uses 0.5,
+                        // so static obstacles keep their own height.
+                        objectScaler.transform.localScale = new Vector3(1, 1/mapNav.transform.localScale.y, 1);
+                        objectScaler.transform.SetParent(mapNav.transform, false);
+                        obstacle.transform.SetParent(objectScaler.transform, false);
                     }
                     else
-                    {
-                        bartype.Health.CurrentHealth.Value = node._obstacleValue;
-                        unit.playerSide = 3;
+                    { // dynamic (live obstacles use the 'explosive_barrel' unit type for their attributes)
+
+                        var bartype = new CrewMemberInstance(
+                            Configure.EnemyTemplates["explosive_barrel"],
+                            PelvivioMetrics.GetUtcTimeTruncated()
+                            );
+                        var unit = obstacle.GetComponent<Unit>();
+                        // Explosive obstacles keep _obstacleValue as their priming value on side 2;
+                        // the rest use it as current health on side 3.
+                        if (node._explosive)
+                        {
+                            unit.playerSide = 2;
+                            unit._explosionPriming = node._obstacleValue;
+                        }
+                        else
+                        {
+                            bartype.Health.CurrentHealth.Value = node._obstacleValue;
+                            unit.playerSide = 3;
+                        }
+                        // Barrels are registered as units so they take part in turns and damage like
+                        // crew.
+                        NodifyUnit(bartype, obstacle, node);
                     }
-                    // Barrels are registered as units so they take part in turns and damage like
-                    // crew.
-                    NodifyUnit(bartype, obstacle, node);
                 }
             }
             else if (type.Contains(TileNode.TileType.Deployment_Player_Primary))

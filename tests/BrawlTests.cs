@@ -73,7 +73,7 @@ public class BrawlTests : GameTest
 
 	// Boots the game, builds the brawl scene and the playfield of the level and starts the brawl. Rows go along x and
 	// follow each other along z; P/p primary/secondary player start, E enemy start, B explosive barrel, C crate (3
-	// health), X static obstacle, H hole, . floor.
+	// health), X static obstacle, O static obstacle with no prefab, H hole, . floor.
 	void StartBrawl(int level, params string[] rows)
 	{
 		if (Server == null)
@@ -124,6 +124,7 @@ public class BrawlTests : GameTest
 					case "E": tile.tileTypeMask |= TileNode.TileType.Deployment_Enemy; break;
 					case "H": tile.tileTypeMask = TileNode.TileType.Hole; break;
 					case "X": tile.tileTypeMask = TileNode.TileType.Obstacle; tile._obstacle = wall; break;
+					case "O": tile.tileTypeMask = TileNode.TileType.Obstacle; break;
 					case "B": tile.tileTypeMask |= TileNode.TileType.Obstacle_Active; tile._obstacle = barrel; tile._explosive = true; tile._obstacleValue = 1; break;
 					case "C": tile.tileTypeMask |= TileNode.TileType.Obstacle_Active; tile._obstacle = crate; tile._obstacleValue = 3; break;
 				}
@@ -201,11 +202,11 @@ public class BrawlTests : GameTest
 	[Fact]
 	public void BrawlStartPlacesTheLevelsUnitsOnTheirStartTiles()
 	{
-		// level_0: two thugs for one enemy tile, knuckles and bottles on the roster.
+		// level_0: two thugs for one enemy tile, knuckles and bottles on the roster; no prefab loads for the obstacle O.
 		StartBrawl(0,
 			"p . B E",
 			"P . C .",
-			". X . .");
+			". X . O");
 
 		Assert.Equal(Tile(0, 1), Crew("knuckles").node);
 		Assert.Equal(Tile(0, 0), Crew("bottles").node);
