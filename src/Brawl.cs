@@ -621,12 +621,12 @@ public class Brawl : MonoBehaviour, ITutorialGameplayObject
 
 	public void HideBrawlGUIPanel()
 	{
-		GameObject.Find("panel_brawl").SetActive(false);
+		Context.brawlGameplay.PanelBrawl.SetActive(false);
 	}
 
 	public void ShowBrawlGUIPanel()
 	{
-		GameObject.Find("panel_brawl").SetActive(true);
+		Context.brawlGameplay.PanelBrawl.SetActive(true);
 	}
 
 	public bool m_tut_cond_click_anywhere { get; set; }

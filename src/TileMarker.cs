@@ -43,9 +43,9 @@ public class TileMarker : MonoBehaviour {
 		Color c = transform.GetComponent<Renderer> ().material.color;
 		float alpha = c.a;
 		if (m_forcedAlphaTarget >= 0) {
-			// Lerp with 0.2 can take many frames to reach the target exactly; until it does, the
-			// component stays enabled.
-			if (c.a != m_forcedAlphaTarget) {
+			// Lerp with 0.2 never lands on the target exactly, so the fade ends once it is
+			// approximately there; until then the component stays enabled.
+			if (!Mathf.Approximately(c.a, m_forcedAlphaTarget)) {
 				alpha = Mathf.Lerp(c.a, m_forcedAlphaTarget, 0.2f);
 			} else {
 				m_forcedAlphaTarget = -1;

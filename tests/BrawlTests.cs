@@ -243,6 +243,22 @@ public class BrawlTests : GameTest
 		Assert.True(Tile(1, 1).IsVisible);
 		Assert.False(Tile(3, 3).IsVisible);
 		Assert.Equal(1, m_Brawl.m_brawlMarkers.m_attackRangeMarker_4.shown.Single().radius);
+		// The marker fades back when its pulse stops, and pulses again later.
+		knuckles.ShowCharacterMarker();
+		Material marker = knuckles.gameObject.GetComponentInChildren<TileMarker>().GetComponent<Renderer>().material;
+		knuckles.StartPulseCharacterMarker();
+		FrameLoop.Run(10);
+		knuckles.StopPulseCharacterMarker();
+		FrameLoop.Run(120);
+		knuckles.StartPulseCharacterMarker();
+		FrameLoop.Step();
+		float alpha = marker.color.a;
+		FrameLoop.Step();
+		Assert.NotEqual(alpha, marker.color.a);
+		// The brawl panel shows again after it was hidden.
+		m_Brawl.HideBrawlGUIPanel();
+		m_Brawl.ShowBrawlGUIPanel();
+		Assert.True(m_Brawl.m_brawlGameplay.PanelBrawl.activeSelf);
 
 		Tap(Tile(1, 1));
 		Assert.False(m_Brawl.m_brawlGameplay.InputAllowed);
