@@ -229,8 +229,11 @@ public class AStarTest : MonoBehaviour {
 
       if ( Input.GetKeyUp(KeyCode.S) ) {
         mouse_over.m_Type = Tile.TileType.Start;
+        if ( mouse_over == m_Goal ) {
+          m_Goal = null;
+        }
         // Only one start exists; the old one is reset to Clear and repainted.
-        if ( m_Start != null ) {
+        if ( m_Start != null && m_Start != mouse_over ) {
           m_Start.m_Type = Tile.TileType.Clear;
           m_Start.m_Tile.GetComponent<Renderer>().material.color = m_Start.Colour;
         }
@@ -240,7 +243,10 @@ public class AStarTest : MonoBehaviour {
 
       if ( Input.GetKeyUp(KeyCode.G) ) {
         mouse_over.m_Type = Tile.TileType.Goal;
-        if ( m_Goal != null ) {
+        if ( mouse_over == m_Start ) {
+          m_Start = null;
+        }
+        if ( m_Goal != null && m_Goal != mouse_over ) {
           m_Goal.m_Type = Tile.TileType.Clear;
           m_Goal.m_Tile.GetComponent<Renderer>().material.color = m_Goal.Colour;
         }

@@ -177,7 +177,7 @@ public class BrawlDeployMenu : MonoBehaviour
 
     public void Close()
     {
-        if( m_isOpen )
+        if( m_isOpen || m_animateOpen )
         {
             m_animateOpen = false;
             m_animateClose = true;
@@ -266,6 +266,7 @@ public class BrawlDeployMenu : MonoBehaviour
         if( immediate )
         {
             // SetClosedState skips the animation and sends DeployMenuClosed straight away.
+            m_animateOpen = false;
             SetClosedState();
         }
         else

@@ -42,6 +42,8 @@ public class CameraShake : MonoBehaviour {
         }
         else if (_shaking)
         {
+            transform.position = _originalPos;
+            transform.rotation = _originalRot;
             _shaking = false;
         }
     }
