@@ -177,7 +177,7 @@ public class BrawlDeployMenu : MonoBehaviour
 
     public void Close()
     {
-        if( m_isOpen )
+        if( m_isOpen || m_animateOpen )
         {
             m_animateOpen = false;
             m_animateClose = true;
@@ -266,6 +266,7 @@ public class BrawlDeployMenu : MonoBehaviour
         if( immediate )
         {
             // SetClosedState skips the animation and sends DeployMenuClosed straight away.
+            m_animateOpen = false;
             SetClosedState();
         }
         else
@@ -419,7 +420,7 @@ public class BrawlDeployMenu : MonoBehaviour
                 unitsToRemove.Add(o);
             }
 
-            if (swapTarget != string.Empty)
+            if (swapTarget != string.Empty && swapTarget != crewName)
             {
                 tilesToSpawn.Add(swapTarget, m_context.brawlScene.TileBySpawnedCrewName[crewName]);
             }

@@ -73,7 +73,7 @@ public class BrawlTests : GameTest
 
 	// Boots the game, builds the brawl scene and the playfield of the level and starts the brawl. Rows go along x and
 	// follow each other along z; P/p primary/secondary player start, E enemy start, B explosive barrel, C crate (3
-	// health), X static obstacle, H hole, . floor.
+	// health), X static obstacle, O static obstacle with no prefab, H hole, . floor.
 	void StartBrawl(int level, params string[] rows)
 	{
 		if (Server == null)
@@ -124,6 +124,7 @@ public class BrawlTests : GameTest
 					case "E": tile.tileTypeMask |= TileNode.TileType.Deployment_Enemy; break;
 					case "H": tile.tileTypeMask = TileNode.TileType.Hole; break;
 					case "X": tile.tileTypeMask = TileNode.TileType.Obstacle; tile._obstacle = wall; break;
+					case "O": tile.tileTypeMask = TileNode.TileType.Obstacle; break;
 					case "B": tile.tileTypeMask |= TileNode.TileType.Obstacle_Active; tile._obstacle = barrel; tile._explosive = true; tile._obstacleValue = 1; break;
 					case "C": tile.tileTypeMask |= TileNode.TileType.Obstacle_Active; tile._obstacle = crate; tile._obstacleValue = 3; break;
 				}
@@ -201,11 +202,11 @@ public class BrawlTests : GameTest
 	[Fact]
 	public void BrawlStartPlacesTheLevelsUnitsOnTheirStartTiles()
 	{
-		// level_0: two thugs for one enemy tile, knuckles and bottles on the roster.
+		// level_0: two thugs for one enemy tile, knuckles and bottles on the roster; no prefab loads for the obstacle O.
 		StartBrawl(0,
 			"p . B E",
 			"P . C .",
-			". X . .");
+			". X . O");
 
 		Assert.Equal(Tile(0, 1), Crew("knuckles").node);
 		Assert.Equal(Tile(0, 0), Crew("bottles").node);
@@ -242,6 +243,22 @@ public class BrawlTests : GameTest
 		Assert.True(Tile(1, 1).IsVisible);
 		Assert.False(Tile(3, 3).IsVisible);
 		Assert.Equal(1, m_Brawl.m_brawlMarkers.m_attackRangeMarker_4.shown.Single().radius);
+		// The marker fades back when its pulse stops, and pulses again later.
+		knuckles.ShowCharacterMarker();
+		Material marker = knuckles.gameObject.GetComponentInChildren<TileMarker>().GetComponent<Renderer>().material;
+		knuckles.StartPulseCharacterMarker();
+		FrameLoop.Run(10);
+		knuckles.StopPulseCharacterMarker();
+		FrameLoop.Run(120);
+		knuckles.StartPulseCharacterMarker();
+		FrameLoop.Step();
+		float alpha = marker.color.a;
+		FrameLoop.Step();
+		Assert.NotEqual(alpha, marker.color.a);
+		// The brawl panel shows again after it was hidden.
+		m_Brawl.HideBrawlGUIPanel();
+		m_Brawl.ShowBrawlGUIPanel();
+		Assert.True(m_Brawl.m_brawlGameplay.PanelBrawl.activeSelf);
 
 		Tap(Tile(1, 1));
 		Assert.False(m_Brawl.m_brawlGameplay.InputAllowed);
@@ -291,7 +308,10 @@ public class BrawlTests : GameTest
 		Tap(Tile(0, 0));
 		FrameLoop.Run(10);
 		BrawlDeployMenu menu = m_Brawl.GetComponentsInChildren<BrawlDeployMenu>().Single(m => m.Tile() == Tile(0, 0));
-		menu.GetComponentsInChildren<BrawlDeployMenuItem>().Single(i => i.CrewName == "bottles").GetComponent<Button>().onClick.Invoke();
+		Button bottles = menu.GetComponentsInChildren<BrawlDeployMenuItem>().Single(i => i.CrewName == "bottles").GetComponent<Button>();
+		bottles.onClick.Invoke();
+		// A second tap while the fan closes places bottles there again.
+		bottles.onClick.Invoke();
 		Assert.Equal("bottles", UnitAt(0, 0).name);
 		Assert.Equal("knuckles", UnitAt(1, 0).name);
 		Assert.Equal(2, BrawlScene.units[0].Count);
@@ -375,6 +395,11 @@ public class BrawlTests : GameTest
 		Assert.Equal(22, knuckles._unitType.Health.HealthExact);
 		Assert.Equal(16, bottles._unitType.Health.HealthExact);
 		Assert.Equal(Tile(1, 1), bottles.node);
+		// Neither the blast nor a refused attack leaves the board on their layouts: knuckles reaches no diagonal.
+		Assert.False(knuckles.CanHeal(bottles));
+		bottles.Reset();
+		Assert.False(bottles.CanAttack(knuckles));
+		Assert.False(knuckles.CanHeal(bottles));
 
 		// The enemy's turn starts by clearing the knocked-out units away.
 		m_Brawl.CommitTurn();
