@@ -273,6 +273,18 @@ public class GraphScriptTests : GameTest
 	}
 
 	[Fact]
+	public void DespawnDestroysAComponentAVariableHolds()
+	{
+		GameObject crate = new GameObject("crate");
+		BoxCollider collider = crate.AddComponent<BoxCollider>();
+		Place(new GameObject("despawner"), "graphs/gs_despawn", c => c.ExternalVariables = new[] { new Processor.ExternalVariable("target", collider) });
+
+		FrameLoop.Step();
+		Assert.Null(crate.GetComponent<BoxCollider>());
+		Assert.False(crate == null);
+	}
+
+	[Fact]
 	public void AdvertNodesAskTheAdManagerAndRouteAFailedAdvert()
 	{
 		List<Dictionary<string, Messaging.MessageData>> sent = Listen("ad_failed");

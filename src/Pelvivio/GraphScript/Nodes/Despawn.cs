@@ -39,8 +39,7 @@ namespace Pelvivio.GraphScript.Nodes
                     }
                     else if(game_object is UnityEngine.Object)
                     { 
-                        // The cast requires a GameObject, so other Unity object types fail here.
-                        UnityEngine.Object.Destroy((GameObject)game_object);
+                        UnityEngine.Object.Destroy((UnityEngine.Object)game_object);
                     }
                 
                 }
