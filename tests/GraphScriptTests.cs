@@ -247,6 +247,7 @@ public class GraphScriptTests : GameTest
 		List<Dictionary<string, Messaging.MessageData>> sent = Listen("objects");
 		Place(root, "graphs/gs_objects");
 
+		// Placed at (1, 2, 3), then attached to the root at (10, 0, 0): it stays where it was put.
 		FrameLoop.Step();
 		Assert.Equal(new Vector3(1, 2, 3), arm.transform.position);
 		Assert.Equal(new Vector3(2, 2, 2), arm.transform.localScale);

@@ -601,15 +601,14 @@ namespace Pelvivio.GraphScript.Nodes
 			UnityEngine.GameObject parent     = (UnityEngine.GameObject)m_Variables_in_parent[ 0 ].GetValue( graph_context );
 			UnityEngine.GameObject attachment = (UnityEngine.GameObject)m_Variables_in_object[ 0 ].GetValue( graph_context );
 
-			// The world pose is read before reparenting and then written as the local pose, so the
-			// child ends up offset by the parent's transform rather than keeping its world
-			// position.
+			// The world pose is read before reparenting and written back after it, so the child
+			// keeps its world position and rotation.
 			UnityEngine.Quaternion keepRotation = attachment.transform.rotation;
 			UnityEngine.Vector3 keepPosition    = attachment.transform.position;
 			
 			attachment.transform.SetParent( parent.transform, true );
-			attachment.transform.localRotation = keepRotation;
-			attachment.transform.localPosition = keepPosition;
+			attachment.transform.rotation = keepRotation;
+			attachment.transform.position = keepPosition;
 			
 			FireOutput( graph_context, m_Output_attached );
 		}
