@@ -164,6 +164,7 @@ public class GraphScriptTests : GameTest
 	{
 		List<Dictionary<string, Messaging.MessageData>> progress = Listen("sub_progress");
 		List<Dictionary<string, Messaging.MessageData>> done = Listen("sub_done");
+		// Its second start pin links four more inputs and Begin again: five slots, the last one reused.
 		Place(new GameObject("caller"), "graphs/gs_ext_parent");
 
 		FrameLoop.Step();

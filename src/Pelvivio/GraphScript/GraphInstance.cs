@@ -153,9 +153,6 @@ namespace Pelvivio.GraphScript
 							// An ExternalGraph has a fixed number of input slots. A new input name
 							// beyond that count throws, while links to an already registered name
 							// reuse its slot.
-							if(other.m_InputsRegistered == other.m_InputNames.Length)
-								throw new System.Exception(String.Format("Trying to create an External Graph with more than {0} connections.", other.m_InputNames.Length));
-							
 							int input_link_id = -1;
 							for (int i = 0;i < other.m_InputsRegistered;++i)
 							{
@@ -167,6 +164,9 @@ namespace Pelvivio.GraphScript
 							}
 							if (input_link_id == -1)
 							{
+								if(other.m_InputsRegistered == other.m_InputNames.Length)
+									throw new System.Exception(String.Format("Trying to create an External Graph with more than {0} connections.", other.m_InputNames.Length));
+								
 								input_link_id = other.m_InputsRegistered;
 								other.m_InputsRegistered++;
 								other.m_InputNames[input_link_id] = link_description.ToInputName;
