@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Pelvivio;
@@ -99,6 +100,28 @@ public class GraphScriptTests : GameTest
 		}
 		Assert.Equal(new[] { "sent".GetHashCode() }, processor.OutputNodesFired);
 		Assert.Equal(new[] { "finished".GetHashCode() }, processor.ReturnNodesFired);
+	}
+
+	[Fact]
+	public void TemplateNumbersReadTheSameUnderACommaLocale()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			// The timer's 0.2 s, under its own name so that the graph is read here.
+			Processor processor = new Processor("gs_run_de", null, Resources.Load<GraphTemplate>("graphs/gs_run"));
+			for (int frame = 0; frame < 20 && !processor.IsComplete(); frame++)
+			{
+				FrameLoop.Step();
+				processor.Tick();
+			}
+			Assert.True(processor.IsComplete());
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
 	}
 
 	[Fact]

@@ -19,8 +19,8 @@ namespace Pelvivio.GraphScript
 
         public static float Translate_float(string value)
         {
-            // Uses the current culture, so decimal separators follow the machine's locale.
-            return float.Parse(value);
+            // Template data is written with a dot, whatever the machine's locale.
+            return float.Parse(value, System.Globalization.CultureInfo.InvariantCulture);
         }
 
         public static int Translate_int(string value)
@@ -46,9 +46,9 @@ namespace Pelvivio.GraphScript
             string[] components = value.Split(' ');
             Debug.Assert(components.Length == 3, "Invalid number of components for vector.");
 
-            float x = float.Parse(components[0]);
-            float y = float.Parse(components[1]);
-            float z = float.Parse(components[2]);
+            float x = float.Parse(components[0], System.Globalization.CultureInfo.InvariantCulture);
+            float y = float.Parse(components[1], System.Globalization.CultureInfo.InvariantCulture);
+            float z = float.Parse(components[2], System.Globalization.CultureInfo.InvariantCulture);
 
             return new Vector3(x, y, z);
         }
