@@ -34,8 +34,7 @@ namespace Pelvivio.GraphScript.Nodes
             string requested_id = m_Variables_in_crew_name[0].GetValue(graph_context) as string;
 
             CrewMemberTemplate crew_template = null;
-            // A null id makes the dictionary lookup throw rather than report not found.
-            if(!Configure.CrewTemplates.TryGetValue(requested_id, out crew_template))
+            if(requested_id == null || !Configure.CrewTemplates.TryGetValue(requested_id, out crew_template))
             {
                 FireOutput (graph_context, m_Output_not_found);
             }

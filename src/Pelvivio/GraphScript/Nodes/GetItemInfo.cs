@@ -33,8 +33,7 @@ namespace Pelvivio.GraphScript.Nodes
             string requested_id = m_Variables_in_item_name[0].GetValue(graph_context) as string;
 
             Item item = null;
-            // A null id makes the dictionary lookup throw rather than report not found.
-            if(!Configure.Items.TryGetValue(requested_id, out item))
+            if(requested_id == null || !Configure.Items.TryGetValue(requested_id, out item))
             {
                 FireOutput (graph_context, m_Output_not_found);
             }

@@ -10,7 +10,7 @@ namespace Pelvivio.GraphScript.Nodes
             float float_val = 0.0f;
             bool success = ObjectToFloat(obj, out float_val);
             if (!success) {
-                Debug.LogError("Failed to convert " + obj.ToString() + " to float");
+                Debug.LogError("Failed to convert " + obj + " to float");
             }
             return float_val;
         }

@@ -27,11 +27,11 @@ namespace Pelvivio.GraphScript.Nodes
             {
                 Debug.Log(text + "NULL");
             }
-            // The null check above only logs; iteration still throws if the array is null. Each
-            // connected variable logs its own line.
+            // Otherwise each connected variable logs its own line.
+            else
             foreach (Variable variable in m_Variables_in_text)
             {
-                // Arrays print as "[ a, b ]"; any element that is null throws in ToString.
+                // Arrays print as "[ a, b ]", a null element as NULL.
                 if (variable.GetValue(graph_context) is object[])
                 {
                     object[] arr = (object[])variable.GetValue(graph_context);
@@ -39,7 +39,7 @@ namespace Pelvivio.GraphScript.Nodes
                     int i = 0; 
                     foreach (object obj in arr)
                     {
-                        arr_str[i] = obj.ToString();
+                        arr_str[i] = (obj == null) ? "NULL" : obj.ToString();
                         i++;
                     }
         
