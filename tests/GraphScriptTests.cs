@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Runtime.CompilerServices;
 using Pelvivio;
@@ -102,6 +103,28 @@ public class GraphScriptTests : GameTest
 	}
 
 	[Fact]
+	public void TemplateNumbersReadTheSameUnderACommaLocale()
+	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
+			// The timer's 0.2 s, under its own name so that the graph is read here.
+			Processor processor = new Processor("gs_run_de", null, Resources.Load<GraphTemplate>("graphs/gs_run"));
+			for (int frame = 0; frame < 20 && !processor.IsComplete(); frame++)
+			{
+				FrameLoop.Step();
+				processor.Tick();
+			}
+			Assert.True(processor.IsComplete());
+		}
+		finally
+		{
+			CultureInfo.CurrentCulture = culture;
+		}
+	}
+
+	[Fact]
 	public void MessageNamedForAStartPinWakesTheObjectAndStartsTheGraphThere()
 	{
 		List<Dictionary<string, Messaging.MessageData>> sent = Listen("went_home");
@@ -164,6 +187,7 @@ public class GraphScriptTests : GameTest
 	{
 		List<Dictionary<string, Messaging.MessageData>> progress = Listen("sub_progress");
 		List<Dictionary<string, Messaging.MessageData>> done = Listen("sub_done");
+		// Its second start pin links four more inputs and Begin again: five slots, the last one reused.
 		Place(new GameObject("caller"), "graphs/gs_ext_parent");
 
 		FrameLoop.Step();
@@ -247,6 +271,7 @@ public class GraphScriptTests : GameTest
 		List<Dictionary<string, Messaging.MessageData>> sent = Listen("objects");
 		Place(root, "graphs/gs_objects");
 
+		// Placed at (1, 2, 3), then attached to the root at (10, 0, 0): it stays where it was put.
 		FrameLoop.Step();
 		Assert.Equal(new Vector3(1, 2, 3), arm.transform.position);
 		Assert.Equal(new Vector3(2, 2, 2), arm.transform.localScale);
@@ -270,6 +295,18 @@ public class GraphScriptTests : GameTest
 		}
 		UnityEngine.Object.DestroyImmediate(crate);
 		Assert.Equal(new Vector3(4, 0, 5), GameObject.Find("crate").transform.position);
+	}
+
+	[Fact]
+	public void DespawnDestroysAComponentAVariableHolds()
+	{
+		GameObject crate = new GameObject("crate");
+		BoxCollider collider = crate.AddComponent<BoxCollider>();
+		Place(new GameObject("despawner"), "graphs/gs_despawn", c => c.ExternalVariables = new[] { new Processor.ExternalVariable("target", collider) });
+
+		FrameLoop.Step();
+		Assert.Null(crate.GetComponent<BoxCollider>());
+		Assert.False(crate == null);
 	}
 
 	[Fact]
