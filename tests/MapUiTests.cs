@@ -922,6 +922,14 @@ public class MapUiTests : GameTest
 		Assert.True(small.activeSelf);
 		Assert.False(large.activeSelf);
 		Assert.True(none.activeSelf);
+
+		// Used up, the small packs' toggle hides; bought again, it shows.
+		Player.ApplyUserUpdateAction(new UserModelActions.UseItem("health_small", 3));
+		FrameLoop.Step();
+		Assert.False(small.activeSelf);
+		Player.BuyProduct(Configure.Products["health_small"]);
+		FrameLoop.Step();
+		Assert.True(small.activeSelf);
 	}
 
 	static GameObject Activated(Action<ActivateOnLoad> rules)
