@@ -24,6 +24,7 @@ public class InventoryControl : MonoBehaviour, ITutorialGameplayObject
     Item m_DragItemData;
     Vector3 m_InitialPosition;
     DragItemOrigin m_DragItemOrigin;
+    bool m_HandingBack = false;
 
     private bool m_dragAllowed = true;
 
@@ -133,9 +134,10 @@ public class InventoryControl : MonoBehaviour, ITutorialGameplayObject
                 return;
             }
         }
-        else
+        else if (!m_HandingBack)
         {
-            // The drag visual follows the mouse in screen coordinates with z set to zero.
+            // The drag visual follows the mouse in screen coordinates with z set to zero, until a
+            // refused drop hands it back.
             Vector3 newPosition = new Vector3(Input.mousePosition.x, Input.mousePosition.y, 0.0f);
             m_DragItemVisual.transform.position = newPosition;
 
@@ -299,6 +301,7 @@ public class InventoryControl : MonoBehaviour, ITutorialGameplayObject
                     iTween.ScaleTo(m_DragItemVisual, iTween.Hash("scale", inventoryRestingScaleVec3, "time", HandBackTime, "easetype", "easeoutquad"));
 
                     AudioController.PlaySound("1percent_action_not_possible", SoundLoopType.Once, 1.0f);
+                    m_HandingBack = true;
                 }
             }
         }
@@ -317,6 +320,7 @@ public class InventoryControl : MonoBehaviour, ITutorialGameplayObject
         m_DragItemData = null;
 
         m_DragActive = false;
+        m_HandingBack = false;
 
         Refresh();
     }
@@ -410,7 +414,7 @@ public class InventoryControl : MonoBehaviour, ITutorialGameplayObject
         // The grid length is Player.InventorySize slots with InventorySize - 1 gaps; for example 5
         // slots of 100 with spacing 10 gives 540.
         float totalSpacingHeight = layout.spacing * (Player.InventorySize - 1);
-        rectTransform.sizeDelta = new Vector2(rectTransform.sizeDelta.x, totalSpacingHeight + Player.InventorySize * slotRectTransform.sizeDelta.y);
+        rectTransform.sizeDelta = new Vector2(totalSpacingHeight + Player.InventorySize * slotRectTransform.sizeDelta.x, rectTransform.sizeDelta.y);
 
         UnityEngine.UI.ScrollRect scrollRect = m_ScrollView.GetComponent<UnityEngine.UI.ScrollRect>();
         // Each refresh scrolls the bar back to its start.

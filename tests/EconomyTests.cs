@@ -401,6 +401,8 @@ public class EconomyTests : GameTest
 		inventory.m_InventoryGrid = Go("scroll/grid", bar, typeof(RectTransform), typeof(HorizontalLayoutGroup));
 		bar.SetActive(true);
 		FrameLoop.Step();
+		// The bar scrolls sideways: its grid is as wide as its two slots of 100 side by side.
+		Assert.Equal(200f, ((RectTransform)inventory.m_InventoryGrid.transform).sizeDelta.x);
 		Dictionary<string, Vector3> slots = new Dictionary<string, Vector3>();
 		foreach (Transform item in inventory.m_InventoryGrid.transform)
 		{
@@ -426,6 +428,13 @@ public class EconomyTests : GameTest
 		Assert.Null(bar.transform.Find("SpriteItem(Clone)"));
 		Assert.Equal(2L, Count("health_small"));
 		Assert.Equal(4, Logged().Count);
+
+		// A tap on knuckles, hurt again, while a refused item goes back does not use it.
+		Drag(slots["health_small"], on_knuckles);
+		Player.ApplyUserUpdateAction(new UserModelActions.TakeDamage("knuckles", 5));
+		Drag(on_knuckles, on_knuckles);
+		Assert.True(FrameLoop.RunUntil(() => !InventoryControl.IsDragActive, 60));
+		Assert.Equal(2L, Count("health_small"));
 	}
 
 	[Fact]
