@@ -61,15 +61,18 @@ public class Slot : Selectable
     protected override void Awake()
     {
     	base.Awake();
-    	// Awake and OnEnable both add, so an enabled slot can appear in the list twice. Remove
-    	// drops only one entry per call.
+    	// Awake adds the slot once in order of creation; OnEnable then finds it there, so an
+    	// enabled slot is in the list once and OnDisable takes it out.
     	ms_Slots.Add(this);
     }
 
     protected override void OnEnable()
     {
 		base.OnEnable();
-		ms_Slots.Add(this);
+		if (!ms_Slots.Contains(this))
+		{
+			ms_Slots.Add(this);
+		}
     }
 
     protected override void OnDisable()

@@ -435,6 +435,11 @@ public class EconomyTests : GameTest
 		Drag(on_knuckles, on_knuckles);
 		Assert.True(FrameLoop.RunUntil(() => !InventoryControl.IsDragActive, 60));
 		Assert.Equal(2L, Count("health_small"));
+
+		// Hidden, the bar's slots are no longer under the pointer.
+		bar.SetActive(false);
+		Input.SetMouse(slots["brass_knuckles"], false);
+		Assert.Null(Slot.CurrentlyOverSlot);
 	}
 
 	[Fact]
