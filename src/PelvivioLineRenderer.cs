@@ -124,6 +124,7 @@ public class PelvivioLineRenderer : MonoBehaviour
 
 	private void Start () 
 	{
+		m_LineMesh = gameObject.GetComponent<MeshFilter> ();
 		if(m_LineMesh == null)
         {
 			m_LineMesh = gameObject.AddComponent<MeshFilter> ();

@@ -1072,9 +1072,13 @@ public class MapUiTests : GameTest
 		PelvivioLineRenderer line = strip.AddComponent<PelvivioLineRenderer>();
 		line.m_LinePoints = new[] { Vector3.zero, Vector3.forward, new Vector3(0, 0, 2) };
 		strip.SetActive(true);
+		// One on an object that already holds a mesh filter fills that one.
+		PelvivioLineRenderer saved = Go("saved_strip", null, typeof(MeshFilter)).AddComponent<PelvivioLineRenderer>();
+		saved.m_LinePoints = line.m_LinePoints;
 		FrameLoop.Step();
 		Mesh mesh = strip.GetComponent<MeshFilter>().mesh;
 		Assert.Equal(0.2f, (mesh.vertices[0] - mesh.vertices[1]).magnitude, 4);
+		Assert.Equal(6, saved.GetComponent<MeshFilter>().mesh.vertices.Length);
 		GameObject path = new GameObject("Objectives");
 		for (int i = 0; i < 3; i++)
 		{
