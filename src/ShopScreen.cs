@@ -159,12 +159,12 @@ public class ShopScreen : MonoBehaviour
     {
         // Clear shop
         DestroyShopItems();
+        // The count includes locked items, because ResetScroll sizes the grid for all tiles.
+        m_ShopItemCount = 0;
         
         if(m_visual_products.ContainsKey(tab))
         {
             List<VisualProduct>        items = m_visual_products[tab];
-            // The count includes locked items, because ResetScroll sizes the grid for all tiles.
-            m_ShopItemCount = 0;
             
             SetActive(m_ConfirmPanel, false);
            
@@ -542,18 +542,18 @@ public class ShopScreen : MonoBehaviour
     #endregion
     
     /// <summary>
-    /// The grid's y size is set to count*itemHeight + (count-1)*spacing. For example, 4 items of
-    /// 200 with 10 spacing gives 830. With a count of 0 the spacing term is negative.
+    /// The grid's x size is set to count*itemWidth + (count-1)*spacing. For example, 4 items of
+    /// 200 with 10 spacing gives 830; with a count of 0 it is 0.
     /// </summary>
     void ResetScroll()
     {
-        RectTransform rectPrefabItem = m_ShopItemPrefab.transform as RectTransform;
+        RectTransform rectPrefabItem = (m_InGoldShop ? m_ShopGoldItemPrefab : m_ShopItemPrefab).transform as RectTransform;
         HorizontalLayoutGroup grid = m_ItemGrid.GetComponent<HorizontalLayoutGroup>();
         
         RectTransform rectTransform = m_ItemGrid.transform as RectTransform;
-        float vSize = grid.spacing * (m_ShopItemCount-1);
+        float vSize = grid.spacing * Mathf.Max(m_ShopItemCount-1, 0);
         
-        rectTransform.sizeDelta = new Vector2(rectTransform.sizeDelta.x, (vSize + (m_ShopItemCount * rectPrefabItem.sizeDelta.y)));
+        rectTransform.sizeDelta = new Vector2((vSize + (m_ShopItemCount * rectPrefabItem.sizeDelta.x)), rectTransform.sizeDelta.y);
                 
         ScrollRect rect = m_ScrollPanel.GetComponent<ScrollRect>();
         // The scroll is returned to the leftmost position after the grid is rebuilt.

@@ -197,6 +197,8 @@ public class EconomyTests : GameTest
 		List<ShopItem> tiles = Tiles(shop);
 		// Grind shop: the products with a premium twin, those owned first, each group by price.
 		Assert.Equal(new[] { "health_small", "health_large", "brass_knuckles", "riot_shield" }, tiles.ConvertAll(tile => tile.GetVisualProduct().Id));
+		// The grid scrolls sideways: it is as wide as its four tiles of 100.
+		Assert.Equal(400f, ((RectTransform)shop.m_ItemGrid.transform).sizeDelta.x);
 		Assert.Equal("40", Get<PelvivioGUIText>(tiles[0].gameObject, "plate_price_grind/text_price").text);
 		Assert.Equal("2", Get<PelvivioGUIText>(tiles[0].gameObject, "plate_price_premium/text_price").text);
 		Assert.False(tiles[1].Available);
