@@ -120,11 +120,15 @@ public class PelvivioGUIText : Text
 		// Remove the callback
 		value.RemoveObserver(new OnValueChangedGeneric(text.OnDataChanged));
 
-		// Remove the text from the list of callbacks
-		List<PelvivioGUIText> text_list = ms_ValueToTextBindings[value];
+		// Remove the text from the list of callbacks; a value bound after the text was built has
+		// no list yet.
+		List<PelvivioGUIText> text_list = null;
 		// List.Remove takes out only the first matching entry, mirroring one Add per
 		// CreateDataBinding call.
-		text_list.Remove(text);
+		if(ms_ValueToTextBindings.TryGetValue(value, out text_list))
+		{
+			text_list.Remove(text);
+		}
 	}
 	
     /// <summary>
@@ -267,6 +271,8 @@ public class PelvivioGUIText : Text
         // Otherwise we will lose our raw text information in all our components
         if(Application.isPlaying)
         {
+            // Text set from code before Start is already bound.
+            ClearDataBindings();
             RebuildText();
         }
 

@@ -147,7 +147,13 @@ public class StartTests : GameTest
 	[Fact]
 	public void TextsAreLocalisedAndFollowTheirBindings()
 	{
+		// A text built before the bindings are registered takes them up when it is set again.
+		PelvivioGUIText stars = new GameObject("stars").AddComponent<PelvivioGUIText>();
+		stars.text = "Stars: $player_star_count";
+		FrameLoop.Step();
 		Boot();
+		stars.text = "Stars: $player_star_count";
+		Assert.Equal("Stars: 0", stars.text);
 		PelvivioGUIText title = new GameObject("title").AddComponent<PelvivioGUIText>();
 		PelvivioGUIText grind = new GameObject("grind").AddComponent<PelvivioGUIText>();
 		title.text = "level_0";
@@ -157,6 +163,7 @@ public class StartTests : GameTest
 
 		Player.SetScore(0, 3);
 		Assert.Equal("Grind: 150", grind.text);
+		Assert.Equal("Stars: 3", stars.text);
 	}
 
 	static long Delay(string id)
