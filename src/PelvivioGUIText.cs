@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using System;
+using System.Text.RegularExpressions;
 
 // Pelvivio specific extensions to the Unity UI Text.
 
@@ -332,9 +333,9 @@ public class PelvivioGUIText : Text
                 }
 
                 string value = binding.ToString();
-                // Plain Replace also hits longer names sharing the prefix; with "$hp" and "$hpmax"
-                // both bound, "$hp" would rewrite the start of "$hpmax".
-                modified = modified.Replace(VARIABLE_PREFIX + variable_name, value);
+                // Only whole names are replaced; with "$hp" and "$hpmax" both bound, "$hp" leaves
+                // "$hpmax" alone.
+                modified = Regex.Replace(modified, Regex.Escape(VARIABLE_PREFIX + variable_name) + @"(?![\p{L}\p{Nd}_])", match => value);
             }
 
             // Set the UI text to this value

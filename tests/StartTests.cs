@@ -164,6 +164,12 @@ public class StartTests : GameTest
 		Player.SetScore(0, 3);
 		Assert.Equal("Grind: 150", grind.text);
 		Assert.Equal("Stars: 3", stars.text);
+
+		// Of two bound names, the shorter one leaves the longer whole.
+		PelvivioGUIText.AddKeyToValueDataBinding("hp", new ObservedValue<int>(30));
+		PelvivioGUIText.AddKeyToValueDataBinding("hpmax", new ObservedValue<int>(50));
+		title.text = "$hp/$hpmax";
+		Assert.Equal("30/50", title.text);
 	}
 
 	static long Delay(string id)
