@@ -14,7 +14,7 @@ public class PelvivioOrderedDictionary <T_key, T_value> : IEnumerable<KeyValuePa
 	
 	IEnumerator IEnumerable.GetEnumerator() 
 	{
-		return m_List.GetEnumerator();
+		return GetEnumerator();
 	}
 	
 	public void Add(T_key key, T_value value)
@@ -64,6 +64,7 @@ public class PelvivioOrderedDictionary <T_key, T_value> : IEnumerable<KeyValuePa
 	
 	public IEnumerator<KeyValuePair<T_key, T_value>> GetEnumerator ()
 	{
-		return m_List.GetEnumerator();
+		// Walks a copy, so entries may be set or added while enumerating.
+		return new List <KeyValuePair <T_key, T_value>> (m_List).GetEnumerator();
 	}
 }

@@ -1142,6 +1142,12 @@ public class MapUiTests : GameTest
 		Assert.Equal(new[] { "b", "a" }, new List<KeyValuePair<string, int>>(ordered).ConvertAll(pair => pair.Key));
 		Assert.Equal(3, ordered["b"]);
 		Assert.Equal(0, ordered["c"]);
+		// Added to while it is walked.
+		foreach (KeyValuePair<string, int> pair in ordered)
+		{
+			ordered[pair.Key + pair.Key] = pair.Value;
+		}
+		Assert.Equal(new[] { "b", "a", "bb", "aa" }, new List<KeyValuePair<string, int>>(ordered).ConvertAll(pair => pair.Key));
 	}
 
 	[Fact]
