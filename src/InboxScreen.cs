@@ -112,8 +112,8 @@ public class InboxScreen : MonoBehaviour {
 		VerticalLayoutGroup gui_layout = m_Grid.GetComponent<VerticalLayoutGroup>();
 		RectTransform gui_transform = m_Grid.transform as RectTransform;
 		// Spacing occurs between rows only, e.g. 3 messages with spacing 10 and row height 100
-		// give 20 + 300 = 320. With zero messages the spacing term is negative.
-		float padding = gui_layout.spacing * (m_Inbox.Messages.Count - 1);
+		// give 20 + 300 = 320; zero messages give 0.
+		float padding = gui_layout.spacing * Mathf.Max(m_Inbox.Messages.Count - 1, 0);
 		gui_transform.sizeDelta = new Vector2(gui_transform.sizeDelta.x, padding + m_Inbox.Messages.Count * child.sizeDelta.y);
 		ScrollRect scroll_view = m_ScrollView.GetComponent<ScrollRect>();
 		// Scrolls to the top; y of 1 is the top in ScrollRect's normalized space.
