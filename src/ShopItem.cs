@@ -209,6 +209,10 @@ public class ShopItem : MonoBehaviour
                 }
                 else
                 {
+                    // An item locked on an earlier pass may be available now.
+                    transform.FindChild("button_item/locked_mask").gameObject.SetActive(false);
+                    transform.FindChild("plate_price_premium/locked_mask").gameObject.SetActive(false);
+                    transform.FindChild("plate_price_grind/locked_mask").gameObject.SetActive(false);
                     transform.FindChild("plate_price_premium/text_price").GetComponent<PelvivioGUIText>().color = Color.white;
                     transform.FindChild("plate_price_grind/text_price").GetComponent<PelvivioGUIText>().color = Color.white;
 
