@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using UnityEngine.UI;
 using System;
+using System.Text.RegularExpressions;
 
 // Pelvivio specific extensions to the Unity UI Text.
 
@@ -120,11 +121,15 @@ public class PelvivioGUIText : Text
 		// Remove the callback
 		value.RemoveObserver(new OnValueChangedGeneric(text.OnDataChanged));
 
-		// Remove the text from the list of callbacks
-		List<PelvivioGUIText> text_list = ms_ValueToTextBindings[value];
+		// Remove the text from the list of callbacks; a value bound after the text was built has
+		// no list yet.
+		List<PelvivioGUIText> text_list = null;
 		// List.Remove takes out only the first matching entry, mirroring one Add per
 		// CreateDataBinding call.
-		text_list.Remove(text);
+		if(ms_ValueToTextBindings.TryGetValue(value, out text_list))
+		{
+			text_list.Remove(text);
+		}
 	}
 	
     /// <summary>
@@ -267,6 +272,8 @@ public class PelvivioGUIText : Text
         // Otherwise we will lose our raw text information in all our components
         if(Application.isPlaying)
         {
+            // Text set from code before Start is already bound.
+            ClearDataBindings();
             RebuildText();
         }
 
@@ -326,9 +333,9 @@ public class PelvivioGUIText : Text
                 }
 
                 string value = binding.ToString();
-                // Plain Replace also hits longer names sharing the prefix; with "$hp" and "$hpmax"
-                // both bound, "$hp" would rewrite the start of "$hpmax".
-                modified = modified.Replace(VARIABLE_PREFIX + variable_name, value);
+                // Only whole names are replaced; with "$hp" and "$hpmax" both bound, "$hp" leaves
+                // "$hpmax" alone.
+                modified = Regex.Replace(modified, Regex.Escape(VARIABLE_PREFIX + variable_name) + @"(?![\p{L}\p{Nd}_])", match => value);
             }
 
             // Set the UI text to this value

@@ -197,6 +197,8 @@ public class EconomyTests : GameTest
 		List<ShopItem> tiles = Tiles(shop);
 		// Grind shop: the products with a premium twin, those owned first, each group by price.
 		Assert.Equal(new[] { "health_small", "health_large", "brass_knuckles", "riot_shield" }, tiles.ConvertAll(tile => tile.GetVisualProduct().Id));
+		// The grid scrolls sideways: it is as wide as its four tiles of 100.
+		Assert.Equal(400f, ((RectTransform)shop.m_ItemGrid.transform).sizeDelta.x);
 		Assert.Equal("40", Get<PelvivioGUIText>(tiles[0].gameObject, "plate_price_grind/text_price").text);
 		Assert.Equal("2", Get<PelvivioGUIText>(tiles[0].gameObject, "plate_price_premium/text_price").text);
 		Assert.False(tiles[1].Available);
@@ -401,6 +403,8 @@ public class EconomyTests : GameTest
 		inventory.m_InventoryGrid = Go("scroll/grid", bar, typeof(RectTransform), typeof(HorizontalLayoutGroup));
 		bar.SetActive(true);
 		FrameLoop.Step();
+		// The bar scrolls sideways: its grid is as wide as its two slots of 100 side by side.
+		Assert.Equal(200f, ((RectTransform)inventory.m_InventoryGrid.transform).sizeDelta.x);
 		Dictionary<string, Vector3> slots = new Dictionary<string, Vector3>();
 		foreach (Transform item in inventory.m_InventoryGrid.transform)
 		{
@@ -426,6 +430,18 @@ public class EconomyTests : GameTest
 		Assert.Null(bar.transform.Find("SpriteItem(Clone)"));
 		Assert.Equal(2L, Count("health_small"));
 		Assert.Equal(4, Logged().Count);
+
+		// A tap on knuckles, hurt again, while a refused item goes back does not use it.
+		Drag(slots["health_small"], on_knuckles);
+		Player.ApplyUserUpdateAction(new UserModelActions.TakeDamage("knuckles", 5));
+		Drag(on_knuckles, on_knuckles);
+		Assert.True(FrameLoop.RunUntil(() => !InventoryControl.IsDragActive, 60));
+		Assert.Equal(2L, Count("health_small"));
+
+		// Hidden, the bar's slots are no longer under the pointer.
+		bar.SetActive(false);
+		Input.SetMouse(slots["brass_knuckles"], false);
+		Assert.Null(Slot.CurrentlyOverSlot);
 	}
 
 	[Fact]

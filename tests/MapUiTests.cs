@@ -940,6 +940,14 @@ public class MapUiTests : GameTest
 		Assert.True(small.activeSelf);
 		Assert.False(large.activeSelf);
 		Assert.True(none.activeSelf);
+
+		// Used up, the small packs' toggle hides; bought again, it shows.
+		Player.ApplyUserUpdateAction(new UserModelActions.UseItem("health_small", 3));
+		FrameLoop.Step();
+		Assert.False(small.activeSelf);
+		Player.BuyProduct(Configure.Products["health_small"]);
+		FrameLoop.Step();
+		Assert.True(small.activeSelf);
 	}
 
 	static GameObject Activated(Action<ActivateOnLoad> rules)
@@ -1086,9 +1094,13 @@ public class MapUiTests : GameTest
 		PelvivioLineRenderer line = strip.AddComponent<PelvivioLineRenderer>();
 		line.m_LinePoints = new[] { Vector3.zero, Vector3.forward, new Vector3(0, 0, 2) };
 		strip.SetActive(true);
+		// One on an object that already holds a mesh filter fills that one.
+		PelvivioLineRenderer saved = Go("saved_strip", null, typeof(MeshFilter)).AddComponent<PelvivioLineRenderer>();
+		saved.m_LinePoints = line.m_LinePoints;
 		FrameLoop.Step();
 		Mesh mesh = strip.GetComponent<MeshFilter>().mesh;
 		Assert.Equal(0.2f, (mesh.vertices[0] - mesh.vertices[1]).magnitude, 4);
+		Assert.Equal(6, saved.GetComponent<MeshFilter>().mesh.vertices.Length);
 		GameObject path = new GameObject("Objectives");
 		for (int i = 0; i < 3; i++)
 		{
@@ -1156,6 +1168,12 @@ public class MapUiTests : GameTest
 		Assert.Equal(new[] { "b", "a" }, new List<KeyValuePair<string, int>>(ordered).ConvertAll(pair => pair.Key));
 		Assert.Equal(3, ordered["b"]);
 		Assert.Equal(0, ordered["c"]);
+		// Added to while it is walked.
+		foreach (KeyValuePair<string, int> pair in ordered)
+		{
+			ordered[pair.Key + pair.Key] = pair.Value;
+		}
+		Assert.Equal(new[] { "b", "a", "bb", "aa" }, new List<KeyValuePair<string, int>>(ordered).ConvertAll(pair => pair.Key));
 	}
 
 	[Fact]
