@@ -68,7 +68,7 @@ public class SoundPlayer
 				string lower = ac.name.ToLower();
 				clips[index++] = new ClipLink(lower, ac, m_MixerGroups[kvp.Key]); 
 				
-				if(lower.Contains("vari"))
+				if(lower.Contains("_vari"))
 				{
 					int split = lower.IndexOf("_vari");
 					string nameAndDepth = lower.Substring(0, split);
@@ -174,6 +174,8 @@ public class SoundPlayer
 	{
 		CheckInitialized();
 		ClipLink cl = GetClipLink(name);
+		if(cl == null)
+			return false;
 		foreach(SoundPlayerInstance spi in sources)
 		{
 			if(spi.audioSource.clip == cl.clip)

@@ -551,7 +551,7 @@ public class MapUiTests : GameTest
 	{
 		string resources = Path.Combine(DataPath, "Resources");
 		Directory.CreateDirectory(Path.Combine(resources, "sounds/general"));
-		foreach (string clip in new[] { "punch", "punch_vari1", "punch_vari2", "alarm" })
+		foreach (string clip in new[] { "punch", "punch_vari1", "punch_vari2", "alarm", "variety_show" })
 		{
 			File.WriteAllBytes(Path.Combine(resources, "sounds/general", clip + ".wav"), new byte[0]);
 		}
@@ -567,6 +567,7 @@ public class MapUiTests : GameTest
 				FrameLoop.Step();
 			}
 			Assert.Equal(new HashSet<string> { "punch", "punch_vari1", "punch_vari2" }, played);
+			Assert.False(SoundPlayer.IsPlaying("kick"));
 
 			SoundPlayer.Play("alarm", SoundLoopType.LoopedUnique);
 			SoundPlayer.Play("alarm", SoundLoopType.LoopedUnique);
