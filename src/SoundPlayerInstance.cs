@@ -32,6 +32,7 @@ public class SoundPlayerInstance : MonoBehaviour
 	public void Stop()
 	{
 		audioSource.Stop();
+		StopAllCoroutines();
 		SetFree(true);
 	}
 	

@@ -569,9 +569,12 @@ public class MapUiTests : GameTest
 			Assert.Equal(new HashSet<string> { "punch", "punch_vari1", "punch_vari2" }, played);
 			Assert.False(SoundPlayer.IsPlaying("kick"));
 
+			// A sound stopped early does not free its channel again later, under the alarm that took it over.
+			SoundPlayer.Stop(SoundPlayer.Play("punch"));
 			SoundPlayer.Play("alarm", SoundLoopType.LoopedUnique);
 			SoundPlayer.Play("alarm", SoundLoopType.LoopedUnique);
 			Assert.Equal(new[] { "alarm" }, Channels());
+			FrameLoop.Step();
 			for (int i = 1; i < SoundPlayer.channels; i++)
 			{
 				Assert.NotNull(SoundPlayer.Play("alarm", SoundLoopType.Looped));

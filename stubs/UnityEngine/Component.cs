@@ -132,6 +132,11 @@ namespace UnityEngine
 			return StartCoroutine(routine);
 		}
 
+		public void StopAllCoroutines()
+		{
+			StopCoroutines();
+		}
+
 		internal void StopCoroutines()
 		{
 			if (m_Coroutines == null)
