@@ -15,9 +15,9 @@ public class SoundPlayerInstance : MonoBehaviour
 	{
 		SetFree(false, type);
 		
-		audioSource.time = seekTime;
         audioSource.loop = type == SoundLoopType.Looped || type == SoundLoopType.LoopedUnique;
 		audioSource.clip = clip;
+		audioSource.time = seekTime;
 		audioSource.volume = volume;
 		audioSource.panStereo = pan;
 		audioSource.pitch = pitch;
@@ -25,7 +25,7 @@ public class SoundPlayerInstance : MonoBehaviour
             audioSource.outputAudioMixerGroup = group;
 		audioSource.Play();
 		if(!audioSource.loop)
-			WaitAndFree(clip.length);
+			WaitAndFree((clip.length - seekTime) / pitch);
 	}
 	
 	//---------------------------------------------------
