@@ -116,8 +116,8 @@ public class AudioController : MonoBehaviour
     // Use this for initialization
     void Awake()
     {
-        // Last instance awakened wins. OnDestroy clears it, so ACInstance is null between scenes
-        // if no other controller is present.
+        // Last instance awakened wins. OnDestroy clears it only if it is still this one, so
+        // ACInstance is null between scenes if no other controller is present.
         m_acInstance = this;
 
         m_walkLoops = new Dictionary<string, AudioClip>();
@@ -281,7 +281,8 @@ public class AudioController : MonoBehaviour
 
         StopAllLoops();
 
-        m_acInstance = null;
+        if (m_acInstance == this)
+            m_acInstance = null;
     }
 
     private void _OnPlayAudio(Dictionary<string, MessageData> args)
@@ -426,6 +427,8 @@ public class AudioController : MonoBehaviour
 
         if (SoundPlayer.ClipExists(animation))
         {
+            if (loop_animation)
+                stopWalkLoop(original_animation);
             AudioClip c = PlayCharacterClip(animation, loop_animation);
             if (loop_animation)
             {

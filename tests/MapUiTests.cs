@@ -522,6 +522,7 @@ public class MapUiTests : GameTest
 		// Walk cues loop under the unit's name (variants share the base cue, at its volume trim) and pause with
 		// the game.
 		Messaging.SendMessage("CharacterAnimation", new { animation = "jester_thug_walk" });
+		Messaging.SendMessage("CharacterAnimation", new { animation = "jester_thug_walk" });
 		Messaging.SendMessage("CharacterAnimation", new { animation = "knuckles2_walk" });
 		Assert.True(Channel("thug_walk").loop);
 		Assert.Equal(0.75f, Volume("knuckles_walk"));
@@ -544,6 +545,14 @@ public class MapUiTests : GameTest
 		Assert.Equal(3000f, lowpass);
 		ModalActive.State = false;
 		Assert.Equal(22000f, audio.GetMusicLowpassFilter());
+
+		// The next scene's controller keeps the audio when the older one goes.
+		AudioController next = AddAudio();
+		UnityEngine.Object.Destroy(audio.gameObject);
+		FrameLoop.Step();
+		ModalActive.State = true;
+		Assert.Equal(3000f, next.GetMusicLowpassFilter());
+		ModalActive.State = false;
 	}
 
 	[Fact]
