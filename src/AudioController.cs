@@ -60,8 +60,12 @@ public class AudioController : MonoBehaviour
     {
         if (fade > 0)
         {
-            // Any set that was already fading out is overwritten here without being stopped. Those
-            // clips are no longer tracked by fade_loops or current_loops.
+            // Any set that was already fading out is stopped here, before the current set takes
+            // its place in fade_loops.
+            if (fade_loops != null)
+            {
+                foreach (LoopData ld in fade_loops) SoundPlayer.Stop(ld.clip);
+            }
             fade_loops = current_loops;
             fade_time_start = fade;
             fade_timer = fade;
@@ -78,7 +82,8 @@ public class AudioController : MonoBehaviour
         {
             foreach (LoopData ld in current_loops)
             {
-                AudioClip c = SoundPlayer.Play(ld.cue, SoundLoopType.Looped, fade > 0f ? 0f : ld.volume, 0f, 1f, 0);
+                // Unique, so that a cue the old set plays as well starts again here as one voice.
+                AudioClip c = SoundPlayer.Play(ld.cue, SoundLoopType.LoopedUnique, fade > 0f ? 0f : ld.volume, 0f, 1f, 0);
                 // A failed Play leaves clip null, so the later Stop and AlterVolume calls get a
                 // null clip for that loop.
                 if (c != null) ld.SetClip(c);
@@ -531,6 +536,7 @@ public class AudioController : MonoBehaviour
         }
 
         MixLoops(new_loops, 1f);
+        SetMusicTargetVolume(1.0f);
         m_oneshot_sound_enabled = false;
     }
 
@@ -567,6 +573,7 @@ public class AudioController : MonoBehaviour
          new LoopData("1percenters_config_screen_128_looped", 0.75f) };
 
         MixLoops(new_loops, 0.6f);
+        SetMusicTargetVolume(1.0f);
         m_oneshot_sound_enabled = false;
 
         // The alarm is started looped elsewhere, so leaving the level has to end it by name.
@@ -604,8 +611,7 @@ public class AudioController : MonoBehaviour
             SoundPlayer.Play("1percent_gui_bar_defeat_musical_jester", SoundLoopType.Once, 1f, 0.0f, 1.0f, 0);
         }
 
-        // Ducks the music under the result jingle. Nothing in this class restores it except later
-        // target changes.
+        // Ducks the music under the result jingle. Entering the map or a brawl restores it.
         SetMusicTargetVolume(0.3f);
     }
 
@@ -757,7 +763,10 @@ public class AudioController : MonoBehaviour
         }
         else if (fade_loops != null)
         {
-            foreach (LoopData ld in fade_loops) SoundPlayer.Stop(ld.clip);
+            // A clip that the current set plays as well is its loop now, so it is left playing.
+            foreach (LoopData ld in fade_loops)
+                if (current_loops == null || System.Array.Find(current_loops, cur => cur.clip == ld.clip) == null)
+                    SoundPlayer.Stop(ld.clip);
             fade_loops = null;
         }
 

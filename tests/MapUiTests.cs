@@ -491,6 +491,8 @@ public class MapUiTests : GameTest
 		Assert.Equal(0f, Volume("tutorial_prison_music_loop_128"));
 		Assert.Equal(0f, Volume("bar_background_128"));
 		FrameLoop.Run(40);
+		// The diner set, still fading out when the tutorial's set came, is stopped then.
+		Assert.Equal(-1f, Volume("1percenters_diner_2_128_looped"));
 
 		// A won brawl plays its jingle and ducks the music to 0.3 at 0.5 a second.
 		Messaging.SendMessage("BrawlEnd", new { victory = true });
@@ -499,6 +501,11 @@ public class MapUiTests : GameTest
 		Assert.InRange(Volume("tutorial_prison_music_loop_128"), 0.75f * 0.64f, 0.75f * 0.66f);
 		FrameLoop.Run(22);
 		Assert.Equal(0.75f * 0.3f, Volume("tutorial_prison_music_loop_128"), 4);
+		// The next brawl brings the music back up.
+		Player.CurrentLevel = Configure.Levels[3];
+		Messaging.SendMessage("EnterBrawlState");
+		FrameLoop.Run(45);
+		Assert.InRange(Volume("1percenters_diner_2_128_looped"), 0.7f, 0.75f);
 
 		// The config screen schedules a map one-shot 5 to 15 seconds in, which the map state stops.
 		Messaging.SendMessage("EnterConfigState");
@@ -506,6 +513,9 @@ public class MapUiTests : GameTest
 		Messaging.SendMessage("EnterMapState");
 		FrameLoop.Step();
 		Assert.Equal(-1f, Volume("map_oneshot"));
+		// The map's music is the config screen's too, and it plays on when their fade is over.
+		FrameLoop.Run(30);
+		Assert.Equal(new[] { "1percenters_config_screen_128_looped" }, Channels());
 	}
 
 	[Fact]
