@@ -509,6 +509,8 @@ public class MapUiTests : GameTest
 		Assert.Equal(0f, Volume("tutorial_prison_music_loop_128"));
 		Assert.Equal(0f, Volume("bar_background_128"));
 		FrameLoop.Run(40);
+		// The diner set, still fading out when the tutorial's set came, is stopped then.
+		Assert.Equal(-1f, Volume("1percenters_diner_2_128_looped"));
 
 		// A won brawl plays its jingle and ducks the music to 0.3 at 0.5 a second.
 		Messaging.SendMessage("BrawlEnd", new { victory = true });
@@ -517,6 +519,11 @@ public class MapUiTests : GameTest
 		Assert.InRange(Volume("tutorial_prison_music_loop_128"), 0.75f * 0.64f, 0.75f * 0.66f);
 		FrameLoop.Run(22);
 		Assert.Equal(0.75f * 0.3f, Volume("tutorial_prison_music_loop_128"), 4);
+		// The next brawl brings the music back up.
+		Player.CurrentLevel = Configure.Levels[3];
+		Messaging.SendMessage("EnterBrawlState");
+		FrameLoop.Run(45);
+		Assert.InRange(Volume("1percenters_diner_2_128_looped"), 0.7f, 0.75f);
 
 		// The config screen schedules a map one-shot 5 to 15 seconds in, which the map state stops.
 		Messaging.SendMessage("EnterConfigState");
@@ -524,6 +531,9 @@ public class MapUiTests : GameTest
 		Messaging.SendMessage("EnterMapState");
 		FrameLoop.Step();
 		Assert.Equal(-1f, Volume("map_oneshot"));
+		// The map's music is the config screen's too, and it plays on when their fade is over.
+		FrameLoop.Run(30);
+		Assert.Equal(new[] { "1percenters_config_screen_128_looped" }, Channels());
 	}
 
 	[Fact]
@@ -539,6 +549,7 @@ public class MapUiTests : GameTest
 
 		// Walk cues loop under the unit's name (variants share the base cue, at its volume trim) and pause with
 		// the game.
+		Messaging.SendMessage("CharacterAnimation", new { animation = "jester_thug_walk" });
 		Messaging.SendMessage("CharacterAnimation", new { animation = "jester_thug_walk" });
 		Messaging.SendMessage("CharacterAnimation", new { animation = "knuckles2_walk" });
 		Assert.True(Channel("thug_walk").loop);
@@ -562,6 +573,14 @@ public class MapUiTests : GameTest
 		Assert.Equal(3000f, lowpass);
 		ModalActive.State = false;
 		Assert.Equal(22000f, audio.GetMusicLowpassFilter());
+
+		// The next scene's controller keeps the audio when the older one goes.
+		AudioController next = AddAudio();
+		UnityEngine.Object.Destroy(audio.gameObject);
+		FrameLoop.Step();
+		ModalActive.State = true;
+		Assert.Equal(3000f, next.GetMusicLowpassFilter());
+		ModalActive.State = false;
 	}
 
 	[Fact]
@@ -569,7 +588,7 @@ public class MapUiTests : GameTest
 	{
 		string resources = Path.Combine(DataPath, "Resources");
 		Directory.CreateDirectory(Path.Combine(resources, "sounds/general"));
-		foreach (string clip in new[] { "punch", "punch_vari1", "punch_vari2", "alarm" })
+		foreach (string clip in new[] { "punch", "punch_vari1", "punch_vari2", "alarm", "variety_show" })
 		{
 			File.WriteAllBytes(Path.Combine(resources, "sounds/general", clip + ".wav"), new byte[0]);
 		}
@@ -585,10 +604,14 @@ public class MapUiTests : GameTest
 				FrameLoop.Step();
 			}
 			Assert.Equal(new HashSet<string> { "punch", "punch_vari1", "punch_vari2" }, played);
+			Assert.False(SoundPlayer.IsPlaying("kick"));
 
+			// A sound stopped early does not free its channel again later, under the alarm that took it over.
+			SoundPlayer.Stop(SoundPlayer.Play("punch"));
 			SoundPlayer.Play("alarm", SoundLoopType.LoopedUnique);
 			SoundPlayer.Play("alarm", SoundLoopType.LoopedUnique);
 			Assert.Equal(new[] { "alarm" }, Channels());
+			FrameLoop.Step();
 			for (int i = 1; i < SoundPlayer.channels; i++)
 			{
 				Assert.NotNull(SoundPlayer.Play("alarm", SoundLoopType.Looped));
