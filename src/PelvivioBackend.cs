@@ -128,8 +128,9 @@ public class PelvivioBackend
 					}
 				}
 			}
-			else if (ret == null)
+			else
 			{
+				// Only an object or a list is taken from the text; anything else stays the text it came as.
 				ret = json_text;
 			}
 
@@ -343,28 +344,32 @@ public class PelvivioBackend
 
 	private static void OnFacebookSessionRequestSuccess(Response response)
 	{
-		m_CurrentSessionKey = response.Deserialize()["data"] as string;
+		Dictionary<string, object> reply = response.Deserialize();
+		m_CurrentSessionKey = (reply != null && reply.ContainsKey("data")) ? reply["data"] as string : null;
 		m_CurrentNetwork = SocialNetwork_FACEBOOK;
 		UnityEngine.Debug.Log ("Session request succeeded: " + m_CurrentNetwork);
 	}
 
 	private static void OnAmazonSessionRequestSuccess(Response response)
 	{
-		m_CurrentSessionKey = response.Deserialize()["data"] as string;
+		Dictionary<string, object> reply = response.Deserialize();
+		m_CurrentSessionKey = (reply != null && reply.ContainsKey("data")) ? reply["data"] as string : null;
 		m_CurrentNetwork = SocialNetwork_AMAZON;
 		UnityEngine.Debug.Log ("Session request succeeded: " + m_CurrentNetwork);
 	}
 
 	private static void OnGameCenterSessionRequestSuccess(Response response)
 	{
-		m_CurrentSessionKey = response.Deserialize()["data"] as string;
+		Dictionary<string, object> reply = response.Deserialize();
+		m_CurrentSessionKey = (reply != null && reply.ContainsKey("data")) ? reply["data"] as string : null;
 		m_CurrentNetwork = SocialNetwork_GAMECENTER;
 		UnityEngine.Debug.Log ("Session request succeeded: " + m_CurrentNetwork);
 	}
 
 	private static void OnUnitySessionRequestSuccess(Response response)
 	{
-		m_CurrentSessionKey = response.Deserialize()["data"] as string;
+		Dictionary<string, object> reply = response.Deserialize();
+		m_CurrentSessionKey = (reply != null && reply.ContainsKey("data")) ? reply["data"] as string : null;
 		m_CurrentNetwork = SocialNetwork_UNITY;
 		UnityEngine.Debug.Log ("Session request succeeded: " + m_CurrentNetwork);
 	}

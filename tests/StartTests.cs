@@ -1,10 +1,14 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -28,6 +32,54 @@ public class StartTests : GameTest
 		Player.SynchroniseWithServer();
 		Assert.IsType<string>(Player.UserData["last_action_time"]);
 		Assert.True(File.Exists(Path.Combine(DataPath, "user.dat")));
+	}
+
+	[Fact]
+	public void SessionRepliesWithoutAKeyOrWithADigitKeyLeaveTheCallsRunning()
+	{
+		// The first session reply is no object; the next holds a key of digits.
+		ConcurrentQueue<string> calls = new ConcurrentQueue<string>();
+		HttpListener server = Answer(calls, new Dictionary<string, string[]> { { "getSession", new[] { "[]", "{\"data\":\"12345\"}" } } });
+		Program.CreateRoot();
+		Assert.True(RunUntilServed(() => calls.Any(call => call.StartsWith("getConfigData"))));
+		Assert.True(FrameLoop.RunUntil(() => calls.Count(call => call.StartsWith("getSession")) == 2, 600));
+		PelvivioBackend.Call("getUser?fields=data", new Dictionary<string, object>(), null, null);
+		Assert.True(FrameLoop.RunUntil(() => calls.Any(call => call.StartsWith("getUser") && call.Contains("\"sessn_key\":\"12345\"")), 300));
+		server.Close();
+	}
+
+	/// <summary>A game server that answers each function named with its replies in turn (the last one again after
+	/// them) and any other call with 404; calls gets "function body" of each.</summary>
+	internal static HttpListener Answer(ConcurrentQueue<string> calls, Dictionary<string, string[]> replies)
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		string address = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		HttpListener listener = new HttpListener();
+		listener.Prefixes.Add("http://" + address + "/");
+		listener.Start();
+		new Thread(() =>
+		{
+			try
+			{
+				while (true)
+				{
+					HttpListenerContext context = listener.GetContext();
+					string function = context.Request.Url.Segments[context.Request.Url.Segments.Length - 1];
+					int answered = calls.Count(call => call.StartsWith(function + " "));
+					calls.Enqueue(function + " " + new StreamReader(context.Request.InputStream).ReadToEnd());
+					string[] texts;
+					context.Response.StatusCode = replies.TryGetValue(function, out texts) ? 200 : 404;
+					byte[] reply = Encoding.UTF8.GetBytes(texts != null ? texts[Math.Min(answered, texts.Length - 1)] : "{}");
+					context.Response.OutputStream.Write(reply, 0, reply.Length);
+					context.Response.Close();
+				}
+			}
+			catch (Exception) { }
+		}) { IsBackground = true }.Start();
+		Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "backend.example=" + address + ";www.facebook.com=" + address + ";metrics-backend.example=127.0.0.1:1");
+		return listener;
 	}
 
 	[Fact]
