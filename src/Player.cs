@@ -355,16 +355,21 @@ public class Player
 		RefreshCachedUserDataValues();
 	}
 
-	private static void OnUpdateUserSuccess(PelvivioBackend.Response response)
+	private static void OnUpdateUserSuccess(PelvivioBackend.Response response, int sent_count)
 	{
-		// Clear out the local waiting (now sent) actions file:
-		PelvivioFileHelpers.Kill(ActionsToSendFileName, false);
+		// Clear out the local waiting (now sent) actions; those added while the call was under way stay to be sent:
+		System.Collections.Generic.List<object> actions = PelvivioFileHelpers.IsExisting(ActionsToSendFileName, false) ? PelvivioFileHelpers.LoadListFromDisk(ActionsToSendFileName, true, false) : new System.Collections.Generic.List<object>();
+		actions.RemoveRange(0, System.Math.Min(sent_count, actions.Count));
+		if (actions.Count == 0)
+			PelvivioFileHelpers.Kill(ActionsToSendFileName, false);
+		else
+			PelvivioFileHelpers.SaveListToDisk(ActionsToSendFileName, actions, true);
 	}
 
 	/// <summary>
 	/// Order matters: server data replaces the local copy first, then pending actions are posted.
-	/// send.dat is deleted only in the success callback, so after a failed call it is sent again
-	/// next time.
+	/// The sent actions leave send.dat only in the success callback, so after a failed call they are
+	/// sent again next time.
 	/// </summary>
 	public static void SynchroniseWithServer()
 	{
@@ -381,7 +386,8 @@ public class Player
 			System.Collections.Generic.List<object>	actions		= PelvivioFileHelpers.LoadListFromDisk(ActionsToSendFileName, true, false);
 			string										actions_as_string	= Pelvivio.JSON.Json.Serialize(actions);
 		
-			PelvivioBackend.Call("updateUser", new System.Collections.Generic.Dictionary<string, object>{{"actions", actions_as_string}}, 	OnUpdateUserSuccess, null);
+			int											sent_count			= actions.Count;
+			PelvivioBackend.Call("updateUser", new System.Collections.Generic.Dictionary<string, object>{{"actions", actions_as_string}}, 	delegate(PelvivioBackend.Response response) { OnUpdateUserSuccess(response, sent_count); }, null);
 		}
 	}
 	
@@ -498,7 +504,8 @@ public class Player
 	}
 
 	/// <summary>
-	/// With no triggeronce.dat yet this returns false; only CheckSetTriggerOnce creates the file.
+	/// With no triggeronce.dat yet no flag has fired, so this returns true; only CheckSetTriggerOnce
+	/// creates the file.
 	/// </summary>
 	public static bool CanTriggerOnce(string flag)
 	{
@@ -511,7 +518,7 @@ public class Player
 			return !flags.ContainsKey(flag);
 		}
 
-		return false;
+		return true;
 	}
 	
 	/// <summary>

@@ -104,7 +104,9 @@ public class StartTests : GameTest
 		Player.SynchroniseWithServer();
 		Server.Stop();
 		Player.SetScore(0, 3);
+		Assert.True(Player.CanTriggerOnce("first_time_purchase"));
 		Unibiller.CompletePurchaseForTest("com.bravaza.game.google.premium_currency_pack_small", "receipt-1");
+		Assert.False(Player.CanTriggerOnce("first_time_purchase"));
 		foreach (string name in new[] { "user.dat", "actions.dat", "send.dat", "receipts.dat" })
 		{
 			// Encrypted: no JSON text on disk.
@@ -128,6 +130,11 @@ public class StartTests : GameTest
 	{
 		Boot();
 		Player.SetScore(0, 3);
+		Player.SynchroniseWithServer();
+		// An action taken while the call is under way stays to be sent with the next one.
+		Player.ApplyUserUpdateAction(new UserModelActions.TakeDamage("knuckles", 10));
+		Assert.True(RunUntilServed(() => true));
+		Assert.Equal("takeDamage", ((Dictionary<string, object>)Assert.Single(PelvivioFileHelpers.LoadListFromDisk("send.dat", true)))["action"]);
 		Player.SynchroniseWithServer();
 		Assert.True(RunUntilServed(() => !File.Exists(Path.Combine(DataPath, "send.dat"))));
 		string account = Server.FindAccount("UNITY", PelvivioBackend.GetUnityUserId());
