@@ -336,8 +336,8 @@ public class PelvivioMetrics : MonoBehaviour
     /// <returns>The given time as a string that the JSON deserializer on the metrics servers will accept.</returns>
     public static String DateTimeToServerString(DateTime time)
     {
-        // The quoted literals keep the separators fixed whatever the current culture.
-        return time.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss");
+        // The quoted literals keep the separators, and the invariant culture the calendar, fixed whatever the current culture.
+        return time.ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss", System.Globalization.CultureInfo.InvariantCulture);
     }
 
     void Update()
@@ -408,13 +408,14 @@ public class PelvivioMetrics : MonoBehaviour
     void OnDestroy()
     {
         // The queue is static and shared, so every pending post is saved, including those still in
-        // flight.
+        // flight, and leaves the queue: the next Awake queues the saved posts again.
         List<object> serialised_posts = new List<object>(m_MetricPostQueue.Count);
         foreach (var post in m_MetricPostQueue)
         {
             serialised_posts.Add (post.Serialise());
         }
         PelvivioFileHelpers.SaveListToDisk("metrics.dat", serialised_posts, true);
+        m_MetricPostQueue.Clear();
     }
 
     static void Post(string metric, Dictionary<string, object> parameters)

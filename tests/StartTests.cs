@@ -157,11 +157,16 @@ public class StartTests : GameTest
 	[Fact]
 	public void MetricsArePostedAndThoseThatFailWaitForTheNextStart()
 	{
+		// A device whose culture counts years in another calendar.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("th-TH");
 		Boot();
 		Assert.True(RunUntilServed(() => Server.MetricPosts.Exists(post => post.Metric == "trackStartGame")));
 		Backend.Server.MetricPost start = Server.MetricPosts.Find(post => post.Metric == "trackStartGame");
 		Assert.Equal(true, start.Params["install"]);
 		Assert.Equal("ANDROID", start.Params["platform"]);
+		Assert.StartsWith(DateTime.UtcNow.Year + "-", (string)start.Params["time"]);
+		CultureInfo.CurrentCulture = culture;
 
 		// A metrics server that takes each post and closes the connection: the post fails.
 		Server.Stop();
@@ -182,6 +187,14 @@ public class StartTests : GameTest
 		Restart();
 		Assert.True(RunUntilServed(() => Server.MetricPosts.Exists(post => post.Metric == "trackItemUsed")));
 		Assert.False(File.Exists(Path.Combine(DataPath, "metrics.dat")));
+
+		// A scene reload: the old metrics object saves the unsent post as it goes, the new one sends it once.
+		GameObject root = GameObject.Find("Startup");
+		PelvivioMetrics.TrackStateStart("map");
+		UnityEngine.Object.DestroyImmediate(root.GetComponent<PelvivioMetrics>());
+		root.AddComponent<PelvivioMetrics>();
+		Assert.False(FrameLoop.RunUntil(() => Server.MetricPosts.FindAll(post => post.Metric == "trackStateStart").Count > 1, 600));
+		Assert.Single(Server.MetricPosts, post => post.Metric == "trackStateStart");
 	}
 
 	[Fact]
