@@ -320,7 +320,7 @@ public class PelvivioFacebook : MonoBehaviour
 
 		Dictionary<string, object> data = deserialized_response["data"] as Dictionary<string, object>;
 		// One slot more than the backend returned so the logged-in player can be appended last;
-		// only friends found in the name map fill slots, so trailing entries can stay null.
+		// only friends found in the name map fill slots, and the array is cut to the filled ones.
 		m_FriendsData = new FBUserData[data.Count + 1 /* add us (logged in player) */];
 
 		int i = 0;
@@ -368,6 +368,7 @@ public class PelvivioFacebook : MonoBehaviour
 		m_UserData = new FBUserData(ms_FacebookUserData["id"] as string, ms_FacebookUserData["name"] as string, 0, -1);
 		Debug.Log ("We are " + m_UserData);
 		m_FriendsData[i] = m_UserData;
+		System.Array.Resize(ref m_FriendsData, i + 1);
 
 		Player.SetFacebookUserData (m_UserData);
 		UpdateScores ();
@@ -528,13 +529,13 @@ public class PelvivioFacebook : MonoBehaviour
 
 	public static void UpdateAppLink(AppLinkInfo info, string appSecret, Facebook.FacebookDelegate resultDelegate)
 	{
-		string query = string.Format("/{{{0}}}'", info.Id);
+		string query = string.Format("/{0}", info.Id);
 		FB.API(query, Facebook.HttpMethod.POST, resultDelegate, AppLinkToWWWForm(info, appSecret));
 	}
 
 	public static void CreateAppLink(AppLinkInfo info, string appSecret, Facebook.FacebookDelegate resultDelegate)
 	{
-		FB.API("app/app_link_hosts", Facebook.HttpMethod.POST, AppLinkCreated, AppLinkToWWWForm(info, appSecret));
+		FB.API("app/app_link_hosts", Facebook.HttpMethod.POST, resultDelegate, AppLinkToWWWForm(info, appSecret));
 	}
 
 	static void AppLinkCreated(FBResult result)

@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
 using System.Reflection;
 using System.Text.Json.Nodes;
 using UnityEngine;
@@ -285,6 +287,41 @@ public class SocialTests : GameTest
 		Assert.True(RunUntilServed(() => PelvivioFacebook.Friends != null));
 		Assert.True(PelvivioFacebook.FacebookAttached);
 		Assert.Equal("FACEBOOK", typeof(PelvivioBackend).GetField("m_CurrentNetwork", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
+	}
+
+	[Fact]
+	public void FriendsTheServerWasNotAskedForAreLeftOut()
+	{
+		SeedFriends();
+		Environment.SetEnvironmentVariable("FB_SOCIAL_GRAPH", GraphPath);
+		Environment.SetEnvironmentVariable("FB_USER", "100");
+		// A server whose friend reply also holds someone who is no installed friend of Ann's.
+		HttpListener server = StartTests.Answer(new ConcurrentQueue<string>(), new Dictionary<string, string[]> { { "/", new[] { "ok" } },
+			{ "getSession", new[] { "{\"data\":\"key-1\"}" } }, { "linkUserAccounts", new[] { "{\"data\":\"key-2\"}" } },
+			{ "getFriends", new[] { "{\"data\":{\"101\":{\"scores\":{\"0\":3}},\"102\":{\"scores\":{}}}}" } } });
+		Program.CreateRoot();
+		Assert.True(FrameLoop.RunUntil(() => FB.IsInitialized, 3000));
+		PelvivioFacebook.LoginToFacebook();
+		Assert.True(RunUntilServed(() => PelvivioFacebook.Friends != null));
+		Assert.Equal(new[] { "Bob Kay", "Ann Lee" }, Array.ConvertAll(PelvivioFacebook.Friends, friend => friend.Name));
+		server.Close();
+	}
+
+	[Fact]
+	public void AppLinksAreUpdatedAndEachCallerLearnsTheOutcome()
+	{
+		File.WriteAllText(GraphPath, @"{""app_id"": ""1"", ""users"": [{""id"": ""100"", ""name"": ""Ann Lee""}],
+			""app_link_hosts"": [{""id"": ""5"", ""name"": ""Rumble""}]}");
+		Boot();
+		SignIn("100");
+		PelvivioFacebook.AppLinkInfo link = Assert.Single(PelvivioFacebook.AppLinkInfos);
+		link.Name = "Rumble City";
+		List<FBResult> results = new List<FBResult>();
+		PelvivioFacebook.UpdateAppLink(link, "secret", results.Add);
+		PelvivioFacebook.CreateAppLink(link, "secret", results.Add);
+		Assert.Equal(2, results.Count);
+		Assert.Null(results[0].Error);
+		Assert.Equal("Rumble City", (string)JsonNode.Parse(File.ReadAllText(GraphPath))["app_link_hosts"][0]["name"]);
 	}
 
 	[Fact]

@@ -131,7 +131,7 @@ public static class FB
 
 	/// <summary>
 	/// Answers the Graph paths the game asks: GET /me (or /{user-id}) with fields, /{id}/picture, /me/apprequests,
-	/// /me/permissions, /app/app_link_hosts; POST /me/{namespace}:{action}; DELETE {request-id}. Anything else is
+	/// /me/permissions, /app/app_link_hosts; POST /me/{namespace}:{action}, /{app-link-host-id}; DELETE {request-id}. Anything else is
 	/// answered with an error.
 	/// </summary>
 	public static void API(string query, HttpMethod method, FacebookDelegate callback = null, WWWForm formData = null)
@@ -319,6 +319,22 @@ public static class FB
 			});
 			graph.Save();
 			return new FBResult(SocialGraph.ToText(new JsonObject { ["id"] = action_id }));
+		}
+		if (method == HttpMethod.POST && parts.Length == 1)
+		{
+			foreach (JsonNode host in graph.List("app_link_hosts"))
+			{
+				if (SocialGraph.Str(host, "id") == parts[0])
+				{
+					foreach (KeyValuePair<string, string> field in FormFields(formData))
+					{
+						if (field.Key != "access_token")
+							host[field.Key] = field.Value;
+					}
+					graph.Save();
+					return new FBResult("{\"success\":true}");
+				}
+			}
 		}
 		if (method == HttpMethod.DELETE && parts.Length == 1)
 		{
