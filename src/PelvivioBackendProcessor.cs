@@ -9,6 +9,7 @@ public class PelvivioBackendProcessor : MonoBehaviour
 	public string m_Game;
 
 	private static bool ms_Initialised = false;
+	private bool m_StartedBackend = false;
 
 	void Awake()
 	{
@@ -17,12 +18,13 @@ public class PelvivioBackendProcessor : MonoBehaviour
 		if (!ms_Initialised)
 		{
 			ms_Initialised = true;
+			m_StartedBackend = true;
 			PelvivioBackend.Startup(m_Game);
 		}
 	}
 	void OnDestroy()
 	{
-		if (ms_Initialised)
+		if (m_StartedBackend)
 		{
 			PelvivioBackend.Shutdown();
 			ms_Initialised = false;

@@ -169,7 +169,16 @@ public class PelvivioFileHelpers
 			{
 				stream = new CryptoStream(stream, decryptor, CryptoStreamMode.Read);
 
-				json = (string) bformatter.Deserialize(stream);
+				try
+				{
+					json = (string) bformatter.Deserialize(stream);
+				}
+				catch (Exception)
+				{
+					// A file that does not decrypt or deserialize is closed before the error goes on.
+					stream.Close();
+					throw;
+				}
 			}
 			else
 			{
