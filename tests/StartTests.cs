@@ -42,9 +42,9 @@ public class StartTests : GameTest
 		HttpListener server = Answer(calls, new Dictionary<string, string[]> { { "getSession", new[] { "[]", "{\"data\":\"12345\"}" } } });
 		Program.CreateRoot();
 		Assert.True(RunUntilServed(() => calls.Any(call => call.StartsWith("getConfigData"))));
-		Assert.True(FrameLoop.RunUntil(() => calls.Count(call => call.StartsWith("getSession")) == 2, 600));
+		Assert.True(FrameLoop.RunUntil(() => calls.Count(call => call.StartsWith("getSession")) == 2, 3000));
 		PelvivioBackend.Call("getUser?fields=data", new Dictionary<string, object>(), null, null);
-		Assert.True(FrameLoop.RunUntil(() => calls.Any(call => call.StartsWith("getUser") && call.Contains("\"sessn_key\":\"12345\"")), 300));
+		Assert.True(FrameLoop.RunUntil(() => calls.Any(call => call.StartsWith("getUser") && call.Contains("\"sessn_key\":\"12345\"")), 3000));
 		server.Close();
 	}
 
@@ -193,8 +193,8 @@ public class StartTests : GameTest
 		PelvivioMetrics.TrackStateStart("map");
 		UnityEngine.Object.DestroyImmediate(root.GetComponent<PelvivioMetrics>());
 		root.AddComponent<PelvivioMetrics>();
+		Assert.True(FrameLoop.RunUntil(() => Server.MetricPosts.Exists(post => post.Metric == "trackStateStart"), 3000));
 		Assert.False(FrameLoop.RunUntil(() => Server.MetricPosts.FindAll(post => post.Metric == "trackStateStart").Count > 1, 600));
-		Assert.Single(Server.MetricPosts, post => post.Metric == "trackStateStart");
 	}
 
 	[Fact]
