@@ -1,10 +1,14 @@
 using System;
 using System.Collections;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -31,6 +35,54 @@ public class StartTests : GameTest
 	}
 
 	[Fact]
+	public void SessionRepliesWithoutAKeyOrWithADigitKeyLeaveTheCallsRunning()
+	{
+		// The first session reply is no object; the next holds a key of digits.
+		ConcurrentQueue<string> calls = new ConcurrentQueue<string>();
+		HttpListener server = Answer(calls, new Dictionary<string, string[]> { { "getSession", new[] { "[]", "{\"data\":\"12345\"}" } } });
+		Program.CreateRoot();
+		Assert.True(RunUntilServed(() => calls.Any(call => call.StartsWith("getConfigData"))));
+		Assert.True(FrameLoop.RunUntil(() => calls.Count(call => call.StartsWith("getSession")) == 2, 3000));
+		PelvivioBackend.Call("getUser?fields=data", new Dictionary<string, object>(), null, null);
+		Assert.True(FrameLoop.RunUntil(() => calls.Any(call => call.StartsWith("getUser") && call.Contains("\"sessn_key\":\"12345\"")), 3000));
+		server.Close();
+	}
+
+	/// <summary>A game server that answers each function named with its replies in turn (the last one again after
+	/// them) and any other call with 404; calls gets "function body" of each.</summary>
+	internal static HttpListener Answer(ConcurrentQueue<string> calls, Dictionary<string, string[]> replies)
+	{
+		TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+		probe.Start();
+		string address = "127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
+		probe.Stop();
+		HttpListener listener = new HttpListener();
+		listener.Prefixes.Add("http://" + address + "/");
+		listener.Start();
+		new Thread(() =>
+		{
+			try
+			{
+				while (true)
+				{
+					HttpListenerContext context = listener.GetContext();
+					string function = context.Request.Url.Segments[context.Request.Url.Segments.Length - 1];
+					int answered = calls.Count(call => call.StartsWith(function + " "));
+					calls.Enqueue(function + " " + new StreamReader(context.Request.InputStream).ReadToEnd());
+					string[] texts;
+					context.Response.StatusCode = replies.TryGetValue(function, out texts) ? 200 : 404;
+					byte[] reply = Encoding.UTF8.GetBytes(texts != null ? texts[Math.Min(answered, texts.Length - 1)] : "{}");
+					context.Response.OutputStream.Write(reply, 0, reply.Length);
+					context.Response.Close();
+				}
+			}
+			catch (Exception) { }
+		}) { IsBackground = true }.Start();
+		Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "backend.example=" + address + ";www.facebook.com=" + address + ";metrics-backend.example=127.0.0.1:1");
+		return listener;
+	}
+
+	[Fact]
 	public void OfflineStartRunsOnTheShippedData()
 	{
 		Environment.SetEnvironmentVariable("UNITY_HOST_MAP", "backend.example=127.0.0.1:1;metrics-backend.example=127.0.0.1:1;www.facebook.com=127.0.0.1:1");
@@ -52,7 +104,9 @@ public class StartTests : GameTest
 		Player.SynchroniseWithServer();
 		Server.Stop();
 		Player.SetScore(0, 3);
+		Assert.True(Player.CanTriggerOnce("first_time_purchase"));
 		Unibiller.CompletePurchaseForTest("com.bravaza.game.google.premium_currency_pack_small", "receipt-1");
+		Assert.False(Player.CanTriggerOnce("first_time_purchase"));
 		foreach (string name in new[] { "user.dat", "actions.dat", "send.dat", "receipts.dat" })
 		{
 			// Encrypted: no JSON text on disk.
@@ -77,6 +131,11 @@ public class StartTests : GameTest
 		Boot();
 		Player.SetScore(0, 3);
 		Player.SynchroniseWithServer();
+		// An action taken while the call is under way stays to be sent with the next one.
+		Player.ApplyUserUpdateAction(new UserModelActions.TakeDamage("knuckles", 10));
+		Assert.True(RunUntilServed(() => true));
+		Assert.Equal("takeDamage", ((Dictionary<string, object>)Assert.Single(PelvivioFileHelpers.LoadListFromDisk("send.dat", true)))["action"]);
+		Player.SynchroniseWithServer();
 		Assert.True(RunUntilServed(() => !File.Exists(Path.Combine(DataPath, "send.dat"))));
 		string account = Server.FindAccount("UNITY", PelvivioBackend.GetUnityUserId());
 		Assert.Equal(150L, Server.GetUser(account)["grind"]);
@@ -98,11 +157,16 @@ public class StartTests : GameTest
 	[Fact]
 	public void MetricsArePostedAndThoseThatFailWaitForTheNextStart()
 	{
+		// A device whose culture counts years in another calendar.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("th-TH");
 		Boot();
 		Assert.True(RunUntilServed(() => Server.MetricPosts.Exists(post => post.Metric == "trackStartGame")));
 		Backend.Server.MetricPost start = Server.MetricPosts.Find(post => post.Metric == "trackStartGame");
 		Assert.Equal(true, start.Params["install"]);
 		Assert.Equal("ANDROID", start.Params["platform"]);
+		Assert.StartsWith(DateTime.UtcNow.Year + "-", (string)start.Params["time"]);
+		CultureInfo.CurrentCulture = culture;
 
 		// A metrics server that takes each post and closes the connection: the post fails.
 		Server.Stop();
@@ -123,6 +187,14 @@ public class StartTests : GameTest
 		Restart();
 		Assert.True(RunUntilServed(() => Server.MetricPosts.Exists(post => post.Metric == "trackItemUsed")));
 		Assert.False(File.Exists(Path.Combine(DataPath, "metrics.dat")));
+
+		// A scene reload: the old metrics object saves the unsent post as it goes, the new one sends it once.
+		GameObject root = GameObject.Find("Startup");
+		PelvivioMetrics.TrackStateStart("map");
+		UnityEngine.Object.DestroyImmediate(root.GetComponent<PelvivioMetrics>());
+		root.AddComponent<PelvivioMetrics>();
+		Assert.True(FrameLoop.RunUntil(() => Server.MetricPosts.Exists(post => post.Metric == "trackStateStart"), 3000));
+		Assert.False(FrameLoop.RunUntil(() => Server.MetricPosts.FindAll(post => post.Metric == "trackStateStart").Count > 1, 600));
 	}
 
 	[Fact]
