@@ -76,7 +76,7 @@ public class Configure
     public static void initConfig(PelvivioBackend.Response response)
     {
         Dictionary<string, object>        deserialize_response    = response.Deserialize();
-        Dictionary<string, object>        configs                 = deserialize_response["data"] as Dictionary<string, object>;
+        Dictionary<string, object>        configs                 = (deserialize_response != null && deserialize_response.ContainsKey("data")) ? deserialize_response["data"] as Dictionary<string, object> : null;
 
 		bool							success					= false;
 		try

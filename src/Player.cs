@@ -438,7 +438,7 @@ public class Player
 	public static void ReceiveUserDataFromServer(PelvivioBackend.Response response)
 	{
 		System.Collections.Generic.Dictionary<string, object> output = response.Deserialize();
-		ms_ServerUserData = (output["data"] as System.Collections.Generic.Dictionary<string, object>);
+		ms_ServerUserData = (output != null && output.ContainsKey("data")) ? (output["data"] as System.Collections.Generic.Dictionary<string, object>) : null;
 	}
 
 	public static void SetGUIBindings()

@@ -37,14 +37,15 @@ public class StartTests : GameTest
 	[Fact]
 	public void SessionRepliesWithoutAKeyOrWithADigitKeyLeaveTheCallsRunning()
 	{
-		// The first session reply is no object; the next holds a key of digits.
+		// The first session reply is no object; the next holds a key of digits. The config and user replies hold no data.
 		ConcurrentQueue<string> calls = new ConcurrentQueue<string>();
-		HttpListener server = Answer(calls, new Dictionary<string, string[]> { { "getSession", new[] { "[]", "{\"data\":\"12345\"}" } } });
+		HttpListener server = Answer(calls, new Dictionary<string, string[]> { { "getSession", new[] { "[]", "{\"data\":\"12345\"}" } },
+			{ "getConfigData", new[] { "{}" } }, { "getUser", new[] { "{}" } } });
 		Program.CreateRoot();
 		Assert.True(RunUntilServed(() => calls.Any(call => call.StartsWith("getConfigData"))));
 		Assert.True(FrameLoop.RunUntil(() => calls.Count(call => call.StartsWith("getSession")) == 2, 3000));
-		PelvivioBackend.Call("getUser?fields=data", new Dictionary<string, object>(), null, null);
-		Assert.True(FrameLoop.RunUntil(() => calls.Any(call => call.StartsWith("getUser") && call.Contains("\"sessn_key\":\"12345\"")), 3000));
+		PelvivioBackend.Call("getUser?fields=data", new Dictionary<string, object>(), Player.ReceiveUserDataFromServer, null);
+		Assert.True(RunUntilServed(() => calls.Any(call => call.StartsWith("getUser") && call.Contains("\"sessn_key\":\"12345\""))));
 		server.Close();
 	}
 
