@@ -168,6 +168,9 @@ public class StartTests : GameTest
 		Assert.Equal("ANDROID", start.Params["platform"]);
 		Assert.StartsWith(DateTime.UtcNow.Year + "-", (string)start.Params["time"]);
 		CultureInfo.CurrentCulture = culture;
+		// The start's other posts are all in, so that only the one below meets the failing server.
+		FieldInfo queue = typeof(PelvivioMetrics).GetField("m_MetricPostQueue", BindingFlags.NonPublic | BindingFlags.Static);
+		Assert.True(FrameLoop.RunUntil(() => ((IList)queue.GetValue(null)).Count == 0, 3000));
 
 		// A metrics server that takes each post and closes the connection: the post fails.
 		Server.Stop();
