@@ -75,8 +75,7 @@ public class Configure
 
     public static void initConfig(PelvivioBackend.Response response)
     {
-        Dictionary<string, object>        deserialize_response    = response.Deserialize();
-        Dictionary<string, object>        configs                 = (deserialize_response != null && deserialize_response.ContainsKey("data")) ? deserialize_response["data"] as Dictionary<string, object> : null;
+        Dictionary<string, object>        configs                 = response.Data() as Dictionary<string, object>;
 
 		bool							success					= false;
 		try

@@ -143,6 +143,18 @@ public class PelvivioBackend
 			Dictionary<string, object> ret = obj as Dictionary<string, object>;
 			return ret;
 		}
+
+		/// <summary>The reply's "data" field; null when the reply is no object or holds none.</summary>
+		public object Data()
+		{
+			Dictionary<string, object> reply = Deserialize();
+			object data = null;
+			if (reply != null)
+			{
+				reply.TryGetValue("data", out data);
+			}
+			return data;
+		}
 	}
 
 	class Request
@@ -344,32 +356,28 @@ public class PelvivioBackend
 
 	private static void OnFacebookSessionRequestSuccess(Response response)
 	{
-		Dictionary<string, object> reply = response.Deserialize();
-		m_CurrentSessionKey = (reply != null && reply.ContainsKey("data")) ? reply["data"] as string : null;
+		m_CurrentSessionKey = response.Data() as string;
 		m_CurrentNetwork = SocialNetwork_FACEBOOK;
 		UnityEngine.Debug.Log ("Session request succeeded: " + m_CurrentNetwork);
 	}
 
 	private static void OnAmazonSessionRequestSuccess(Response response)
 	{
-		Dictionary<string, object> reply = response.Deserialize();
-		m_CurrentSessionKey = (reply != null && reply.ContainsKey("data")) ? reply["data"] as string : null;
+		m_CurrentSessionKey = response.Data() as string;
 		m_CurrentNetwork = SocialNetwork_AMAZON;
 		UnityEngine.Debug.Log ("Session request succeeded: " + m_CurrentNetwork);
 	}
 
 	private static void OnGameCenterSessionRequestSuccess(Response response)
 	{
-		Dictionary<string, object> reply = response.Deserialize();
-		m_CurrentSessionKey = (reply != null && reply.ContainsKey("data")) ? reply["data"] as string : null;
+		m_CurrentSessionKey = response.Data() as string;
 		m_CurrentNetwork = SocialNetwork_GAMECENTER;
 		UnityEngine.Debug.Log ("Session request succeeded: " + m_CurrentNetwork);
 	}
 
 	private static void OnUnitySessionRequestSuccess(Response response)
 	{
-		Dictionary<string, object> reply = response.Deserialize();
-		m_CurrentSessionKey = (reply != null && reply.ContainsKey("data")) ? reply["data"] as string : null;
+		m_CurrentSessionKey = response.Data() as string;
 		m_CurrentNetwork = SocialNetwork_UNITY;
 		UnityEngine.Debug.Log ("Session request succeeded: " + m_CurrentNetwork);
 	}

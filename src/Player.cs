@@ -437,8 +437,7 @@ public class Player
 	/// </summary>
 	public static void ReceiveUserDataFromServer(PelvivioBackend.Response response)
 	{
-		System.Collections.Generic.Dictionary<string, object> output = response.Deserialize();
-		ms_ServerUserData = (output != null && output.ContainsKey("data")) ? (output["data"] as System.Collections.Generic.Dictionary<string, object>) : null;
+		ms_ServerUserData = (response.Data() as System.Collections.Generic.Dictionary<string, object>);
 	}
 
 	public static void SetGUIBindings()
