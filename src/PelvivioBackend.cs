@@ -276,6 +276,7 @@ public class PelvivioBackend
 			if (m_Request.isDone)
 			{
 				Response response = new Response(m_Request);
+				m_Request.Dispose();
 				if (response.IsOK)
 				{
 					Dictionary<string, object> response_dict = response.Deserialize();

@@ -6,13 +6,16 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : CustomYieldInstruction
+    public class WWW : CustomYieldInstruction, IDisposable
     {
         static readonly HttpClient ms_Client = new HttpClient();
+
+        readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
 
         volatile bool m_IsDone;
         string m_Error;
@@ -44,11 +47,18 @@ namespace UnityEngine
 
         public override bool keepWaiting { get { return !m_IsDone; } }
 
+        // Ends a send still under way and lets go of the body.
+        public void Dispose()
+        {
+            m_Cancel.Cancel();
+            m_Bytes = new byte[0];
+        }
+
         async Task Send(HttpRequestMessage request)
         {
             try
             {
-                using (HttpResponseMessage response = await ms_Client.SendAsync(request).ConfigureAwait(false))
+                using (HttpResponseMessage response = await ms_Client.SendAsync(request, m_Cancel.Token).ConfigureAwait(false))
                 {
                     byte[] body = await response.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
                     int code = (int)response.StatusCode;

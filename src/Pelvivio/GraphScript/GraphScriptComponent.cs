@@ -231,12 +231,10 @@ namespace Pelvivio.GraphScript
 			{
 				if(Application.isPlaying)
 				{
-					Debug.Log("Trying to Initialise an already initialised Processor in Playmode - will ignore.  Are we in the editor?");
+					Debug.Log("Trying to Initialise an already initialised Processor in Playmode - will replace it.  Are we in the editor?");
 				}
-				else
-				{
-					m_GraphProcessor.OnDestroy();
-				}
+
+				m_GraphProcessor.OnDestroy();
 			}
 
 			if(this.GraphScript != null)
