@@ -106,7 +106,7 @@ public class Brawl : MonoBehaviour, ITutorialGameplayObject
 	// Use this for initialization
 	public void Start()
 	{
-        Messaging.SendMessage("RefreshDeckSprites", new ao<bool>(true));
+        Messaging.SendMessage("RefreshDeckSprites", new RefreshDeckSpritesArguments<bool>(true));
 
         Level level = Player.CurrentLevel;
 
@@ -616,7 +616,7 @@ public class Brawl : MonoBehaviour, ITutorialGameplayObject
 
 	public void TriggerUIAudio(string AudioEvent)
 	{
-		Messaging.SendMessage("on_ui_event", new ap<string>(AudioEvent));
+		Messaging.SendMessage("on_ui_event", new UIEventArguments<string>(AudioEvent));
 	}
 
 	public void HideBrawlGUIPanel()

@@ -40,7 +40,7 @@ public class BrawlGameplayStateAIPlayerUpdate : BrawlGameplayState, IBrawlGamepl
             }
         }
 
-		Pelvivio.Messaging.SendMessage("OnTurnChange", new aq<int>(Context.brawlGameplay.CurrentPlayerId));
+		Pelvivio.Messaging.SendMessage("OnTurnChange", new TurnChangeArguments<int>(Context.brawlGameplay.CurrentPlayerId));
         
 		// check if any dead enemy is in the list
         Context.brawlScene.RemoveDeadUnits();

@@ -37,7 +37,7 @@ public class BrawlGameplayStateHumanPlayerUpdate : BrawlGameplayState, IBrawlGam
 			}
 		}
 
-		Pelvivio.Messaging.SendMessage("OnTurnChange", new aq<int>(Context.brawlGameplay.CurrentPlayerId));
+		Pelvivio.Messaging.SendMessage("OnTurnChange", new TurnChangeArguments<int>(Context.brawlGameplay.CurrentPlayerId));
 
 		Context.brawlMarkers.ShowCharacterMarkers();
 		Context.brawlGameplay.InputAllowed = true;

@@ -477,7 +477,7 @@ public class Unit : NaviUnit
 		if ( unit != null )
 		{
 			if (previous_value != new_value) {
-				Pelvivio.Messaging.SendMessage("UnitDamageIndicatorTarget", new ar<int, Transform>(new_value - previous_value, unit.transform));
+				Pelvivio.Messaging.SendMessage("UnitDamageIndicatorTarget", new DamageIndicatorArguments<int, Transform>(new_value - previous_value, unit.transform));
 			}
 			unit.m_HeathSliderActiveTimer = 3.0f;
 			unit.m_HeathSliderDelayedTimer = 0.5f;
@@ -842,7 +842,7 @@ public class Unit : NaviUnit
 		// name_attack.
 		string unitSoundString = unitNameString + "_" + message;
 
-		Messaging.SendMessage("CharacterAnimation", new at<string>(unitSoundString));
+		Messaging.SendMessage("CharacterAnimation", new CharacterAnimationArguments<string>(unitSoundString));
 	}
 
 	public void SpawnHealthRegenTimer() {
