@@ -189,17 +189,17 @@ public class PelvivioFileHelpers
 		}
 		else
 		{
-			TextAsset audojson = Resources.Load<TextAsset>(file_name);
-			Pelvivio.Debug.Assert(audojson != null, "Unable to load a default asset for " + file_name + " put it in a resources folder, with '.bytes' extension"); 
+			TextAsset default_asset = Resources.Load<TextAsset>(file_name);
+			Pelvivio.Debug.Assert(default_asset != null, "Unable to load a default asset for " + file_name + " put it in a resources folder, with '.bytes' extension"); 
 
 			if (encrypt)
 			{
-				stream = new CryptoStream(new MemoryStream(audojson.bytes), decryptor, CryptoStreamMode.Read);
+				stream = new CryptoStream(new MemoryStream(default_asset.bytes), decryptor, CryptoStreamMode.Read);
 				json = (string) bformatter.Deserialize(stream);
 			}
 			else
 			{
-				stream = new MemoryStream(audojson.bytes);
+				stream = new MemoryStream(default_asset.bytes);
 				StreamReader reader = new StreamReader(stream);
 
 				json = reader.ReadToEnd();
