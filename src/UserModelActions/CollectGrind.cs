@@ -42,10 +42,10 @@ namespace UserModelActions
             // Reads the previous timestamp before it is overwritten, since the new grind is
             // measured from it. A level with no timer entry throws here.
             string  time_of_previous_collection_timer_string = (string)timers[level_id];
-            string time_of_previous_collection_utc_string = PelvivioMetrics.DateTimeToServerString(m_CollectionTime);
+            string collection_time_utc_string = PelvivioMetrics.DateTimeToServerString(m_CollectionTime);
             // The timer is reset to the collection time even when the income was capped at the
             // maximum, so time past the cap is lost.
-            timers[level_id] = time_of_previous_collection_utc_string;
+            timers[level_id] = collection_time_utc_string;
 
 
             DateTime time_of_previous_collection = DateTime.Parse(time_of_previous_collection_timer_string);
