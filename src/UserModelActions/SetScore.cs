@@ -44,10 +44,10 @@ namespace UserModelActions
             scores[level_number_string] = (long)m_StarCount;
          
             // Add the number of grind units related to this level to the players total.
-            int level_iter = int.Parse(level_number_string);
+            int level_number = int.Parse(level_number_string);
             // The stored total may be a long or a double, so both are accepted.
             int grind_total = (int)(user_data["grind"] is long ? (long)user_data["grind"] : (double)user_data["grind"]);
-            int grind_collection = Configure.Levels[level_iter].GrindReward;
+            int grind_collection = Configure.Levels[level_number].GrindReward;
             long grind_total_new = grind_total + grind_collection;
             user_data["grind"] = grind_total_new;
 
@@ -56,10 +56,10 @@ namespace UserModelActions
             if(is_new_level)
             {
                 // We've moved onto a new level that hasn't been seen before so things need to be updated...
-                if (Configure.LevelUnlocksCrewMembers.ContainsKey(level_iter)) 
+                if (Configure.LevelUnlocksCrewMembers.ContainsKey(level_number)) 
                 {
                     var crew = (Dictionary<string, object>)user_data["crew"];
-                    foreach (string new_crew_member in Configure.LevelUnlocksCrewMembers[level_iter])
+                    foreach (string new_crew_member in Configure.LevelUnlocksCrewMembers[level_number])
                     {
                         if (!crew.ContainsKey(new_crew_member))
                         {
@@ -74,10 +74,10 @@ namespace UserModelActions
 
                 // For each item that can be unlocked at this level, if the player doesn't already have
                 // the item it becomes available with a quantity of 5.
-                if (Configure.LevelUnlocksItems.ContainsKey(level_iter))
+                if (Configure.LevelUnlocksItems.ContainsKey(level_number))
                 {
                     var items = (Dictionary<string, object>)user_data["items"];
-                    foreach (string new_item in Configure.LevelUnlocksItems[level_iter])
+                    foreach (string new_item in Configure.LevelUnlocksItems[level_number])
                     {
                         if (!items.ContainsKey(new_item))
                         {
@@ -88,7 +88,7 @@ namespace UserModelActions
                 }
 
                 // Add to the timers only if the level has a currency generator related to it.
-                if(Configure.CurrencyGeneratorTemplates.ContainsKey(level_iter))
+                if(Configure.CurrencyGeneratorTemplates.ContainsKey(level_number))
                 {
                     var timers = (Dictionary<string, object>)user_data["timer"];
                     // Starting the timer at the score time means income builds up from when the
