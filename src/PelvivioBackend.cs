@@ -578,9 +578,9 @@ public class PelvivioBackend
 						}
 
 						m_Requests.Clear();
-						foreach (Request not_all_failed_request in removal_list)
+						foreach (Request failed_request in removal_list)
 						{
-							not_all_failed_request.ForceFailure();
+							failed_request.ForceFailure();
 						}
 
 						removal_list.Clear();
