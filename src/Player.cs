@@ -154,10 +154,10 @@ public class Player
 			int			max_level_reached	= -2;
 			foreach(System.Collections.Generic.KeyValuePair<string, object> pair in score_data) 
 			{
-				int		pair_int_val		= (int)System.Int32.Parse(pair.Key);
-				if(pair_int_val > max_level_reached)
+				int		level_number		= System.Int32.Parse(pair.Key);
+				if(level_number > max_level_reached)
 				{
-					max_level_reached = pair_int_val; 
+					max_level_reached = level_number; 
 				}
 			}
 			// The next level after the highest scored one, capped at the last level. Levels are
@@ -248,7 +248,7 @@ public class Player
 		}
 		else
 		{
-			ApplyUserUpdateAction(new UserModelActions.UseItem(item_id, 1, (string)null));
+			ApplyUserUpdateAction(new UserModelActions.UseItem(item_id, 1, null));
 		}
 	}
 
