@@ -74,7 +74,7 @@ public class Startup : UnityEngine.MonoBehaviour
 		Player.initUserNoConnection(null);
 		
 		// Initialise the scene manager in order for it to get all of the messages first.
-		SceneManager scene_manager = new SceneManager( gameObject );
+		new SceneManager( gameObject );
 		
 		// Set the callback below for when we receive the updated user data from the backend:
 		PelvivioBackend.Call("getUser?fields=data", new System.Collections.Generic.Dictionary<string,object>(), Player.ReceiveUserDataFromServer, null);
