@@ -27,10 +27,10 @@ public class CollectCash : MonoBehaviour
         int grind_available = UserModelActions.CollectGrind.CalculateGrindAvailable(current_time, LevelNumber);
         // The stored value is unboxed as long and then narrowed to int, so a plain int cast of the
         // boxed object would throw.
-        int overflow = (int)(long)Player.UserData["grind"];
+        int grind_before = (int)(long)Player.UserData["grind"];
         // Metrics are recorded before the update is applied, so they see the grind balance from
         // before this collection.
-        PelvivioMetrics.TrackCollectGrind(LevelNumber, overflow, grind_available);
+        PelvivioMetrics.TrackCollectGrind(LevelNumber, grind_before, grind_available);
         Player.ApplyUserUpdateAction(new UserModelActions.CollectGrind(LevelNumber, current_time));
         return grind_available;
     }
