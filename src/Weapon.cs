@@ -125,12 +125,12 @@ public class Weapon : MonoBehaviour
 					
 					// The flight callback gets its own params built here, not _localParams, so the
 					// thrown projectile is destroyed on arrival.
-					Hashtable hashTable = iTween.Hash("speed", _projectileSpeed, "orienttopath", false, "path", path, "easetype", "linear", "oncomplete", "_OnHit", "oncompletetarget", gameObject, "oncompleteparams", new TweenParams(action, projectile, target));
+					Hashtable moveArgs = iTween.Hash("speed", _projectileSpeed, "orienttopath", false, "path", path, "easetype", "linear", "oncomplete", "_OnHit", "oncompletetarget", gameObject, "oncompleteparams", new TweenParams(action, projectile, target));
 					
-					iTween.MoveTo(projectile, hashTable);
+					iTween.MoveTo(projectile, moveArgs);
 				
-					Hashtable hashTable2 = iTween.Hash("speed", 360f, "z", 360f * 100, "looptype", "loop");
-					iTween.RotateAdd(projectile, hashTable2);
+					Hashtable rotateArgs = iTween.Hash("speed", 360f, "z", 360f * 100, "looptype", "loop");
+					iTween.RotateAdd(projectile, rotateArgs);
 				}
 				
 			}
