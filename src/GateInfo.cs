@@ -10,6 +10,6 @@ public class GateInfo
 		LevelNumber = (int)(long)gate_info_template["locked_level_number"];
 		// Without a stars_required entry the gate asks two stars per level, e.g. locked level 6
 		// needs 12.
-		StarsRequired = gate_info_template.ContainsKey("stars_required") ? (int)(long)gate_info_template["stars_required"] : (int)LevelNumber * 2;
+		StarsRequired = gate_info_template.ContainsKey("stars_required") ? (int)(long)gate_info_template["stars_required"] : LevelNumber * 2;
 	}
 }
