@@ -32,9 +32,9 @@ public class Inbox : MonoBehaviour {
                 // IsValidMessage then rejects the message.
                 try
                 {
-                    string msgid;
+                    string social_id;
                     List<UserModelAction> actions;
-                    RequestPayload.DecodeActionsPayload(message, out msgid, out actions);
+                    RequestPayload.DecodeActionsPayload(message, out social_id, out actions);
                     var action = actions[0];
                     m_ContentAction = action;
                 }
@@ -48,8 +48,8 @@ public class Inbox : MonoBehaviour {
             {
                 try
                 {
-                    var desrializedmessage = (List<object>)Json.Deserialize(message);
-                    var actions = UserModelAction.ConstructActionList(desrializedmessage);
+                    var deserialized_message = (List<object>)Json.Deserialize(message);
+                    var actions = UserModelAction.ConstructActionList(deserialized_message);
                     var action = actions[0];
                     m_ContentAction = action;
                 }

@@ -43,14 +43,14 @@ public class RequestGateKeyRequest : MonoBehaviour
         // Levels with no gate send nothing.
         if (Configure.LevelNumberToGateInfo.TryGetValue(Player.CurrentLevel.LevelNumber, out gate_info))
         {
-            var from_nickname = "REDBALL";
-            var from_id = "FACEBOOK";
-            var to_id = FB.UserId;
+            var game = "REDBALL";
+            var network = "FACEBOOK";
+            var action_sender_social_id = FB.UserId;
 
             var actions = new List<UserModelAction>();
             actions.Add(new UserModelActions.RequestGateKey(gate_info.GateNumber));
 
-            var message = RequestPayload.EncodeActionsPayload(from_nickname, from_id, to_id, actions);
+            var message = RequestPayload.EncodeActionsPayload(game, network, action_sender_social_id, actions);
             var response_handler = new FacebookResponseHandler("request_key", gate_info.GateNumber);
             m_ResponseHandlers.Add(response_handler);
             // The encoded action travels in the request's data field, which is what Inbox decodes
