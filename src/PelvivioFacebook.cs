@@ -346,11 +346,11 @@ public class PelvivioFacebook : MonoBehaviour
 							// Each score key is a level index and its value that level's stars;
 							// the level is the highest key seen, and the stars are the sum of all
 							// values.
-							int score_u64 = (int)(long)pair.Value;
-							int score_type = int.Parse (pair.Key);
-							if (score_type > levelNumber)
-								levelNumber = score_type;
-							starCount += score_u64;
+							int stars = (int)(long)pair.Value;
+							int levelIndex = int.Parse (pair.Key);
+							if (levelIndex > levelNumber)
+								levelNumber = levelIndex;
+							starCount += stars;
 						}
 					}
 				}
@@ -546,8 +546,8 @@ public class PelvivioFacebook : MonoBehaviour
 	{
 		WWWForm form = new WWWForm();
 		string text = PelvivioGUIText.GetLocalisedText(Configure.Levels[0].Id);
-		string s = (text == null)? Configure.Levels[0].Id : text;
-		Dictionary<string, object> wallDataDict = new Dictionary<string, object> {{"app_id", FB.AppId}, {"image", "http://game.example/images/logo.png"},{"type", "rumblecity:" + objectType},{"title", s}};
+		string title = (text == null)? Configure.Levels[0].Id : text;
+		Dictionary<string, object> wallDataDict = new Dictionary<string, object> {{"app_id", FB.AppId}, {"image", "http://game.example/images/logo.png"},{"type", "rumblecity:" + objectType},{"title", title}};
 		string wallData = Json.Serialize(wallDataDict);
 		form.AddField(objectType, wallData);
 		FB.API("me/rumblecity:" + actionType, Facebook.HttpMethod.POST, resultDelegate, form);
