@@ -26,14 +26,14 @@ public class PelvivioNotifications : MonoBehaviour
 			object timer;
 			if (Player.UserData.TryGetValue ("timer", out timer)) 
 			{
-				Dictionary<string, object> userData = (Dictionary<string, object>)Player.UserData ["timer"];
-				foreach(KeyValuePair<string, object> kv in userData)
+				Dictionary<string, object> timers = (Dictionary<string, object>)Player.UserData ["timer"];
+				foreach(KeyValuePair<string, object> kv in timers)
 				{
 					string genid = kv.Key;
 					
 					int generatorId = Int32.Parse(genid);
-					DateTime lastGrinded = PelvivioMetrics.GetUtcTimeTruncated ();
-					int grindAvailable = UserModelActions.CollectGrind.CalculateGrindAvailable (lastGrinded, generatorId);
+					DateTime timeNow = PelvivioMetrics.GetUtcTimeTruncated ();
+					int grindAvailable = UserModelActions.CollectGrind.CalculateGrindAvailable (timeNow, generatorId);
 					
 					CurrencyGeneratorTemplate template;
 					if( Configure.CurrencyGeneratorTemplates.TryGetValue(generatorId, out template) )
@@ -64,8 +64,8 @@ public class PelvivioNotifications : MonoBehaviour
 			object crew;
 			if (Player.UserData.TryGetValue ("crew", out crew)) 
 			{
-				Dictionary<string, object> userData = (Dictionary<string, object>)Player.UserData ["crew"];
-				foreach(var kv in userData)
+				Dictionary<string, object> crewMembers = (Dictionary<string, object>)Player.UserData ["crew"];
+				foreach(var kv in crewMembers)
 				{
 					string id = kv.Key;
 					Dictionary<string, object> crewData = (Dictionary<string, object>)kv.Value;
