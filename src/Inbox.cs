@@ -35,8 +35,7 @@ public class Inbox : MonoBehaviour {
                     string social_id;
                     List<UserModelAction> actions;
                     RequestPayload.DecodeActionsPayload(message, out social_id, out actions);
-                    var action = actions[0];
-                    m_ContentAction = action;
+                    m_ContentAction = actions[0];
                 }
                 catch (Exception e)
                 {
@@ -50,8 +49,7 @@ public class Inbox : MonoBehaviour {
                 {
                     var deserialized_message = (List<object>)Json.Deserialize(message);
                     var actions = UserModelAction.ConstructActionList(deserialized_message);
-                    var action = actions[0];
-                    m_ContentAction = action;
+                    m_ContentAction = actions[0];
                 }
                 catch (Exception e)
                 {

@@ -710,8 +710,8 @@ public class PelvivioFacebook : MonoBehaviour
 
 			FB.AppRequest(
 				"Play Rumble City!", // message
-				(string[]) null,
-				(List<object>) null,
+				null,
+				null,
 				friend_ids,
 				0,
 				string.Empty,
