@@ -32,11 +32,10 @@ public class Inbox : MonoBehaviour {
                 // IsValidMessage then rejects the message.
                 try
                 {
-                    string msgid;
+                    string social_id;
                     List<UserModelAction> actions;
-                    RequestPayload.DecodeActionsPayload(message, out msgid, out actions);
-                    var action = actions[0];
-                    m_ContentAction = action;
+                    RequestPayload.DecodeActionsPayload(message, out social_id, out actions);
+                    m_ContentAction = actions[0];
                 }
                 catch (Exception e)
                 {
@@ -48,10 +47,9 @@ public class Inbox : MonoBehaviour {
             {
                 try
                 {
-                    var desrializedmessage = (List<object>)Json.Deserialize(message);
-                    var actions = UserModelAction.ConstructActionList(desrializedmessage);
-                    var action = actions[0];
-                    m_ContentAction = action;
+                    var deserialized_message = (List<object>)Json.Deserialize(message);
+                    var actions = UserModelAction.ConstructActionList(deserialized_message);
+                    m_ContentAction = actions[0];
                 }
                 catch (Exception e)
                 {
