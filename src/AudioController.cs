@@ -106,7 +106,7 @@ public class AudioController : MonoBehaviour
     /// <summary>
     /// Starts the clip at volume 1, then sets the requested volume on the returned clip.
     /// </summary>
-    public static AudioClip PlaySound(string name, SoundLoopType type = 0, float volume = 1.0f)
+    public static AudioClip PlaySound(string name, SoundLoopType type = SoundLoopType.Once, float volume = 1.0f)
     {
         AudioClip result = SoundPlayer.Play(name, type, 1.0f, 0.0f, 1.0f, 0);
         SoundPlayer.AlterVolume(result, volume);
