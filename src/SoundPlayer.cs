@@ -71,16 +71,16 @@ public class SoundPlayer
 				if(lower.Contains("_vari"))
 				{
 					int split = lower.IndexOf("_vari");
-					string nameAndDepth = lower.Substring(0, split);
+					string baseName = lower.Substring(0, split);
 					
-					if(variations.ContainsKey(nameAndDepth))
-						variations[nameAndDepth].Add(lower);
+					if(variations.ContainsKey(baseName))
+						variations[baseName].Add(lower);
 					else
 					{
 						List<string> lst = new List<string>();
-						lst.Add(nameAndDepth);
+						lst.Add(baseName);
 						lst.Add(lower);
-						variations.Add(nameAndDepth, lst);
+						variations.Add(baseName, lst);
 					}
 				}
 			}
