@@ -35,7 +35,7 @@ public class UnitHelpers
 		int n = units.Count;
 		Unit v = null;
 		for (int i = 0; i < n; ++i) {
-			Unit unit = units[i] as Unit;
+			Unit unit = units[i];
 			
 			if ((unit.node.tileTypeMask & tile_type) == tile_type) {
 				v = unit;
@@ -70,7 +70,7 @@ public class UnitHelpers
 			for (int j = 0, m = unit.node.nodeLinks.Length; j < m; ++j) {
 				TileNode node = unit.node.nodeLinks[j];
 				
-				if (node != (TileNode)null && node.units.Count > 0 && ((Unit)node.units[0]).playerSide == units[0].playerSide) {
+				if (node != null && node.units.Count > 0 && ((Unit)node.units[0]).playerSide == units[0].playerSide) {
 					p++;
 				}
 			}
