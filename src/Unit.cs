@@ -428,9 +428,8 @@ public class Unit : NaviUnit
 
 			if(_animator != null)
 			{
-				PelvivioMecanimAnimator a = _animator;
-				if ( a != null ) {
-					a._animator.SetTrigger(trigger);
+				if ( _animator != null ) {
+					_animator._animator.SetTrigger(trigger);
 				}
 
 				AudioMessage(trigger);
