@@ -133,7 +133,7 @@ public class UnitHelpers
 		}
 		
 		TileNode closest_tile = null;
-		int sd = int.MaxValue;
+		int closest_tile_count = int.MaxValue;
 		
 		// The unit's own move layout is used while searching, and the map's layout is put back
 		// afterwards so later path queries are not affected.
@@ -148,11 +148,11 @@ public class UnitHelpers
 			// Only empty tiles the unit can path to count; when the tile counts are equal, the
 			// first tile found wins.
 			if (tile.units.Count == 0 && from_unit.CanPathTo(tile)) {
-				int ss = from_unit.node.TileCountTo(tile);
+				int tile_count = from_unit.node.TileCountTo(tile);
 				
-				if (ss < sd) {
+				if (tile_count < closest_tile_count) {
 					closest_tile = tile;
-					sd = ss;
+					closest_tile_count = tile_count;
 				}
 			}
 		}
