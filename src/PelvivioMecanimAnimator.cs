@@ -14,7 +14,7 @@ public class PelvivioMecanimAnimator : MonoBehaviour {
 	/// "root" means this object itself; any other name is searched for by name under this
 	/// transform.
 	/// </summary>
-	private Transform _bone(string bone_name) {
+	private Transform FindBone(string bone_name) {
 		if(bone_name == "root") {
 			return transform;
 		}
@@ -22,19 +22,19 @@ public class PelvivioMecanimAnimator : MonoBehaviour {
 	}
 	
 	public Vector3 GetBonePosition(string bone_name) {
-		Transform tr = _bone(bone_name);
+		Transform tr = FindBone(bone_name);
 		// A missing bone gives the world origin rather than null.
 		return (tr != null) ? tr.position : Vector3.zero;
 	}
 	
 	public Transform GetBoneTransform(string bone_name) {
-		Transform tr = _bone(bone_name);
+		Transform tr = FindBone(bone_name);
 		Pelvivio.Debug.Assert(tr!=null, "Tried to get bone ["+bone_name+"] for Animator ["+_animator+"], but it doesn't exist!");
 		return tr;
 	}
 	
 	public void Attach(string bone_name, GameObject attachment) {
-		Transform tr = _bone(bone_name);
+		Transform tr = FindBone(bone_name);
 		if(tr != null) {
 			// Does nothing if the bone is missing. Only the position is reset; local rotation and
 			// scale stay as they were.
