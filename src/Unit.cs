@@ -226,7 +226,7 @@ public class Unit : NaviUnit
 		if ( weapon != null ) weapon.Show();
 	}
 
-	void _OnAnimationEvent(PelvivioAnimatorEventHandler _this, string anim_event, PelvivioAnimatorEventHandler.Event args)
+	void _OnAnimationEvent(PelvivioAnimatorEventHandler event_handler, string anim_event, PelvivioAnimatorEventHandler.Event args)
 	{
 		switch(anim_event)
 		{
@@ -237,7 +237,7 @@ public class Unit : NaviUnit
 		}
 	}
 
-	void _OnAnimationCompletedEvent(PelvivioAnimatorEventHandler _this, string anim_event, PelvivioAnimatorEventHandler.Event args)
+	void _OnAnimationCompletedEvent(PelvivioAnimatorEventHandler event_handler, string anim_event, PelvivioAnimatorEventHandler.Event args)
 	{
 		switch(anim_event)
 		{
