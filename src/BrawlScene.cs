@@ -83,7 +83,7 @@ public class BrawlScene : MonoBehaviour
         var bounds = new Bounds();
         // Holds both primary and secondary player tiles; the two passes below sort them into
         // m_PlayerDeploymentTiles.
-        var playerDeploymentTileSecondaryList = new List<TileNode>(10);
+        var playerDeploymentTileList = new List<TileNode>(10);
 
         for (int i = 0; i < mapNav.nodesCache.Length; ++i)
         {
@@ -145,11 +145,11 @@ public class BrawlScene : MonoBehaviour
             }
             else if (type.Contains(TileNode.TileType.Deployment_Player_Primary))
             {
-                playerDeploymentTileSecondaryList.Add(node);
+                playerDeploymentTileList.Add(node);
             }
             else if (type.Contains(TileNode.TileType.Deployment_Player_Secondary))
             {
-                playerDeploymentTileSecondaryList.Add(node);
+                playerDeploymentTileList.Add(node);
             }
             else if (type.Contains(TileNode.TileType.Deployment_Enemy))
             {
@@ -162,7 +162,7 @@ public class BrawlScene : MonoBehaviour
 
         // Primary tiles come first so FindUnoccupiedNode fills them before secondary ones; a tile
         // flagged both ways is added twice.
-        foreach (TileNode tile in playerDeploymentTileSecondaryList)
+        foreach (TileNode tile in playerDeploymentTileList)
         {
             if ((tile.tileTypeMask & TileNode.TileType.Deployment_Player_Primary) == TileNode.TileType.Deployment_Player_Primary)
             {
@@ -170,7 +170,7 @@ public class BrawlScene : MonoBehaviour
             }
         }
 
-        foreach (TileNode tile in playerDeploymentTileSecondaryList)
+        foreach (TileNode tile in playerDeploymentTileList)
         {
             if ((tile.tileTypeMask & TileNode.TileType.Deployment_Player_Secondary) == TileNode.TileType.Deployment_Player_Secondary)
             {
