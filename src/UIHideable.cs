@@ -23,7 +23,7 @@ public class UIHideable : MonoBehaviour {
 	private float m_animTimeCurrent = 0.0f;
     private float m_animTimeMax = 0.3f;
     private bool m_animateShow = false;
-    private bool m_m_animateHide = false;
+    private bool m_animateHide = false;
 		
 	protected virtual void Start () {
 		m_startPos = transform.position;
@@ -113,7 +113,7 @@ public class UIHideable : MonoBehaviour {
 		DebugString(">>>> UIHideable Hide, name: "+gameObject.name+" m_hidePos:"+m_hidePos);
 
         m_animateShow = false;
-        m_m_animateHide = false;
+        m_animateHide = false;
         m_animTimeCurrent = 0.0f;
 
 		transform.position = m_hidePos;
@@ -132,7 +132,7 @@ public class UIHideable : MonoBehaviour {
 		DebugString(">>>> UIHideable Show, name: "+gameObject.name+" m_startPos:"+m_startPos);
 
         m_animateShow = false;
-        m_m_animateHide = false;
+        m_animateHide = false;
         m_animTimeCurrent = 0.0f;
 
 		transform.position = m_startPos;
@@ -148,12 +148,12 @@ public class UIHideable : MonoBehaviour {
 			return;
 		}
 
-		DebugString(">>>> UIHideable AnimateShow, name: "+gameObject.name+" m_isHidden:"+m_isHidden+" m_startPos:"+m_startPos+" m_m_animateHide:"+m_m_animateHide+" m_animateShow: "+m_animateShow);
+		DebugString(">>>> UIHideable AnimateShow, name: "+gameObject.name+" m_isHidden:"+m_isHidden+" m_startPos:"+m_startPos+" m_animateHide:"+m_animateHide+" m_animateShow: "+m_animateShow);
 		
 		// Reversing a running hide keeps the elapsed time, so the panel jumps to the mirrored
 		// position instead of easing from where it is.
-		if(m_m_animateHide) {
-			m_m_animateHide = false;
+		if(m_animateHide) {
+			m_animateHide = false;
 			m_animateShow = true;
 		}
 		else if(!m_animateShow && m_isHidden) {
@@ -165,44 +165,44 @@ public class UIHideable : MonoBehaviour {
 	
 	public void AnimateHide() {
 		if (!m_started) {
-			DebugString (">>>> UIHideable m_animateHide, name: " + gameObject.name + " not started");
+			DebugString (">>>> UIHideable AnimateHide, name: " + gameObject.name + " not started");
 			m_startHidden = true;
 			m_animate = true;
 			return;
 		}
 
-		DebugString(">>>> UIHideable m_animateHide, name: "+gameObject.name+" m_hidePos:"+m_hidePos+" m_isHidden:"+m_isHidden+" m_m_animateHide:"+m_m_animateHide+" m_animateShow: "+m_animateShow);
+		DebugString(">>>> UIHideable AnimateHide, name: "+gameObject.name+" m_hidePos:"+m_hidePos+" m_isHidden:"+m_isHidden+" m_animateHide:"+m_animateHide+" m_animateShow: "+m_animateShow);
 
 		if(m_animateShow) {
 			m_animateShow = false;
-			m_m_animateHide = true;
+			m_animateHide = true;
 		}
-		else if(!m_m_animateHide && !m_isHidden) {
-			m_m_animateHide = true;
+		else if(!m_animateHide && !m_isHidden) {
+			m_animateHide = true;
 			m_animTimeCurrent = 0.0f;
 			enabled = true;
 		}
 	}
 
 	void Update() {
-		if(m_animateShow || m_m_animateHide) {
+		if(m_animateShow || m_animateHide) {
 			// Update current animation time
 			float t = PelvivioUtils.EaseInOutQuad(m_animTimeCurrent, 0, 1, m_animTimeMax);
 			
 			if(m_animTimeCurrent < m_animTimeMax) {
-				UpdateAnimStep(t, m_m_animateHide);
+				UpdateAnimStep(t, m_animateHide);
 				// When time is paused, a fixed step of about 1/30 second is used so panels still
 				// animate.
 				m_animTimeCurrent += Time.timeScale > 0 ? Time.deltaTime : 0.033333334f;
 			} else {
-				UpdateAnimStep(1f, m_m_animateHide);
+				UpdateAnimStep(1f, m_animateHide);
 				
 				// Hidden state is only committed once the animation ends, so AnimateShow called
 				// mid-hide takes the reversal branch.
-				m_isHidden = m_m_animateHide;
+				m_isHidden = m_animateHide;
 				
 				m_animateShow = false;
-				m_m_animateHide = false;
+				m_animateHide = false;
 				m_animTimeCurrent = 0.0f;
 			}
 		} else {
