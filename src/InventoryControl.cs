@@ -115,8 +115,8 @@ public class InventoryControl : MonoBehaviour, ITutorialGameplayObject
 
                     m_DragItemVisual = this.InstantiateObject(Resources.Load("SpriteItem") as GameObject);
 
-                    Image m_DragItemVisualImage = m_DragItemVisual.GetComponent<Image>();
-                    m_DragItemVisualImage.sprite = Resources.Load<Sprite>(m_DragItemData.Id);
+                    Image dragItemVisualImage = m_DragItemVisual.GetComponent<Image>();
+                    dragItemVisualImage.sprite = Resources.Load<Sprite>(m_DragItemData.Id);
 
                     m_DragItemVisual.transform.SetParent(gameObject.transform, false);
                     m_DragItemVisual.transform.localScale = new Vector3(1.1f, 1.1f, 1.1f);
@@ -243,9 +243,9 @@ public class InventoryControl : MonoBehaviour, ITutorialGameplayObject
                         crewMemberOnDrop.ApplyGear(m_DragItemData.Id);
                     }
 
-                    GameObject gameObject = this.InstantiateObject(Resources.Load("brawl_prefabs/cards/" + m_DragItemData.Id) as GameObject);
-                    BoneAttachment.ShowAttachment(gameObjectOnDrop, gameObject);
-                    UnityEngine.Object.Destroy(gameObject);
+                    GameObject cardObject = this.InstantiateObject(Resources.Load("brawl_prefabs/cards/" + m_DragItemData.Id) as GameObject);
+                    BoneAttachment.ShowAttachment(gameObjectOnDrop, cardObject);
+                    UnityEngine.Object.Destroy(cardObject);
 
                     // Every accepted drop applies defense, attack and health from the item, so
                     // gear stats land together with equipping.
@@ -413,8 +413,8 @@ public class InventoryControl : MonoBehaviour, ITutorialGameplayObject
 
         // The grid length is Player.InventorySize slots with InventorySize - 1 gaps; for example 5
         // slots of 100 with spacing 10 gives 540.
-        float totalSpacingHeight = layout.spacing * (Player.InventorySize - 1);
-        rectTransform.sizeDelta = new Vector2(totalSpacingHeight + Player.InventorySize * slotRectTransform.sizeDelta.x, rectTransform.sizeDelta.y);
+        float totalSpacingWidth = layout.spacing * (Player.InventorySize - 1);
+        rectTransform.sizeDelta = new Vector2(totalSpacingWidth + Player.InventorySize * slotRectTransform.sizeDelta.x, rectTransform.sizeDelta.y);
 
         UnityEngine.UI.ScrollRect scrollRect = m_ScrollView.GetComponent<UnityEngine.UI.ScrollRect>();
         // Each refresh scrolls the bar back to its start.
