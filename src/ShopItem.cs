@@ -22,10 +22,10 @@ public class ShopItem : MonoBehaviour
     /// single "plate_price", the grind prefab has "plate_price_grind" and "plate_price_premium".
     /// The FindChild paths below must match the prefab that was spawned.
     /// </summary>
-    public void Setup(VisualProduct p, ShopScreen ShopScreen, bool gold_shop)
+    public void Setup(VisualProduct p, ShopScreen shopScreen, bool gold_shop)
     {
         m_prod = p;
-        m_shop_screen = ShopScreen;
+        m_shop_screen = shopScreen;
         m_in_gold_shop = gold_shop;
 
         // The sprite is loaded from Resources by product id. A missing sprite only logs a warning

@@ -184,11 +184,11 @@ public class ShopScreen : MonoBehaviour
                 ++m_ShopItemCount;
             }
 
-            IEnumerable<VisualProduct> sortedMergedProductSpecs = unlocked_items.OrderBy((item)=>item.PriceGrindValue);
+            IEnumerable<VisualProduct> sortedUnlocked = unlocked_items.OrderBy((item)=>item.PriceGrindValue);
             IEnumerable<VisualProduct> sortedLock = locked_items.OrderBy((item)=>item.PriceGrindValue);
           
             //  Create Item Gui
-            foreach( VisualProduct prod in sortedMergedProductSpecs )  
+            foreach( VisualProduct prod in sortedUnlocked )  
             {
                 GameObject itemGo = SetupShopItemInstance(prod);
                 itemGo.transform.SetParent(m_ItemGrid.transform, false);
@@ -551,9 +551,9 @@ public class ShopScreen : MonoBehaviour
         HorizontalLayoutGroup grid = m_ItemGrid.GetComponent<HorizontalLayoutGroup>();
         
         RectTransform rectTransform = m_ItemGrid.transform as RectTransform;
-        float vSize = grid.spacing * Mathf.Max(m_ShopItemCount-1, 0);
+        float totalSpacingWidth = grid.spacing * Mathf.Max(m_ShopItemCount-1, 0);
         
-        rectTransform.sizeDelta = new Vector2((vSize + (m_ShopItemCount * rectPrefabItem.sizeDelta.x)), rectTransform.sizeDelta.y);
+        rectTransform.sizeDelta = new Vector2((totalSpacingWidth + (m_ShopItemCount * rectPrefabItem.sizeDelta.x)), rectTransform.sizeDelta.y);
                 
         ScrollRect rect = m_ScrollPanel.GetComponent<ScrollRect>();
         // The scroll is returned to the leftmost position after the grid is rebuilt.
