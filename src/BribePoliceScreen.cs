@@ -27,8 +27,7 @@ public class BribePoliceScreen : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        bool can_afford_results = Player.CanAfford(m_GateKeyProduct);
-        m_GUIBribeAmount.color = can_afford_results ? Color.white : Color.red;
+        m_GUIBribeAmount.color = Player.CanAfford(m_GateKeyProduct) ? Color.white : Color.red;
     }
 
 	public void Bribe() 

@@ -67,7 +67,7 @@ public class LeaderboardScreen : MonoBehaviour
 		ScrollRect scroll_view = m_ScrollView.GetComponent<ScrollRect>();
 		// Scrolls toward the player's row, e.g. player at index 5 of 20 gives 1 - 5/20 = 0.75.
 		// With no friends this divides zero by zero.
-		scroll_view.normalizedPosition = new Vector2(0, 1.0f - (float)player_index / (float)PelvivioFacebook.Friends.Length);
+		scroll_view.normalizedPosition = new Vector2(0, 1.0f - (float)player_index / PelvivioFacebook.Friends.Length);
 	}
 
 	void OnEnable()

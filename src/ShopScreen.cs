@@ -286,14 +286,14 @@ public class ShopScreen : MonoBehaviour
         
         if (m_InGoldShop)
         {
-            itemGo = Instantiate(m_ShopGoldItemPrefab) as GameObject;
+            itemGo = Instantiate(m_ShopGoldItemPrefab);
             // Both branches pass m_InGoldShop, which must match the prefab so Setup finds the
             // right child paths.
             itemGo.GetComponent<ShopItem>().Setup(prod, this, m_InGoldShop);
         }
         else
         {
-            itemGo = Instantiate(m_ShopItemPrefab) as GameObject;
+            itemGo = Instantiate(m_ShopItemPrefab);
             itemGo.GetComponent<ShopItem>().Setup(prod, this, m_InGoldShop);
         }
         
@@ -326,8 +326,8 @@ public class ShopScreen : MonoBehaviour
             }
     
             // The button colours come from the affordability cached by the last UpdateStatus.
-            SetButtonState(m_ConfirmPanel.transform.FindChild("button_confirm_grind").gameObject, prod.PriceGrindString.ToString(), prod.CanAffordGrind);
-            SetButtonState(m_ConfirmPanel.transform.FindChild("button_confirm_premium").gameObject, prod.PricePremiumString.ToString(), prod.CanAffordPremium);
+            SetButtonState(m_ConfirmPanel.transform.FindChild("button_confirm_grind").gameObject, prod.PriceGrindString, prod.CanAffordGrind);
+            SetButtonState(m_ConfirmPanel.transform.FindChild("button_confirm_premium").gameObject, prod.PricePremiumString, prod.CanAffordPremium);
         }
         AudioController.PlaySound("1percent_map_menu_select", SoundLoopType.Once, 1.0f);
     }

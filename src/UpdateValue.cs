@@ -109,12 +109,12 @@ public abstract class UpdateValue : MonoBehaviour
             if(_grow)
             {
                 _prevValue += _updateDelta * Time.deltaTime;
-                reached_target = _prevValue >= (float)_value;
+                reached_target = _prevValue >= _value;
             }
             else
             {
                 _prevValue -= _updateDelta * Time.deltaTime;
-                reached_target = _prevValue <= (float)_value;
+                reached_target = _prevValue <= _value;
             }
 
             // Reached target value.
