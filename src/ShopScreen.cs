@@ -184,11 +184,11 @@ public class ShopScreen : MonoBehaviour
                 ++m_ShopItemCount;
             }
 
-            IEnumerable<VisualProduct> sortedMergedProductSpecs = unlocked_items.OrderBy((item)=>item.PriceGrindValue);
+            IEnumerable<VisualProduct> sortedUnlocked = unlocked_items.OrderBy((item)=>item.PriceGrindValue);
             IEnumerable<VisualProduct> sortedLock = locked_items.OrderBy((item)=>item.PriceGrindValue);
           
             //  Create Item Gui
-            foreach( VisualProduct prod in sortedMergedProductSpecs )  
+            foreach( VisualProduct prod in sortedUnlocked )  
             {
                 GameObject itemGo = SetupShopItemInstance(prod);
                 itemGo.transform.SetParent(m_ItemGrid.transform, false);
@@ -286,14 +286,14 @@ public class ShopScreen : MonoBehaviour
         
         if (m_InGoldShop)
         {
-            itemGo = Instantiate(m_ShopGoldItemPrefab) as GameObject;
+            itemGo = Instantiate(m_ShopGoldItemPrefab);
             // Both branches pass m_InGoldShop, which must match the prefab so Setup finds the
             // right child paths.
             itemGo.GetComponent<ShopItem>().Setup(prod, this, m_InGoldShop);
         }
         else
         {
-            itemGo = Instantiate(m_ShopItemPrefab) as GameObject;
+            itemGo = Instantiate(m_ShopItemPrefab);
             itemGo.GetComponent<ShopItem>().Setup(prod, this, m_InGoldShop);
         }
         
@@ -326,8 +326,8 @@ public class ShopScreen : MonoBehaviour
             }
     
             // The button colours come from the affordability cached by the last UpdateStatus.
-            SetButtonState(m_ConfirmPanel.transform.FindChild("button_confirm_grind").gameObject, prod.PriceGrindString.ToString(), prod.CanAffordGrind);
-            SetButtonState(m_ConfirmPanel.transform.FindChild("button_confirm_premium").gameObject, prod.PricePremiumString.ToString(), prod.CanAffordPremium);
+            SetButtonState(m_ConfirmPanel.transform.FindChild("button_confirm_grind").gameObject, prod.PriceGrindString, prod.CanAffordGrind);
+            SetButtonState(m_ConfirmPanel.transform.FindChild("button_confirm_premium").gameObject, prod.PricePremiumString, prod.CanAffordPremium);
         }
         AudioController.PlaySound("1percent_map_menu_select", SoundLoopType.Once, 1.0f);
     }
@@ -551,9 +551,9 @@ public class ShopScreen : MonoBehaviour
         HorizontalLayoutGroup grid = m_ItemGrid.GetComponent<HorizontalLayoutGroup>();
         
         RectTransform rectTransform = m_ItemGrid.transform as RectTransform;
-        float vSize = grid.spacing * Mathf.Max(m_ShopItemCount-1, 0);
+        float totalSpacingWidth = grid.spacing * Mathf.Max(m_ShopItemCount-1, 0);
         
-        rectTransform.sizeDelta = new Vector2((vSize + (m_ShopItemCount * rectPrefabItem.sizeDelta.x)), rectTransform.sizeDelta.y);
+        rectTransform.sizeDelta = new Vector2((totalSpacingWidth + (m_ShopItemCount * rectPrefabItem.sizeDelta.x)), rectTransform.sizeDelta.y);
                 
         ScrollRect rect = m_ScrollPanel.GetComponent<ScrollRect>();
         // The scroll is returned to the leftmost position after the grid is rebuilt.
