@@ -141,7 +141,7 @@ public class MapMarkerSpawner : MonoBehaviour
 
 			// Check if we have enough keys to even try and open this gate
 			// A gate is blocked if we haven't collected at least 3 keys
-			lockedByRoadblock = (3 > numGateStarsEarned);
+			lockedByRoadblock = (UserModelActions.ProvideGateKey.KEYS_REQUIRED_PER_GATE > numGateStarsEarned);
 		}
 
 		Material markerMaterial;
@@ -458,7 +458,7 @@ public class MapMarkerSpawner : MonoBehaviour
 				starsAmount.text = string.Format("{0}/{1}", Player.StarCount, gateInfo.StarsRequired);
 				panel_enoughstars.SetActive(true);
 			}
-			else if (gateKeys.Count >= 3)
+			else if (gateKeys.Count >= UserModelActions.ProvideGateKey.KEYS_REQUIRED_PER_GATE)
 			{
 				panel_enoughfriends.SetActive(true);
 			}
