@@ -107,7 +107,7 @@ public class MapMarkerSpawner : MonoBehaviour
 	public GameObject SpawnMarker(int levelNumber, Transform objective_transform, int maxLevelReached, ref bool selectFocusMarker) {
 		Level level = Configure.Levels[levelNumber];
 
-		GameObject markerGO = Instantiate(m_markerBase) as GameObject;
+		GameObject markerGO = Instantiate(m_markerBase);
 		markerGO.SetActive(true);
 		markerGO.transform.SetParent(objective_transform, false);
 		markerGO.name = "marker";
@@ -115,7 +115,7 @@ public class MapMarkerSpawner : MonoBehaviour
 		Animator levelCompleteNumberAnim = markerGO.transform.FindChild("base").GetComponent<Animator>();
 		levelCompleteNumberAnim.Play("LevelCompleteIdle");
 
-		GameObject infoBubble = Instantiate(m_panel_marker_social) as GameObject;
+		GameObject infoBubble = Instantiate(m_panel_marker_social);
 		infoBubble.name = "panel_social";
 		infoBubble.transform.SetParent(markerGO.transform, false);
 		infoBubble.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
@@ -208,7 +208,7 @@ public class MapMarkerSpawner : MonoBehaviour
 
 		// Marker has roadblock
 		if(lockedByRoadblock) {
-			GameObject starGateGO = Instantiate(m_panel_marker_gate) as GameObject;
+			GameObject starGateGO = Instantiate(m_panel_marker_gate);
 			starGateGO.name = "panel_gate";
 			starGateGO.transform.SetParent(markerGO.transform, false);
 			starGateGO.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
@@ -272,7 +272,7 @@ public class MapMarkerSpawner : MonoBehaviour
 			}
 		}
 
-		GameObject markerIconGO = Instantiate(iconPrefab) as GameObject;
+		GameObject markerIconGO = Instantiate(iconPrefab);
 		markerIconGO.name = "icon";
 		markerIconGO.transform.SetParent(markerGO.transform.FindChild("base/icon_root"), false);
 	}

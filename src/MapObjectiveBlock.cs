@@ -27,6 +27,6 @@ public class MapObjectiveBlock : MonoBehaviour {
 	void UpdateCompletion() {
 		// Sends each child 1 minus the remaining count over the initial count. With 4 initial and
 		// 1 remaining, that gives 0.75.
-		gameObject.BroadcastMessage("Complete", 1f - (float)_objectives.Count/(float)_initialCount, SendMessageOptions.DontRequireReceiver);
+		gameObject.BroadcastMessage("Complete", 1f - (float)_objectives.Count/_initialCount, SendMessageOptions.DontRequireReceiver);
 	}
 }
