@@ -111,13 +111,11 @@ public class CFX_AutoRotateSolrenia : MonoBehaviour {
     /// moments share the same phase.
     /// </summary>
     float sineIt(float freq, float trans) {
-        float sin = Mathf.Sin(Time.time * freq) * trans;
-        return sin;
+        return Mathf.Sin(Time.time * freq) * trans;
     }
 
     float cosIt(float freq, float trans) {
-        float cos = Mathf.Cos(Time.time * freq) * trans;
-        return cos;
+        return Mathf.Cos(Time.time * freq) * trans;
     }
     
 }

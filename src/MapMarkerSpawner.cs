@@ -66,9 +66,7 @@ public class MapMarkerSpawner : MonoBehaviour
 
 		Debug.Log("SpawnMapMarkers, m_LoadedMapStartLevel: " + startLevel);
 
-		foreach(int id in levelList) {
-			int levelNumber = id;
-
+		foreach(int levelNumber in levelList) {
 			if(levelNumber >= startLevel && levelNumber <= endLevel) {
 				Transform objective_transform = map.transform.FindChild("Objectives/MapObjective" + levelNumber);
 

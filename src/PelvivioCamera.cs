@@ -120,8 +120,7 @@ public class PelvivioCamera : MonoBehaviour {
 		float rayDistance;
 		
 		if(plane.Raycast(ray, out rayDistance)) {
-			Vector3 posOnPlane = ray.GetPoint(rayDistance);
-			return posOnPlane;
+			return ray.GetPoint(rayDistance);
 		}
 		Debug.LogError("Camera is not looking at the ground plane!");
 		return Vector3.zero;
