@@ -196,7 +196,7 @@ public class MapCamera : MonoBehaviour
     #region Drag
     public void UpdateDrag()
     {
-        const float treshhold = 10.0f;
+        const float smoothRate = 10.0f;
         Vector3 pos = this.transform.position;
 
         // Get active input
@@ -260,7 +260,7 @@ public class MapCamera : MonoBehaviour
             }
 
             // Using delta from touch, create a smoothed delta ~ relative to the last time-step.
-            m_deltaSmooth = Vector3.Lerp(m_deltaSmooth, delta, Time.deltaTime * treshhold);
+            m_deltaSmooth = Vector3.Lerp(m_deltaSmooth, delta, Time.deltaTime * smoothRate);
         }
 
         // Update transform.
@@ -420,7 +420,7 @@ public class MapCamera : MonoBehaviour
 
             if (returnToWorldPos == true)
             {
-                const float treshhold = 4.0f;
+                const float returnRate = 4.0f;
                 Vector3 pos = transform.position;
 
                 // Get the distance to the target now
@@ -434,7 +434,7 @@ public class MapCamera : MonoBehaviour
                 {
                     // Factor deltaTime*4 closes about 7% of the gap per frame at 60 fps, an
                     // ease-out that ends within 0.1 units.
-                    Vector3 interpPos = Vector3.Lerp(pos, m_lookAtTargetCamPos, (Time.deltaTime * treshhold));
+                    Vector3 interpPos = Vector3.Lerp(pos, m_lookAtTargetCamPos, (Time.deltaTime * returnRate));
                     // Reversed (pos - interp) because UpdateCamPos negates its delta; the camera
                     // then moves toward the target.
                     Vector3 interpDelta = pos - interpPos;

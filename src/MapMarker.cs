@@ -251,9 +251,9 @@ public class MapMarker : MonoBehaviour {
 			AudioController.PlaySound("level_done");
 			m_delayedAnimTriggered = true;
 		} else {
-			AnimatorStateInfo i = m_anim.GetCurrentAnimatorStateInfo(0);
+			AnimatorStateInfo animState = m_anim.GetCurrentAnimatorStateInfo(0);
 			// Converts the normalized time to seconds: normalizedTime 0.5 on a 4 s clip gives 2 s.
-			float t = i.normalizedTime * i.length;
+			float t = animState.normalizedTime * animState.length;
 			if (t > 0.5f && !m_starsVisible) {
 				ShowStars();
 			}

@@ -135,11 +135,11 @@ public class MapMarkerSpawner : MonoBehaviour
 		if (Configure.LevelNumberToGateInfo.TryGetValue(levelNumber, out gateInfo))
 		{
 			// Sum up the number of awarded gate keys
-			int numGateStarsEarned = Player.GetKeysForGate(gateInfo).Count;
+			int numGateKeysEarned = Player.GetKeysForGate(gateInfo).Count;
 
 			// Check if we have enough keys to even try and open this gate
 			// A gate is blocked if we haven't collected at least 3 keys
-			lockedByRoadblock = (UserModelActions.ProvideGateKey.KEYS_REQUIRED_PER_GATE > numGateStarsEarned);
+			lockedByRoadblock = (UserModelActions.ProvideGateKey.KEYS_REQUIRED_PER_GATE > numGateKeysEarned);
 		}
 
 		Material markerMaterial;
@@ -475,8 +475,8 @@ public class MapMarkerSpawner : MonoBehaviour
 		}
 	}
 
-	public void SetGateScreenActive(bool a)
+	public void SetGateScreenActive(bool active)
 	{
-		m_panel_gate_screen.SetActive(a);
+		m_panel_gate_screen.SetActive(active);
 	}
 }
