@@ -7,7 +7,7 @@ using System;
 public class RandomColorList : MonoBehaviour {
 	[HideInInspector]
 	public int toggle;
-	private int toggle2;
+	private int previewIndex;
 	
 	[HideInInspector]
 	public string preview;
@@ -22,7 +22,7 @@ public class RandomColorList : MonoBehaviour {
 	
 	public void Preview(int toggle) {
 		Debug.Log(toggle);
-		toggle2 = toggle;
+		previewIndex = toggle;
 		OnValidate();
 	}
 
@@ -30,8 +30,8 @@ public class RandomColorList : MonoBehaviour {
 		// Applies only while the inspector GUI reports a change.
 		if (GUI.changed) {
 			if (tintList.Length != 0) {
-				// toggle2 must lie within tintList. Preview does not range-check it.
-				newColor = tintList[toggle2];
+				// previewIndex must lie within tintList. Preview does not range-check it.
+				newColor = tintList[previewIndex];
 			} else {
 				newColor = new Color(0.5f, 0.5f, 0.5f, 1.0f);
 			}

@@ -23,19 +23,19 @@ public class SinusMovement : MonoBehaviour
 
     private void Update()
     {
-        float move_ment = (Mathf.Sin(2.0f * Mathf.PI * m_SinusFrequence * Time.time) + 1.0f) / 2.0f * m_SinusAmplitude;
+        float movement = (Mathf.Sin(2.0f * Mathf.PI * m_SinusFrequence * Time.time) + 1.0f) / 2.0f * m_SinusAmplitude;
         
         if (m_axis == Axis.x)
         {
-            transform.localPosition = new Vector3(m_StartPos.x + move_ment, transform.localPosition.y, transform.localPosition.z);
+            transform.localPosition = new Vector3(m_StartPos.x + movement, transform.localPosition.y, transform.localPosition.z);
         }
         else if (m_axis == Axis.y)
         {
-            transform.localPosition = new Vector3(transform.localPosition.x, m_StartPos.y + move_ment, transform.localPosition.z);
+            transform.localPosition = new Vector3(transform.localPosition.x, m_StartPos.y + movement, transform.localPosition.z);
         }
         else if (m_axis == Axis.z)
         {
-            transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, m_StartPos.z + move_ment);
+            transform.localPosition = new Vector3(transform.localPosition.x, transform.localPosition.y, m_StartPos.z + movement);
         }
     }
 

@@ -11,13 +11,13 @@ public class mapIconFloating : MonoBehaviour {
 	public float rotationReach= 10.0f;
 	public float hoverOffset = 0.4f;
 
-	private float index;
+	private float elapsed;
 
 	void Update() {
-		index += Time.deltaTime;
+		elapsed += Time.deltaTime;
 		
-		float hover = hoverReach * Mathf.Cos(hoverSpeed*index);
-		float roto = rotationReach * Mathf.Sin(rotationSpeed*index);
+		float hover = hoverReach * Mathf.Cos(hoverSpeed*elapsed);
+		float roto = rotationReach * Mathf.Sin(rotationSpeed*elapsed);
  		
 		// Position and rotation are overwritten every frame. With the defaults, local z moves
 		// between 0.355 and 0.445, and the roll swings 10 degrees around -90.
