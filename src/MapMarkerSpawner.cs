@@ -66,9 +66,7 @@ public class MapMarkerSpawner : MonoBehaviour
 
 		Debug.Log("SpawnMapMarkers, m_LoadedMapStartLevel: " + startLevel);
 
-		foreach(int id in levelList) {
-			int levelNumber = id;
-
+		foreach(int levelNumber in levelList) {
 			if(levelNumber >= startLevel && levelNumber <= endLevel) {
 				Transform objective_transform = map.transform.FindChild("Objectives/MapObjective" + levelNumber);
 
@@ -107,7 +105,7 @@ public class MapMarkerSpawner : MonoBehaviour
 	public GameObject SpawnMarker(int levelNumber, Transform objective_transform, int maxLevelReached, ref bool selectFocusMarker) {
 		Level level = Configure.Levels[levelNumber];
 
-		GameObject markerGO = Instantiate(m_markerBase) as GameObject;
+		GameObject markerGO = Instantiate(m_markerBase);
 		markerGO.SetActive(true);
 		markerGO.transform.SetParent(objective_transform, false);
 		markerGO.name = "marker";
@@ -115,7 +113,7 @@ public class MapMarkerSpawner : MonoBehaviour
 		Animator levelCompleteNumberAnim = markerGO.transform.FindChild("base").GetComponent<Animator>();
 		levelCompleteNumberAnim.Play("LevelCompleteIdle");
 
-		GameObject infoBubble = Instantiate(m_panel_marker_social) as GameObject;
+		GameObject infoBubble = Instantiate(m_panel_marker_social);
 		infoBubble.name = "panel_social";
 		infoBubble.transform.SetParent(markerGO.transform, false);
 		infoBubble.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
@@ -137,11 +135,11 @@ public class MapMarkerSpawner : MonoBehaviour
 		if (Configure.LevelNumberToGateInfo.TryGetValue(levelNumber, out gateInfo))
 		{
 			// Sum up the number of awarded gate keys
-			int numGateStarsEarned = Player.GetKeysForGate(gateInfo).Count;
+			int numGateKeysEarned = Player.GetKeysForGate(gateInfo).Count;
 
 			// Check if we have enough keys to even try and open this gate
 			// A gate is blocked if we haven't collected at least 3 keys
-			lockedByRoadblock = (3 > numGateStarsEarned);
+			lockedByRoadblock = (UserModelActions.ProvideGateKey.KEYS_REQUIRED_PER_GATE > numGateKeysEarned);
 		}
 
 		Material markerMaterial;
@@ -208,7 +206,7 @@ public class MapMarkerSpawner : MonoBehaviour
 
 		// Marker has roadblock
 		if(lockedByRoadblock) {
-			GameObject starGateGO = Instantiate(m_panel_marker_gate) as GameObject;
+			GameObject starGateGO = Instantiate(m_panel_marker_gate);
 			starGateGO.name = "panel_gate";
 			starGateGO.transform.SetParent(markerGO.transform, false);
 			starGateGO.transform.localPosition = new Vector3(0.0f, 0.0f, 0.0f);
@@ -272,7 +270,7 @@ public class MapMarkerSpawner : MonoBehaviour
 			}
 		}
 
-		GameObject markerIconGO = Instantiate(iconPrefab) as GameObject;
+		GameObject markerIconGO = Instantiate(iconPrefab);
 		markerIconGO.name = "icon";
 		markerIconGO.transform.SetParent(markerGO.transform.FindChild("base/icon_root"), false);
 	}
@@ -458,7 +456,7 @@ public class MapMarkerSpawner : MonoBehaviour
 				starsAmount.text = string.Format("{0}/{1}", Player.StarCount, gateInfo.StarsRequired);
 				panel_enoughstars.SetActive(true);
 			}
-			else if (gateKeys.Count >= 3)
+			else if (gateKeys.Count >= UserModelActions.ProvideGateKey.KEYS_REQUIRED_PER_GATE)
 			{
 				panel_enoughfriends.SetActive(true);
 			}
@@ -477,8 +475,8 @@ public class MapMarkerSpawner : MonoBehaviour
 		}
 	}
 
-	public void SetGateScreenActive(bool a)
+	public void SetGateScreenActive(bool active)
 	{
-		m_panel_gate_screen.SetActive(a);
+		m_panel_gate_screen.SetActive(active);
 	}
 }
