@@ -130,11 +130,11 @@ namespace Pelvivio.GraphScript
 						// Every other node must declare a private instance field named
 						// m_Output_<name> holding a Receiver array; the field names in the
 						// template must match the code exactly.
-						string ob = "m_Output_" + connection_description.Name;
-						FieldInfo output = node_type.GetField(ob, BindingFlags.NonPublic | BindingFlags.Instance);
+						string field_name = "m_Output_" + connection_description.Name;
+						FieldInfo output = node_type.GetField(field_name, BindingFlags.NonPublic | BindingFlags.Instance);
 						if(output == null)
 						{
-							Debug.LogError(String.Format("Unable to find member {0} for node {1}.", ob, node_description.Name));
+							Debug.LogError(String.Format("Unable to find member {0} for node {1}.", field_name, node_description.Name));
 						}
 						else
 						{
@@ -177,9 +177,9 @@ namespace Pelvivio.GraphScript
 						{
 							// A link binds to a method named Input_<name> on the target node.
 							// CreateDelegate throws if no such method exists.
-							string ob = "Input_" + link_description.ToInputName;
+							string method_name = "Input_" + link_description.ToInputName;
 							
-							Node.Receiver input = ((Node.Receiver) Delegate.CreateDelegate(Type.GetType("Pelvivio.GraphScript.Nodes.Node+Receiver"),to_node_instance,ob));
+							Node.Receiver input = ((Node.Receiver) Delegate.CreateDelegate(Type.GetType("Pelvivio.GraphScript.Nodes.Node+Receiver"),to_node_instance,method_name));
 														
 							node_to_node_links[link_index] = input;
 						}
@@ -199,17 +199,17 @@ namespace Pelvivio.GraphScript
 					}
 					else
 					{
-						string cb = "m_Variables_" + connection_description.Name;
-						FieldInfo output = node_type.GetField(cb, BindingFlags.NonPublic | BindingFlags.Instance);
-						if(output == null)
+						string field_name = "m_Variables_" + connection_description.Name;
+						FieldInfo variables = node_type.GetField(field_name, BindingFlags.NonPublic | BindingFlags.Instance);
+						if(variables == null)
 						{
 							// A missing variable field is only a warning, so its links are still
 							// resolved below but are not stored on the node.
-							Debug.LogWarning(String.Format("Unable to find variable field {0} for node {1} - perhaps it has been removed from the code on purpose? {2}", cb, node_type, m_Template.ToString() ));
+							Debug.LogWarning(String.Format("Unable to find variable field {0} for node {1} - perhaps it has been removed from the code on purpose? {2}", field_name, node_type, m_Template.ToString() ));
 						}
 						else
 						{
-							output.SetValue(node_instance, node_to_node_links);
+							variables.SetValue(node_instance, node_to_node_links);
 						}
 					}
 
