@@ -176,11 +176,11 @@ namespace Pelvivio.GraphScript
 					break;
 				case ValueType.OtherObject:
 					m_ValueAsUnityObject = value as Object;
-					m_ValueAsOther       = (object)value;
+					m_ValueAsOther       = value;
 					break;
 				case ValueType.Collection:
 					m_ValueAsCollection = value as Object[];
-					m_ValueAsOther      = (object)value;
+					m_ValueAsOther      = value;
 					break;
 				}
 			}
