@@ -22,7 +22,7 @@ namespace Pelvivio.GraphScript.Nodes
         {
             // Node data slot 0 holds the prefix, written directly before each value with no
             // separator.
-            string text = (string)(graph_context.GetNodeDataValues(this)[0]);
+            string text = (string)(graph_context.GetNodeDataValues(this)[(int)Fields.Prefix]);
             if (m_Variables_in_text == null)
             {
                 Debug.Log(text + "NULL");

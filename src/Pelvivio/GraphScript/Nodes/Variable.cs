@@ -20,19 +20,19 @@ namespace Pelvivio.GraphScript.Nodes
 			// Variable data must be exactly one slot.
 			Debug.Assert(data.Length == 1, "Malformed Variable node found!");
 
-			return data[0];
+			return data[(int)Fields.Value];
 		}
 
         internal void SetValue(GraphInstance.Context graph_context, object new_value)
         {
             object[] data = graph_context.GetNodeDataValues(this);
             Debug.Assert(data.Length == 1, "Malformed Variable node found!");
-            data[0] = new_value;
+            data[(int)Fields.Value] = new_value;
         }
 
 		internal string GetName(GraphInstance.Context graph_context)
 		{
-			return graph_context.GetNodeDataNames(this)[0];
+			return graph_context.GetNodeDataNames(this)[(int)Fields.Value];
 		}
     }
 }
