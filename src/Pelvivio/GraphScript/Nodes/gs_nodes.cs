@@ -18,19 +18,19 @@ namespace Pelvivio.GraphScript.Nodes
 			Debug.Assert( m_Variables_in_target.Length == 1, "AIAttack node must have one AI Unit connected to in_target in {0}",
 						 graph_context );
 
-			var   acomponent = AIHelpers.GetOwnerUnit( graph_context );
-			Unit bcomponent = null;
+			var   attacker = AIHelpers.GetOwnerUnit( graph_context );
+			Unit target = null;
 
 			if ( m_Variables_in_target[ 0 ].GetValue( graph_context ) is Unit )
-				bcomponent = (Unit)m_Variables_in_target[ 0 ].GetValue( graph_context );
+				target = (Unit)m_Variables_in_target[ 0 ].GetValue( graph_context );
 			else if ( m_Variables_in_target[ 0 ].GetValue( graph_context ) is TileNode )
 			{
 				TileNode unitTile = (TileNode)m_Variables_in_target[ 0 ].GetValue( graph_context );
-				bcomponent        = unitTile.units.Count > 0 ? (Unit)unitTile.units[ 0 ] : null;
+				target        = unitTile.units.Count > 0 ? (Unit)unitTile.units[ 0 ] : null;
 			}
 
 			// An empty tile or a null target fails without calling Attack.
-			bool success = bcomponent != null && acomponent.Attack( bcomponent );
+			bool success = target != null && attacker.Attack( target );
 
 			// Set on both paths, so a failed attack clears the flag left by an earlier one.
 			Brawl.UnitIsAttacking = success;
@@ -38,8 +38,8 @@ namespace Pelvivio.GraphScript.Nodes
 			if ( success )
 			{
 				// Each unit turns to face the other only after an attack succeeds.
-				UnitHelpers.UnitLookAt( acomponent, bcomponent.transform, 0.1f );
-				UnitHelpers.UnitLookAt( bcomponent, acomponent.transform, 0.1f );
+				UnitHelpers.UnitLookAt( attacker, target.transform, 0.1f );
+				UnitHelpers.UnitLookAt( target, attacker.transform, 0.1f );
 			}
 			FireOutput( graph_context, success ? m_Output_success : m_Output_failed );
 		}
@@ -56,12 +56,12 @@ namespace Pelvivio.GraphScript.Nodes
 			Debug.Assert( m_Variables_in_target.Length == 1, "AICanAttack node must have one AI Unit connected to in_target in {0}",
 						 graph_context );
 
-			var   acomponent = AIHelpers.GetOwnerUnit( graph_context );
+			var   attacker = AIHelpers.GetOwnerUnit( graph_context );
 			// The cast throws if in_target holds a tile or other non-Unit object; null reaches
 			// CanAttack unchanged.
-			Unit b    = (Unit)m_Variables_in_target[ 0 ].GetValue( graph_context );
+			Unit target    = (Unit)m_Variables_in_target[ 0 ].GetValue( graph_context );
 
-			bool yes = acomponent.CanAttack( b );
+			bool yes = attacker.CanAttack( target );
 			FireOutput( graph_context, yes ? m_Output_yes : m_Output_no );
 		}
 	}
