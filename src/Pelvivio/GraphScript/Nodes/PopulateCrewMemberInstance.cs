@@ -15,26 +15,26 @@ namespace Pelvivio.GraphScript.Nodes
 
         internal void Input_populate(GraphInstance.Context graph_context)
         {
-            foreach (Variable var in m_Variables_in_crew_member)
+            foreach (Variable variable in m_Variables_in_crew_member)
             {
-                var val = var.GetValue(graph_context);
+                var val = variable.GetValue(graph_context);
                 GameObject crew = val as GameObject;
                 if(crew != null)
                 {
                     Unit unit = crew.GetComponent<Unit>();
                     if(unit != null)
                     {
-                        CrewMemberInstance ins = Player.GetCrewMember(unit.name);
-                        if (ins != null)
+                        CrewMemberInstance crew_member = Player.GetCrewMember(unit.name);
+                        if (crew_member != null)
                         {
                             //show gear
-                            unit.SetUnitType(ins);
-                            string[] gear = ins.Gear;
+                            unit.SetUnitType(crew_member);
+                            string[] gear = crew_member.Gear;
                             foreach (string gearName in gear)
                             {
-                                GameObject _gear = (GameObject)GameObject.Instantiate(Resources.Load("brawl_prefabs/cards/" + gearName));
-                                BoneAttachment.ShowAttachment(crew, _gear);
-                                GameObject.Destroy(_gear);
+                                GameObject gear_object = (GameObject)GameObject.Instantiate(Resources.Load("brawl_prefabs/cards/" + gearName));
+                                BoneAttachment.ShowAttachment(crew, gear_object);
+                                GameObject.Destroy(gear_object);
                             }
                         }
                     }

@@ -22,8 +22,8 @@ namespace Pelvivio.GraphScript.Nodes
         {
             Debug.Assert(m_Variables_in_tile_node.Length == 1, "RemoveTileNodeMask node must have an object variable containing a TileNode connected to in_tile_node in {0}", graph_context);
 
-            GameObject tile_node = m_Variables_in_tile_node[0].GetValue(graph_context) as GameObject;
-            TileNode tileNode = tile_node.GetComponent<TileNode>();
+            GameObject tile_object = m_Variables_in_tile_node[0].GetValue(graph_context) as GameObject;
+            TileNode tileNode = tile_object.GetComponent<TileNode>();
             if (tileNode != null)
             {
                 int tileTypeMask = (int)(graph_context.GetNodeDataValues(this)[(int)Fields.TileTypeMask]);

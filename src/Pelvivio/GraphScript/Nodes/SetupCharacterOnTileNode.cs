@@ -20,13 +20,13 @@ namespace Pelvivio.GraphScript.Nodes
             Debug.Assert(m_Variables_in_tile_node.Length == 1, "SetupCharacterOnTileNode node must have an object variable containing a TileNode connected to in_tile_node in {0}", graph_context);
             Debug.Assert(m_Variables_in_character.Length == 1, "SetupCharacterOnTileNode node must have an object variable containing a Character connected to in_character in {0}", graph_context);
 
-            GameObject tile_node = m_Variables_in_tile_node[0].GetValue(graph_context) as GameObject;
+            GameObject tile_object = m_Variables_in_tile_node[0].GetValue(graph_context) as GameObject;
             GameObject character = m_Variables_in_character[0].GetValue(graph_context) as GameObject;
     
-            TileNode tileNode = tile_node.GetComponent<TileNode>();
+            TileNode tileNode = tile_object.GetComponent<TileNode>();
             Unit unit = (Unit)NaviUnit.InitResourceUnit(character, tileNode.mapnav, tileNode);
-            CrewMemberInstance ins = Player.GetCrewMember(unit.name);
-            if (ins == null)
+            CrewMemberInstance crew_member = Player.GetCrewMember(unit.name);
+            if (crew_member == null)
             {
                 CrewMemberTemplate template = null;
                 Configure.EnemyTemplates.TryGetValue(unit.name, out template);
@@ -36,17 +36,17 @@ namespace Pelvivio.GraphScript.Nodes
                 }
 
                 Debug.Assert(template != null, "Unable to find CrewTemplate for " + unit.name);
-                ins = new CrewMemberInstance(template, PelvivioMetrics.GetUtcTimeTruncated());
+                crew_member = new CrewMemberInstance(template, PelvivioMetrics.GetUtcTimeTruncated());
             }
             
             //show gear
-            unit.SetUnitType(ins);
-            string[] gear = ins.Gear;
-            foreach (string gearNAme in gear)
+            unit.SetUnitType(crew_member);
+            string[] gear = crew_member.Gear;
+            foreach (string gearName in gear)
             {
-                GameObject _gear = (GameObject)GameObject.Instantiate(Resources.Load("brawl_prefabs/cards/" + gearNAme));
-                BoneAttachment.ShowAttachment(character, _gear);
-                GameObject.Destroy(_gear);
+                GameObject gear_object = (GameObject)GameObject.Instantiate(Resources.Load("brawl_prefabs/cards/" + gearName));
+                BoneAttachment.ShowAttachment(character, gear_object);
+                GameObject.Destroy(gear_object);
             }
 
             if (Brawl.BrawlInstance != null)
@@ -60,7 +60,7 @@ namespace Pelvivio.GraphScript.Nodes
             {
                 unit.transform.rotation = Quaternion.Euler(0, tileNode.OverrideRotation, 0);
             }
-            unit.name = ins.Id;
+            unit.name = crew_member.Id;
 
             FireOutput(graph_context, m_Output_done);
         }
