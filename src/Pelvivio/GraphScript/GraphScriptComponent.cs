@@ -135,11 +135,11 @@ namespace Pelvivio.GraphScript
 
 		Processor.ExternalVariable FindExternalVariableByName( string name )
 		{
-			foreach(Processor.ExternalVariable var in ExternalVariables)
+			foreach(Processor.ExternalVariable variable in ExternalVariables)
 			{
-				if(var.Name == name)
+				if(variable.Name == name)
 				{
-					return var;
+					return variable;
 				}
 			}
 			return null;

@@ -25,11 +25,11 @@ namespace Pelvivio.GraphScript.Nodes
 				"SwitchTeam node must have an object variable containing a Character connected to in_character in {0}", graph_context);
 
 			GameObject go_character = m_Variables_in_character[0].GetValue(graph_context) as GameObject;
-            Unit newOwner = go_character.GetComponent<Unit>();
+            Unit unit = go_character.GetComponent<Unit>();
 
             // The Side field is stored as an int and cast to the player id enum.
             Brawl.PlayerId newId = (Brawl.PlayerId)(int)graph_context.GetNodeDataValues(this)[(int)Fields.Side];
-            if (newOwner.playerSide != (int)newId)
+            if (unit.playerSide != (int)newId)
             {
                 // Without a running brawl the side is left unchanged, since the unit lists cannot
                 // be updated.
@@ -37,9 +37,9 @@ namespace Pelvivio.GraphScript.Nodes
                 {
                     // Remove from the old side's list before changing playerSide, because GetUnits
                     // is keyed by the current side.
-                    Brawl.GetUnits(newOwner.playerSide).Remove(newOwner);
-                    newOwner.playerSide = (int)newId;
-                    Brawl.GetUnits(newOwner.playerSide).Add(newOwner);
+                    Brawl.GetUnits(unit.playerSide).Remove(unit);
+                    unit.playerSide = (int)newId;
+                    Brawl.GetUnits(unit.playerSide).Add(unit);
                 }
             }
 
