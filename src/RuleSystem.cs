@@ -29,13 +29,7 @@ public class RuleSystem {
 		action.units.Add(spread_from);
 
 		// if it is an arcanist
-		if (spreader._unitType.AttackChain > 0 && action.units.Count <= 1 && action.displacementNode == null) { // first
-																												// spread
-																												// is
-																												// next
-																												// or
-																												// chain
-																												// types
+		if (spreader._unitType.AttackChain > 0 && action.units.Count <= 1 && action.displacementNode == null) { // first spread is next or chain types
 		
 			TileNode start = null;
 			// initial spread
