@@ -2,7 +2,7 @@ using UnityEngine;
 using Pelvivio;
 
 /// <summary>
-/// Loop mode passed to AudioController.PlaySound; the map spawner passes Once for both gate sounds.
+/// Loop mode passed to AudioController.PlaySound.
 /// </summary>
 public enum SoundLoopType
 {
