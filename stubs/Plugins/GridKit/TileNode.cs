@@ -95,7 +95,7 @@ public class TileNode : MonoBehaviour
 	// - includeSelf: this tile is returned too (first) when its mask has a flag of validNodesLayer;
 	// - spreadOverAnyType: the spread also passes through tiles outside validNodesLayer (holes, obstacles), which
 	//   are still not returned; so the radius is measured over the whole grid, as for an attack range.
-	// A negative radius counts as its size. (RuleSystem.cs:111-112 pass -displacement inside `if (displacement < 0)`,
+	// A negative radius counts as its size. (RuleSystem passes -displacement inside `if (displacement < 0)`,
 	// i.e. the pull distance as a positive number of steps.)
 	public List<TileNode> GetAllInRange(int radius, TileType validNodesLayer, bool checkIfUnitInWay = true, bool includeSelf = false, bool spreadOverAnyType = false)
 	{
