@@ -44,7 +44,7 @@ public class Weapon : MonoBehaviour
 		// A chain weapon makes its own projectile for each attack, so no held copy is attached to
 		// the bone for it.
 		if (_projectile != null && animator != null && !_rangedChain) {
-			_weapon = Object.Instantiate(_projectile) as GameObject;
+			_weapon = Object.Instantiate(_projectile);
 			animator.Attach(_projectileBone, _weapon);
 		}
 	}
@@ -84,7 +84,7 @@ public class Weapon : MonoBehaviour
 				Vector3[] path = null;
 				Vector3 targetPos = target.transform.GetComponent<Collider>().bounds.center;
 				
-				GameObject projectile = Object.Instantiate(_projectile) as GameObject;
+				GameObject projectile = Object.Instantiate(_projectile);
 				
 				if (_rangedChain) {
 					animator.Attach(_projectileBone, projectile);
@@ -136,7 +136,7 @@ public class Weapon : MonoBehaviour
 			}
 			
 			if (_fx_ranged_release != null) {
-				GameObject fx = Object.Instantiate(_fx_ranged_release) as GameObject;
+				GameObject fx = Object.Instantiate(_fx_ranged_release);
 				fx.transform.position = transform.GetComponent<Collider>().bounds.center;
 				// Aims the effect through the point that mirrors the target across this weapon's
 				// centre, which faces it away from the target.
