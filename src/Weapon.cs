@@ -151,20 +151,20 @@ public class Weapon : MonoBehaviour
 		}
 	}
 	
-	void _OnRangedRelease(PelvivioAnimatorEventHandler animator, string anim_event, PelvivioAnimatorEventHandler.Event args) {
+	void _OnRangedRelease(PelvivioAnimatorEventHandler event_handler, string anim_event, PelvivioAnimatorEventHandler.Event args) {
 		if (anim_event == "ranged_release") {
 			// Unhooks on the first release so each attack handles only one event.
-			animator.OnAnimationEvent -= _OnRangedRelease;
+			event_handler.OnAnimationEvent -= _OnRangedRelease;
 			if (_rangedChain) {
-				animator.OnAnimationEvent += _OnAnimatedHit;
+				event_handler.OnAnimationEvent += _OnAnimatedHit;
 			}
 			_rangedRelease = true;
 		}
 	}
 	
-	void _OnAnimatedHit(PelvivioAnimatorEventHandler animator, string anim_event, PelvivioAnimatorEventHandler.Event args) {
+	void _OnAnimatedHit(PelvivioAnimatorEventHandler event_handler, string anim_event, PelvivioAnimatorEventHandler.Event args) {
 		if (anim_event == "hit") {
-			animator.OnAnimationEvent -= _OnAnimatedHit;
+			event_handler.OnAnimationEvent -= _OnAnimatedHit;
 			_OnHit(_localParams);
 		}
 	}
