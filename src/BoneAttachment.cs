@@ -67,7 +67,7 @@ public class BoneAttachment : MonoBehaviour {
 			Debug.LogWarning("Attaching item to BoneAttachment that is already occupied, will remove existing attachment.");
 			Remove();
 		}
-		m_AttachmentInstance = Instantiate(item_to_clone) as GameObject;
+		m_AttachmentInstance = Instantiate(item_to_clone);
 		// The clone's own prefab rotation is applied on top of the bind-pose offset.
 		Quaternion expected_rot = m_InverseBoneRotation * m_InitialWorldAttachRotation * m_AttachmentInstance.transform.localRotation;
 		m_AttachToAnimator.Attach(m_AttachBone, m_AttachmentInstance);

@@ -333,7 +333,7 @@ public class BrawlDeployMenu : MonoBehaviour
         // loop trough the players support cast. Create a menu item for each \o/
         foreach (string supportName in supports)
         {
-            GameObject newItem = Instantiate(m_context.brawlGameplay.DeployMenuItemPrefab) as GameObject;
+            GameObject newItem = Instantiate(m_context.brawlGameplay.DeployMenuItemPrefab);
 
             // Compute position, do it on a cone
             float deg = 90f - (supportConeStepDegree  * (supportCount-1) / 2f) + (index*supportConeStepDegree);

@@ -164,7 +164,7 @@ public class BrawlMarkers : MonoBehaviour {
 		{
 			TileNode node = l[i];
 
-			GameObject tile_go = (GameObject)Object.Instantiate(m_deployTileMarker);
+			GameObject tile_go = Object.Instantiate(m_deployTileMarker);
 
 			// Lifted 0.01 above the tile so the marker does not z-fight with the tile surface.
 			Vector3 tile_position = node.transform.position + new Vector3(0.0f, 0.01f, 0.0f);

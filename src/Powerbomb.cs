@@ -31,7 +31,7 @@ public class Powerbomb : MonoBehaviour {
 			if(u != null && u.node != null){
 				RuleSystem.Action action = RuleSystem.ApplyRules(_powerbomb, u, true);
 				u.OnHit(action);
-				GameObject effect = (GameObject)Instantiate(_effect);
+				GameObject effect = Instantiate(_effect);
 				effect.transform.position = u.transform.position;
 				// Each hit waits 0.1 to 0.3 seconds.
 				yield return new WaitForSeconds(Random.Range(0.1f, 0.3f));

@@ -544,7 +544,7 @@ public class Unit : NaviUnit
 						DateTime now = PelvivioMetrics.GetUtcTimeTruncated();
 						TimeSpan tm = now.Subtract(cm.LastUpdateTime);
 						int totalHealthToRestore = cm.Health.HealthMax - cm.Health.HealthExact;
-						float totalTimeToRestore = (float)totalHealthToRestore / (float)Configure.ConfigValues.HealthRegenAmount;
+						float totalTimeToRestore = (float)totalHealthToRestore / Configure.ConfigValues.HealthRegenAmount;
 						// Seconds left is the full time to heal the missing health minus the
 						// seconds since the last update. Example: 30 missing, 10 per step, 60 s
 						// per step gives 3 steps, 180 s; after 50 s, 130 s remain.
@@ -564,7 +564,7 @@ public class Unit : NaviUnit
 							string currentText = minutesString + ":" + secondsString;
 							// Clamped to 1 so the bar never overfills when the elapsed time covers
 							// more than the missing health.
-							float currentHealth = Mathf.Min((float)(cm.Health.HealthExact + health) / (float)cm.Health.HealthMax, 1.0f);
+							float currentHealth = Mathf.Min((float)(cm.Health.HealthExact + health) / cm.Health.HealthMax, 1.0f);
 							SetHealthbarStaticValue(currentHealth);
 							m_healthRegenTimer.transform.FindChild("container/time").GetComponent<PelvivioGUIText>().text = currentText;
 							m_healthRegenTimer.transform.FindChild("container/healthbar/bar").GetComponent<Image>().fillAmount = currentHealth;

@@ -28,7 +28,7 @@ public class attachmentSlots : MonoBehaviour {
     // Pick one item randomly from the mesh object list and instantiate
     // this as a child under the attach point.
     int random_index = UnityEngine.Random.Range(0, m_MeshObjectList.Length);
-    GameObject new_item = (GameObject)Instantiate(m_MeshObjectList[random_index]);
+    GameObject new_item = Instantiate(m_MeshObjectList[random_index]);
     
     // Get hold of the skinned mesh renderer
     SkinnedMeshRenderer smr = new_item.GetComponentInChildren<SkinnedMeshRenderer>();
@@ -36,7 +36,7 @@ public class attachmentSlots : MonoBehaviour {
     {
       // THIS FIX ONLY APPLIES WHEN USING AN INTERCEPTION ATTACH POINT ON CHARACTERS
       // THAT HAVE BEEN MIXED AND MATCHED.
-      GameObject new_smr_item = (GameObject)Instantiate(smr.gameObject);
+      GameObject new_smr_item = Instantiate(smr.gameObject);
       new_smr_item.transform.parent = m_AttachPoint.transform;
 
       SkinnedMeshRenderer new_smr = new_smr_item.GetComponent<SkinnedMeshRenderer>();

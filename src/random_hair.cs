@@ -27,13 +27,13 @@ public class random_hair : MonoBehaviour {
     int random_index = UnityEngine.Random.Range(0, m_MeshObjectList.Length);
     // Empty entries in the list are allowed; picking one only logs a warning.
     if ( m_MeshObjectList[random_index] ) {
-      GameObject new_item = (GameObject)Instantiate(m_MeshObjectList[random_index]);
+      GameObject new_item = Instantiate(m_MeshObjectList[random_index]);
       // Get hold of the skinned mesh renderer
       SkinnedMeshRenderer smr = new_item.GetComponentInChildren<SkinnedMeshRenderer>();
       if ( smr != null ) {
         // THIS FIX ONLY APPLIES WHEN USING AN INTERCEPTION ATTACH POINT ON CHARACTERS
         // THAT HAVE BEEN MIXED AND MATCHED.
-        GameObject new_smr_item = (GameObject)Instantiate(smr.gameObject);
+        GameObject new_smr_item = Instantiate(smr.gameObject);
         new_smr_item.transform.parent = m_AttachPoint.transform;
 
         SkinnedMeshRenderer new_smr = new_smr_item.GetComponent<SkinnedMeshRenderer>();
