@@ -412,12 +412,12 @@ public class BrawlDeployMenu : MonoBehaviour
 
         if (m_context.brawlScene.TileBySpawnedCrewName.ContainsKey(crewName))
         {
-            Unit o = (Unit)m_context.brawlScene.TileBySpawnedCrewName[crewName].GetUnitInLevel( TileNode.TileType.Normal );
+            Unit crewUnit = (Unit)m_context.brawlScene.TileBySpawnedCrewName[crewName].GetUnitInLevel( TileNode.TileType.Normal );
             // Guards against removing the same unit twice when the crew member is already on the
             // target tile.
-            if (!unitsToRemove.Contains(o))
+            if (!unitsToRemove.Contains(crewUnit))
             {
-                unitsToRemove.Add(o);
+                unitsToRemove.Add(crewUnit);
             }
 
             if (swapTarget != string.Empty && swapTarget != crewName)
@@ -444,13 +444,13 @@ public class BrawlDeployMenu : MonoBehaviour
             m_context.brawlScene.TileBySpawnedCrewName.Remove(unit.name);
         }
 
-        foreach( KeyValuePair<string,TileNode> dict in tilesToSpawn )
+        foreach( KeyValuePair<string,TileNode> entry in tilesToSpawn )
         {
             // Crew not found on the player are skipped, so no spawn or effect happens for them.
-            CrewMemberInstance instance = Player.GetCrewMember(dict.Key);
+            CrewMemberInstance instance = Player.GetCrewMember(entry.Key);
             if (instance != null)
             {
-                TileNode TileToUse = dict.Value;
+                TileNode TileToUse = entry.Value;
                 m_context.brawlScene.SpawnCrewMember(instance, TileToUse);
                 m_context.brawl.ShowSelectionEffect(TileToUse);
 

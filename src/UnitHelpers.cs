@@ -10,7 +10,7 @@ public class UnitHelpers
 	/// </summary>
 	public static Unit FindWeakestUnit(List<Unit> units)
 	{
-		Unit v = null;
+		Unit weakest = null;
 		int low = int.MaxValue;
 		
 		int n = units.Count;
@@ -19,11 +19,11 @@ public class UnitHelpers
 			
 			if (unit._unitType.Health.HealthExact < low) {
 				low = unit._unitType.Health.HealthExact;
-				v = unit;
+				weakest = unit;
 			}
 		}
 			
-		return v;
+		return weakest;
 	}
 	
 	/// <summary>
@@ -33,17 +33,17 @@ public class UnitHelpers
 	public static Unit FindUnitOnTileType(List<Unit> units, TileNode.TileType tile_type)
 	{
 		int n = units.Count;
-		Unit v = null;
+		Unit found = null;
 		for (int i = 0; i < n; ++i) {
 			Unit unit = units[i];
 			
 			if ((unit.node.tileTypeMask & tile_type) == tile_type) {
-				v = unit;
+				found = unit;
 				break;
 			}
 		}
 		
-		return v;
+		return found;
 	}
 	
 	public static Unit GetRandomUnit(List<Unit> units)
@@ -59,29 +59,29 @@ public class UnitHelpers
 	/// </summary>
 	public static Unit FindUnitWithMostNeighbouringUnits(List<Unit> units)
 	{
-		Unit v = null;
+		Unit best = null;
 		int most = 0;
 
 		int n = units.Count;
 		for (int i = 0; i < n; ++i) {
 			Unit unit = units[i];
-			int p = 0;
+			int neighbour_count = 0;
 			
 			for (int j = 0, m = unit.node.nodeLinks.Length; j < m; ++j) {
 				TileNode node = unit.node.nodeLinks[j];
 				
 				if (node != null && node.units.Count > 0 && ((Unit)node.units[0]).playerSide == units[0].playerSide) {
-					p++;
+					neighbour_count++;
 				}
 			}
 			
-			if (p > most) {
-				most = p;
-				v = unit;
+			if (neighbour_count > most) {
+				most = neighbour_count;
+				best = unit;
 			}
 		}
 		
-		return v;
+		return best;
 	}
 	
 	public static void UnitLookAt(NaviUnit unit, Transform look_at_point, float blend_time = 0.1f)
