@@ -48,9 +48,7 @@ public class UnitHelpers
 	
 	public static Unit GetRandomUnit(List<Unit> units)
 	{
-		Unit v = units.Count > 0 ? units[Random.Range(0, units.Count)] : null;
-
-		return v;
+		return units.Count > 0 ? units[Random.Range(0, units.Count)] : null;
 	}	
 	
 	/// <summary>
