@@ -298,7 +298,7 @@ public class BrawlGameplayStatePreview : BrawlGameplayState, IBrawlGameplayState
 
 	void UpdateFightButtonStatus()
 	{
-		Debug.Log("UpdateFightButtonStatus m_deploymentTiles.Count: " + m_deploymentTiles.Count + " m_tileBySpawnedCrewName.Count: " + Context.brawlScene.TileBySpawnedCrewName.Count);
+		Debug.Log("UpdateFightButtonStatus m_deploymentTiles.Count: " + m_deploymentTiles.Count + " TileBySpawnedCrewName.Count: " + Context.brawlScene.TileBySpawnedCrewName.Count);
 
 		// The fight button is always enabled, whatever the deployment counts logged above.
 		Context.brawlGameplay.PreviewFightButton.SetActive(true);
