@@ -3,7 +3,7 @@ using System.IO;
 using System.Collections;
 using ICSharpCode.SharpZipLib.Zip.Compression.Streams;
 using System;
-using System.Xml.Serialization;     // tmx uses x-zip serialization
+using System.Xml.Serialization;     // tmx uses xml serialization
 
 namespace Pelvivio.Map
 {
