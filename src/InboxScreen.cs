@@ -165,7 +165,7 @@ public class InboxScreen : MonoBehaviour {
 		}
 
 
-		Debug.LogError("Unexpected Inbox.Message, should be caught by IsValidMessageData");
+		Debug.LogError("Unexpected Inbox.Message, should be caught by IsValidMessage");
 		return null;
 	}
 

@@ -38,7 +38,7 @@ public class ShopItem : MonoBehaviour
         }
         else
         {
-            Debug.LogWarning("ShopScreen: No sprite found with name : " + m_prod.Id);
+            Debug.LogWarning("ShopItem: No sprite found with name : " + m_prod.Id);
         }
 
         //Label title

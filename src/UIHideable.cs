@@ -38,7 +38,7 @@ public class UIHideable : MonoBehaviour {
 		// 1500 units along the chosen direction puts the panel off screen.
 		m_hidePos = m_startPos + (animDir * 1500.0f);
 
-		DebugString(">>>> UIHideable Awake, name: "+gameObject.name+" m_startPos: "+m_startPos);
+		DebugString(">>>> UIHideable Start, name: "+gameObject.name+" m_startPos: "+m_startPos);
 
         // Registration happens in Start, not Awake, so messages that arrive before Start are not
         // received.
