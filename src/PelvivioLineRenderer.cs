@@ -31,10 +31,10 @@ public class PelvivioLineRenderer : MonoBehaviour
 		List<Vector3> verticies = new List<Vector3> { };
 		List<int> triangles = new List<int> { };
 
-		int segment_count = m_LinePoints.Length;
-		int max_index = segment_count - 1;
+		int point_count = m_LinePoints.Length;
+		int max_index = point_count - 1;
 
-		for(int i = 0; i < segment_count; ++i)
+		for(int i = 0; i < point_count; ++i)
 		{
 			if(i == 0)
 			{
