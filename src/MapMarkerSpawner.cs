@@ -64,7 +64,7 @@ public class MapMarkerSpawner : MonoBehaviour
 		// gated or prestaged marker clears it, no later focus marker is selected either.
 		bool selectFocusMarker = true;
 
-		Debug.Log("SpawnMapMarkers, m_LoadedMapStartLevel: " + startLevel);
+		Debug.Log("SpawnMapMarkers, startLevel: " + startLevel);
 
 		foreach(int levelNumber in levelList) {
 			if(levelNumber >= startLevel && levelNumber <= endLevel) {
@@ -87,7 +87,7 @@ public class MapMarkerSpawner : MonoBehaviour
 						focusOnMarkerInPlace = false;
 					}
 				} else {
-					Debug.Log("MapController, SpawnMapMarkers, missing: " + "Objectives/MapObjective" + levelNumber);
+					Debug.Log("MapMarkerSpawner, SpawnMapMarkers, missing: " + "Objectives/MapObjective" + levelNumber);
 				}
 			}
 		}
