@@ -83,7 +83,7 @@ public class PelvivioCamera : MonoBehaviour {
 			Vector3 cam_intersect = look_at_ray.GetPoint(look_at_enter);
 			return position - cam_intersect;
 		} else {
-			Debug.LogWarning("GetLookAtPositionOnPlane raycast did not hit plane!");
+			Debug.LogWarning("GetLookAtDifFromPlane raycast did not hit plane!");
 			return Vector3.zero;
 		}
 	}
