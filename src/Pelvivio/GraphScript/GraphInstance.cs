@@ -188,9 +188,9 @@ namespace Pelvivio.GraphScript
 			
 				// Variable links always point at Variable nodes; the cast throws if a template
 				// links a variable slot to any other node type.
-				for( int output_connection_index = 0; output_connection_index < node_description.VariableConnections.Count; ++output_connection_index )
+				for( int variable_connection_index = 0; variable_connection_index < node_description.VariableConnections.Count; ++variable_connection_index )
 				{
-					GraphTemplate.ConnectionDescription connection_description = node_description.VariableConnections[output_connection_index];
+					GraphTemplate.ConnectionDescription connection_description = node_description.VariableConnections[variable_connection_index];
 					Variable[] node_to_node_links = new Variable[connection_description.Count];			
 					if(node_type == typeof(ExternalGraph))
 					{
