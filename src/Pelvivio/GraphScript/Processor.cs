@@ -73,10 +73,9 @@ namespace Pelvivio.GraphScript
 			{
 				Name = name;
 
-				var type = GetValueType( value );
-					// The type is fixed here from the first value and is not changed by later
-					// SetValue calls.
-					m_ValueType      = (int)type;
+				// The type is fixed here from the first value and is not changed by later
+				// SetValue calls.
+				m_ValueType = (int)GetValueType( value );
 				
 				SetValue( value );
 			}

@@ -17,8 +17,7 @@ namespace Pelvivio.GraphScript.Nodes
         {
             foreach (Variable variable in m_Variables_in_crew_member)
             {
-                var val = variable.GetValue(graph_context);
-                GameObject crew = val as GameObject;
+                GameObject crew = variable.GetValue(graph_context) as GameObject;
                 if(crew != null)
                 {
                     Unit unit = crew.GetComponent<Unit>();
