@@ -17,9 +17,9 @@ namespace Pelvivio.GraphScript.Nodes
     
         internal void Input_pop(GraphInstance.Context graph_context)
         {
-            Debug.Assert(m_Variables_in_list.Length == 1, "Remove node requires one connection to in_list in {0}", graph_context);
-            Debug.Assert(m_Variables_out_list.Length == 1, "Remove node requires one connection to out_list in {0}", graph_context);
-            Debug.Assert(m_Variables_out_item.Length == 1, "Remove node requires one connection to out_head in {0}", graph_context);
+            Debug.Assert(m_Variables_in_list.Length == 1, "PopHead node requires one connection to in_list in {0}", graph_context);
+            Debug.Assert(m_Variables_out_list.Length == 1, "PopHead node requires one connection to out_list in {0}", graph_context);
+            Debug.Assert(m_Variables_out_item.Length == 1, "PopHead node requires one connection to out_head in {0}", graph_context);
             
             object[] list = (object[])m_Variables_in_list[0].GetValue(graph_context);
             

@@ -21,7 +21,7 @@ namespace Pelvivio.GraphScript.Nodes
     
         internal void Input_set(GraphInstance.Context graph_context)
         {
-            Debug.Assert(m_Variables_in_object.Length == 1, "SetGUISprite node must have one variable connected to in_object in {0}", graph_context);
+            Debug.Assert(m_Variables_in_object.Length == 1, "SetGUILabel node must have one variable connected to in_object in {0}", graph_context);
 
             GameObject obj = (GameObject)m_Variables_in_object[0].GetValue(graph_context);
             PelvivioGUIText label = obj.GetComponentInChildren<PelvivioGUIText>();

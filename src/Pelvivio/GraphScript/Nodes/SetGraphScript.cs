@@ -21,7 +21,7 @@ namespace Pelvivio.GraphScript.Nodes
 
         internal void Input_set(GraphInstance.Context graph_context)
         {
-            Debug.Assert(m_Variables_in_object.Length == 1, "SetTransform node must have one variable connected to in_object in {0}", graph_context);
+            Debug.Assert(m_Variables_in_object.Length == 1, "SetGraphScript node must have one variable connected to in_object in {0}", graph_context);
 
             string script_name = (string)graph_context.GetNodeDataValues(this)[(int)Fields.Graph];
             bool manual_update = (bool)graph_context.GetNodeDataValues(this)[(int)Fields.ManualUpdate];
