@@ -26,11 +26,11 @@ namespace Pelvivio.GraphScript.Nodes
         internal void Input_iterate(GraphInstance.Context graph_context)
         {
             Debug.Assert(m_Variables_in_list.Length == 1,
-                         "Foreach node must have one variable connected to in_object_list in {0}",
+                         "Foreach node must have one variable connected to in_list in {0}",
                           graph_context);
 
             Debug.Assert(m_Variables_out_current.Length == 1,
-                         "Foreach node must have one variable connected out_current_object in {0}",
+                         "Foreach node must have one variable connected out_current in {0}",
                           graph_context);
 
 

@@ -23,7 +23,7 @@ namespace Pelvivio.GraphScript.Nodes
         internal void Input_get(GraphInstance.Context graph_context)
         {
             Debug.Assert(m_Variables_in_object.Length == 1, 
-                          "GetName node must have a GameObject variable connected to in_game_object in {0}", 
+                          "GetName node must have a GameObject variable connected to in_object in {0}", 
                           graph_context);
 
             Debug.Assert(m_Variables_out_name.Length == 1,

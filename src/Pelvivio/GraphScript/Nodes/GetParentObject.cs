@@ -40,7 +40,7 @@ namespace Pelvivio.GraphScript.Nodes
             }
 
             Debug.Assert(m_Variables_in_object.Length == 1, 
-                         "GetParentObject node must have one variable connected to in_parent_object in {0}", 
+                         "GetParentObject node must have one variable connected to in_object in {0}", 
                          graph_context);
 
             GameObject input_object = (GameObject)m_Variables_in_object[0].GetValue(graph_context);

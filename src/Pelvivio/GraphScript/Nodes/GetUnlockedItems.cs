@@ -19,7 +19,7 @@ namespace Pelvivio.GraphScript.Nodes
         internal void Input_get(GraphInstance.Context graph_context)
         {
             Debug.Assert(m_Variables_out_unlocked_item_list.Length == 1,
-                         "GetUnlockedItems node must have a variable connected to out_unlocked_crew_list in {0}",
+                         "GetUnlockedItems node must have a variable connected to out_unlocked_item_list in {0}",
                           graph_context);
 
             object[] item_list = Player.UnlockedItems;

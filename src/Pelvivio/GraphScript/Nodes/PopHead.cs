@@ -19,7 +19,7 @@ namespace Pelvivio.GraphScript.Nodes
         {
             Debug.Assert(m_Variables_in_list.Length == 1, "PopHead node requires one connection to in_list in {0}", graph_context);
             Debug.Assert(m_Variables_out_list.Length == 1, "PopHead node requires one connection to out_list in {0}", graph_context);
-            Debug.Assert(m_Variables_out_item.Length == 1, "PopHead node requires one connection to out_head in {0}", graph_context);
+            Debug.Assert(m_Variables_out_item.Length == 1, "PopHead node requires one connection to out_item in {0}", graph_context);
             
             object[] list = (object[])m_Variables_in_list[0].GetValue(graph_context);
             

@@ -407,8 +407,8 @@ namespace Pelvivio.GraphScript.Nodes
 		internal void Input_add( GraphInstance.Context graph_context )
 		{
 			Debug.Assert( m_Variables_in_list.Length == 1, "Add node requires one connection to in_list in {0}", graph_context );
-			Debug.Assert( m_Variables_out_list.Length == 1, "Add node requires one connection to in_item in {0}", graph_context );
-			Debug.Assert( m_Variables_in_item.Length == 1, "Add node requires one connection to out_list in {0}", graph_context );
+			Debug.Assert( m_Variables_out_list.Length == 1, "Add node requires one connection to out_list in {0}", graph_context );
+			Debug.Assert( m_Variables_in_item.Length == 1, "Add node requires one connection to in_item in {0}", graph_context );
 
 			var list_in = m_Variables_in_list[ 0 ].GetValue( graph_context );
 			var item_in = m_Variables_in_item[ 0 ].GetValue( graph_context );
