@@ -324,15 +324,14 @@ public class Unit : NaviUnit
 		if ( explosion ) { return true; }
 
 		// The attack layout is swapped in for the range check and the previous layout put back
-		// afterwards, also on the early returns for same side, shared node or out of range.
+		// afterwards, whether the target is on the same side, on the same node, out of range or not.
 		MapNav.TilesLayout currentLayout = node.mapnav.tilesLayout;
 		SwitchMapLayout(_unitType.AttackLayout);
 
-		if (target.playerSide == playerSide) { SwitchMapLayout(currentLayout); return false; }
-		if (node.units.Contains(target))     { SwitchMapLayout(currentLayout); return false; }
-		if (!node.IsInRange(target.node, _unitType.AttackRange)) { SwitchMapLayout(currentLayout); return false; }
+		bool in_reach = target.playerSide != playerSide && !node.units.Contains(target) && node.IsInRange(target.node, _unitType.AttackRange);
 
 		SwitchMapLayout(currentLayout);
+		if (!in_reach) { return false; }
 
 		return !target.IsInHole() && !target.IsWaitingForDeath() && target._unitType.Health.IsAlive;
 	}
